@@ -9,7 +9,7 @@ public static class Program
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : -1f;
         EngineLoop.ResetWorld();
-        EngineLoop.BuildScene();
+        SceneBuilder.Start();
         EngineLoop.RunRealtime(seconds);
         PlayerPrefs.Save();
     }

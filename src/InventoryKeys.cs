@@ -72,11 +72,11 @@ public static class InventoryKeys
     }
 
     /// <summary>
-    /// Null, empty or unknown keys give QuestSampleType.None.
+    /// Null, empty or unknown keys give QuestSampleType.Empty.
     /// </summary>
     public static QuestSampleType QuestSampleFromServerKey(string key)
     {
-        if (string.IsNullOrEmpty(key)) return QuestSampleType.None;
+        if (string.IsNullOrEmpty(key)) return QuestSampleType.Empty;
         switch (key)
         {
             case "slime_sample": return QuestSampleType.SlimeSample;
@@ -84,7 +84,7 @@ public static class InventoryKeys
             case "sporekin_sample": return QuestSampleType.SporekinSample;
             case "boss_slime_sample": return QuestSampleType.BossSlimeSample;
             case "dragon_scale": return QuestSampleType.DragonScale;
-            default: return QuestSampleType.None;
+            default: return QuestSampleType.Empty;
         }
     }
 

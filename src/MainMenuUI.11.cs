@@ -9,7 +9,7 @@ public partial class MainMenuUI : MonoBehaviour
     // ----------------------------------------------------------------
     void RefreshShopDisplay()
     {
-        int mc = (MetaProgression.Instance != null) ? MetaProgression.Instance.permanentCores : 0;
+        long mc = (MetaProgression.Instance != null) ? MetaProgression.Instance.permanentCores : 0;
         if (shopCoresText != null)
             shopCoresText.text = "MC: " + mc.ToString("N0");
 

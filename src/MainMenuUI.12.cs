@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using BombRunCore;
-using BombRun.SceneShells;
 
 public partial class MainMenuUI : MonoBehaviour
 {
@@ -325,7 +323,7 @@ public partial class MainMenuUI : MonoBehaviour
         SwitchStoreSection(currentStoreSection);
 
         // No selection is active at open — clear the selection ring.
-        MoveArrowTo(null);
+        MoveArrowTo((RectTransform)null);
     }
 
     private void OnStoreBackClicked()

@@ -364,7 +364,6 @@ public partial class MainMenuUI : MonoBehaviour
     };
 
     private List<Button> hubButtons = new List<Button>();
-    private List<Button> characterButtons = new List<Button>();
     private List<Button> checkpointNavButtons = new List<Button>();
     private List<Button> shopNavButtons = new List<Button>();
     private List<Button> confirmButtons = new List<Button>();

@@ -385,7 +385,7 @@ public partial class MainMenuUI : MonoBehaviour
         foreach (QuestSampleType st in System.Enum.GetValues(typeof(QuestSampleType)))
         {
             // Blank is skipped, like Empty for shop items, so it never gets a row.
-            if (st == QuestSampleType.Blank) continue;
+            if (st == QuestSampleType.Empty) continue;
             int qCount = QuestSystem.Instance != null ? QuestSystem.Instance.GetTotalSampleCount(st) : 0;
             if (qCount <= 0) continue;
             BuildInventoryQuestRow(st, qCount, rowIndex);

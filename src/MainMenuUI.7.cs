@@ -538,7 +538,7 @@ public partial class MainMenuUI : MonoBehaviour
         catch (Exception) { }
 
         if (paidGroups > 0)
-            txBar?.Complete($"Claimed {paidGroups} reward group{(paidGroups == 1 ? "" : "s")}");
+            txBar?.Complete($"Claimed {paidGroups} reward group{(paidGroups == 1 ? "" : "s")}", null);
         else
             txBar?.Fail("No boss rewards could be claimed — try again.");
 

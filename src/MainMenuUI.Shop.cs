@@ -253,14 +253,14 @@ public partial class MainMenuUI : MonoBehaviour
         itemBuyButtons[index] = BuildShopBuyButton(cardGo.transform,
             $"ShopBuyMc_{index}", "MC",
             new Vector2(0.05f, 0.02f), new Vector2(0.48f, 0.18f),
-            borderColor, () => OnBuyClicked(capturedIndex, false));
+            borderColor, () => TryBuyItem(capturedIndex, false));
         shopNavButtons.Add(itemBuyButtons[index]);
 
         // CC buy button (right half of the card bottom)
         itemBuyCcButtons[index] = BuildShopBuyButton(cardGo.transform,
             $"ShopBuyCc_{index}", "CC",
             new Vector2(0.52f, 0.02f), new Vector2(0.95f, 0.18f),
-            new Color(0.55f, 0.4f, 0.85f), () => OnBuyClicked(capturedIndex, true));
+            new Color(0.55f, 0.4f, 0.85f), () => TryBuyItem(capturedIndex, true));
         shopNavButtons.Add(itemBuyCcButtons[index]);
     }
 

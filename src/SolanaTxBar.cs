@@ -29,7 +29,7 @@ using System.Collections; using UnityEngine; using UnityEngine.UI; public class 
     /// Only a non-empty url makes the bar tappable. The fill animates from its current value to
     /// full, while a separate routine hides the bar after HIDE_AFTER_OK seconds.
     /// </summary>
-    public void Complete(string line,string url){ StopAll(); gameObject.SetActive(true); group.alpha=1f; explorerUrl=url; fillImg.color=UITheme.AccentEmerald; bool hasUrl=!string.IsNullOrEmpty(url); if(label!=null){ label.text=hasUrl? line+"  ✓   ·   tap to view on explorer" : line+"  ✓"; label.color=UITheme.AccentEmerald; } SetTappable(hasUrl); if(WalletManager.Instance!=null) WalletManager.Instance.RefreshTorlalixBalanceAsync(true); runRoutine=StartCoroutine(FinishFill()); hideRoutine=StartCoroutine(AutoHideAfter(HIDE_AFTER_OK)); }
+    public void Complete(string line,string url){ StopAll(); gameObject.SetActive(true); group.alpha=1f; explorerUrl=url; fillImg.color=UITheme.AccentEmerald; bool hasUrl=!string.IsNullOrEmpty(url); if(label!=null){ label.text=hasUrl? line+"  ✓   ·   tap to view on explorer" : line+"  ✓"; label.color=UITheme.AccentEmerald; } SetTappable(hasUrl); if(WalletManager.Instance!=null) WalletManager.Instance.RefreshCcoreBalanceAsync(true); runRoutine=StartCoroutine(FinishFill()); hideRoutine=StartCoroutine(AutoHideAfter(HIDE_AFTER_OK)); }
     /// <summary>
     /// On failure the fill stays where it stopped and turns red, and nothing is tappable.
     /// </summary>

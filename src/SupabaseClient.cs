@@ -814,7 +814,7 @@ public static class SupabaseClient
         // cannot satisfy the row policy.
         if (string.IsNullOrEmpty(authToken)) return false; // No JWT = not authenticated; skip
 
-        string url = SupabaseConfig.Url + "/rest/v1/players";
+        string url = SupabaseConfig.SUPABASE_URL + "/rest/v1/players";
         string now = TimeUtil.NowIsoUtc();
 
         string body =
@@ -827,7 +827,7 @@ public static class SupabaseClient
         req.uploadHandler = new UploadHandlerRaw(bodyBytes);
         req.downloadHandler = new DownloadHandlerBuffer();
         req.SetRequestHeader("Content-Type", "application/json");
-        req.SetRequestHeader("apikey", SupabaseConfig.AnonKey);
+        req.SetRequestHeader("apikey", SupabaseConfig.SUPABASE_ANON_KEY);
         req.SetRequestHeader(ClientVersionHeader, Application.version ?? "0.0.0");
         // Must use JWT, not anon key, to satisfy RLS policy (author = wallet_address)
         req.SetRequestHeader("Authorization", "Bearer " + authToken);
@@ -1517,7 +1517,7 @@ public static class SupabaseClient
         if (!SupabaseConfig.IsConfigured)
             return new EdgeFunctionResponse { statusCode = 0, body = null };
 
-        string url = SupabaseConfig.Url + "/functions/v1/" + functionName;
+        string url = SupabaseConfig.SUPABASE_URL + "/functions/v1/" + functionName;
         byte[] bodyBytes = Encoding.UTF8.GetBytes(jsonBody);
 
         using UnityWebRequest req = new UnityWebRequest(url, "POST");
@@ -1528,7 +1528,7 @@ public static class SupabaseClient
         // (BetaNetworkStalls).
         req.timeout = 15;
         req.SetRequestHeader("Content-Type", "application/json");
-        req.SetRequestHeader("apikey", SupabaseConfig.AnonKey);
+        req.SetRequestHeader("apikey", SupabaseConfig.SUPABASE_ANON_KEY);
         req.SetRequestHeader(ClientVersionHeader, Application.version ?? "0.0.0");
         // The JWT is attached only when asked for and when one exists. Otherwise the anon key
         // stands in as the bearer, so an authenticated function called before login gets 401
@@ -1537,7 +1537,7 @@ public static class SupabaseClient
             req.SetRequestHeader("Authorization", "Bearer " + authToken);
         // Unauthenticated callers (or no JWT yet) fall back to the anon key.
         else
-            req.SetRequestHeader("Authorization", "Bearer " + SupabaseConfig.AnonKey);
+            req.SetRequestHeader("Authorization", "Bearer " + SupabaseConfig.SUPABASE_ANON_KEY);
 
         try
         {

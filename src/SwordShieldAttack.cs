@@ -150,7 +150,7 @@ public class SwordShieldAttack : BaseAttack
         // Slash: weapon sprite swept along the arc.
         var slash = WeaponSpriteUtil.CreateSpriteVisual(
             "SwordSlash", SwordSpritePath,
-            null, targetWorldLength: 1f, sortingOrder: 110);
+            null, scale: 1f, sortingOrder: 110);
         slash.AddComponent<CombatCleanupTag>();
 
         var slashSr = slash.GetComponent<SpriteRenderer>();

@@ -1,0 +1,7 @@
+public enum EnemyState
+{
+    Idle,
+    Moving,
+    Attacking,
+    Dead
+}

@@ -1,0 +1,10 @@
+public enum HitEffectType
+{
+    Heavy,
+    Fire,
+    Ice,
+    Lightning,
+    Magic,
+    Shadow,
+    SwordSlash
+}

@@ -1,0 +1,6 @@
+public enum LevelUpChoiceType
+{
+    New,
+    Upgrade,
+    Skip
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>The screen shown when Orby levels up.</summary>
+public class PetLevelUpUI : MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+public enum PickupResult
+{
+    Failed,
+    AddedToBag,
+    AddedToInventory,
+    AutoSold
+}

@@ -1,0 +1,27 @@
+using System;
+using UnityEngine;
+
+/// <summary>Cores (the in-run currency) the player holds during a run.</summary>
+public class ResourceManager : MonoBehaviour
+{
+    public static ResourceManager Instance { get; private set; }
+
+    /// <summary>Raised with the new total whenever the core count changes.</summary>
+    public event Action<int> OnCoresChanged;
+
+    public int CurrentCores { get; private set; }
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this) Instance = null;
+    }
+
+    public void AddCores(int amount) { }
+
+    public void ResetForNewRun() { }
+}

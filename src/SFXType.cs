@@ -1,0 +1,26 @@
+public enum SFXType
+{
+    UIClick,
+    UIHover,
+    UIConfirm,
+    UIDecline,
+    UIError,
+    Equip,
+    UseItem,
+    LevelUp,
+    StatLevelUp,
+    CrystalCoreConvert,
+    ExtractSuccess,
+    DeathChime,
+    LightHit,
+    PunchHit,
+    SwordHit,
+    StoneHit,
+    BoxHit,
+    FireHit,
+    WaterHit,
+    WindHit,
+    LightningHit,
+    AbilityHit,
+    BeamFire
+}

@@ -1,0 +1,7 @@
+public enum StatGemResetPhase
+{
+    Idle,
+    Confirming,
+    Activating,
+    Done
+}
