@@ -36,16 +36,8 @@ public static class ClientVersionGate
 
     private static void BuildOverlay()
     {
-        overlay = new GameObject("ClientVersionGate", typeof(RectTransform));
-        Canvas canvas = overlay.AddComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         // Above every other overlay canvas (the hub menu sorts at 999).
-        canvas.sortingOrder = 32000;
-        CanvasScaler scaler = overlay.AddComponent<CanvasScaler>();
-        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        scaler.referenceResolution = new Vector2(1920, 1080);
-        scaler.matchWidthOrHeight = 1f;
-        overlay.AddComponent<GraphicRaycaster>();
+        overlay = UITheme.MakeOverlayCanvas("ClientVersionGate", null, 32000).gameObject;
 
         GameObject panel = UITheme.MakePanel(overlay.transform, "ForceUpdatePanel");
         panel.GetComponent<Image>().color = new Color(UITheme.BgPanel.r, UITheme.BgPanel.g, UITheme.BgPanel.b, 1f);

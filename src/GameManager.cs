@@ -100,6 +100,13 @@ public class GameManager : MonoBehaviour
             resultsObj.AddComponent<RunResultsUI>();
         }
         
+        // WalletManager -- wallet connection and authentication (before MainMenuUI, which subscribes to it)
+        if (Object.FindFirstObjectByType<WalletManager>() == null)
+        {
+            GameObject wmObj = new GameObject("WalletManager");
+            wmObj.AddComponent<WalletManager>();
+        }
+
         // Create MainMenuUI if it doesn't exist
         if (Object.FindFirstObjectByType<MainMenuUI>() == null)
         {
@@ -218,13 +225,6 @@ public class GameManager : MonoBehaviour
         {
             GameObject mtObj = new GameObject("MainThreadDispatcher");
             mtObj.AddComponent<MainThreadDispatcher>();
-        }
-
-        // WalletManager -- wallet connection and authentication
-        if (Object.FindFirstObjectByType<WalletManager>() == null)
-        {
-            GameObject wmObj = new GameObject("WalletManager");
-            wmObj.AddComponent<WalletManager>();
         }
 
         // Initialize pools

@@ -17,53 +17,24 @@ public class TitleScreen : MonoBehaviour
 
     private void Start()
     {
-        canvasObj = new GameObject("TitleCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
-        canvasObj.transform.SetParent(transform, false);
-        Canvas canvas = canvasObj.GetComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        canvas.sortingOrder = 200;
+        canvasObj = UITheme.MakeOverlayCanvas("TitleCanvas", transform, 200).gameObject;
+        Transform panel = UITheme.MakePanel(canvasObj.transform, "TitlePanel").transform;
 
-        Image bg = new GameObject("Background", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-        bg.transform.SetParent(canvasObj.transform, false);
-        Stretch(bg.rectTransform);
-        bg.color = UITheme.BgPanel;
+        Text title = UITheme.MakeText(panel, "Title", "TREE GUARDIAN", 72, TextAnchor.MiddleCenter, UITheme.TextPrimary, true);
+        SetAnchors(title.rectTransform, 0.62f, 0.76f);
+        statusText = UITheme.MakeText(panel, "Status", "", 24, TextAnchor.MiddleCenter, UITheme.TextSecondary);
+        SetAnchors(statusText.rectTransform, 0.16f, 0.22f);
 
-        Text title = UITheme.MakeText(canvasObj.transform, "Title", "TREE GUARDIAN", 72, TextAnchor.MiddleCenter, Color.white, true, FontStyle.Bold);
-        Place(title.rectTransform, 0.68f, 120f);
-        statusText = UITheme.MakeText(canvasObj.transform, "Status", "", 24, TextAnchor.MiddleCenter, UITheme.TextSecondary, false, FontStyle.Normal);
-        Place(statusText.rectTransform, 0.2f, 40f);
-
-        MakeButton("CONNECT WALLET", 0.45f, UITheme.AccentPrimary, OnConnectClicked);
-        MakeButton("PLAY OFFLINE", 0.33f, UITheme.BgCardLocked, OnPlayOfflineClicked);
+        UITheme.MakeButton("ConnectWalletBtn", panel, new Vector2(0.35f, 0.42f), new Vector2(0.65f, 0.50f),
+            "CONNECT WALLET", UITheme.AccentPrimary, OnConnectClicked, null, 30);
+        UITheme.MakeButton("PlayOfflineBtn", panel, new Vector2(0.35f, 0.30f), new Vector2(0.65f, 0.38f),
+            "PLAY OFFLINE", UITheme.BgCard, OnPlayOfflineClicked, null, 30);
     }
 
-    private void MakeButton(string label, float anchorY, Color color, Action onClick)
+    private static void SetAnchors(RectTransform rt, float yMin, float yMax)
     {
-        GameObject go = new GameObject(label, typeof(RectTransform), typeof(Image), typeof(Button));
-        go.transform.SetParent(canvasObj.transform, false);
-        RectTransform rt = go.GetComponent<RectTransform>();
-        Place(rt, anchorY, 80f);
-        rt.sizeDelta = new Vector2(420f, 80f);
-        go.GetComponent<Image>().color = color;
-        go.GetComponent<Button>().onClick.AddListener(() => onClick());
-        Text text = UITheme.MakeText(go.transform, "Label", label, 30, TextAnchor.MiddleCenter, Color.white, true, FontStyle.Bold);
-        Stretch(text.rectTransform);
-    }
-
-    private static void Stretch(RectTransform rt)
-    {
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.offsetMin = Vector2.zero;
-        rt.offsetMax = Vector2.zero;
-    }
-
-    private static void Place(RectTransform rt, float anchorY, float height)
-    {
-        rt.anchorMin = new Vector2(0.5f, anchorY);
-        rt.anchorMax = new Vector2(0.5f, anchorY);
-        rt.sizeDelta = new Vector2(1200f, height);
-        rt.anchoredPosition = Vector2.zero;
+        rt.anchorMin = new Vector2(0f, yMin);
+        rt.anchorMax = new Vector2(1f, yMax);
     }
 
     private async void OnConnectClicked()

@@ -57,14 +57,7 @@ public static class UIHelper
             if (c.gameObject.name == UICanvasName) return c;
         }
 
-        var go = new GameObject(UICanvasName, typeof(RectTransform));
-        Canvas canvas = go.AddComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        CanvasScaler scaler = go.AddComponent<CanvasScaler>();
-        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        scaler.referenceResolution = new Vector2(1920, 1080);
-        scaler.matchWidthOrHeight = 0.5f;
-        go.AddComponent<GraphicRaycaster>();
+        Canvas canvas = UITheme.MakeOverlayCanvas(UICanvasName, null, 0);
         Debug.Log("[UIHelper] " + context + ": created " + UICanvasName);
         return canvas;
     }

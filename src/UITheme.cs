@@ -170,6 +170,22 @@ public static class UITheme
 
     // ---------- Panels, cards, buttons ----------
 
+    /// <summary>A screen-space overlay canvas scaled from 1920x1080, sorted at <paramref name="sortingOrder"/>.</summary>
+    public static Canvas MakeOverlayCanvas(string name, Transform parent, int sortingOrder)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null) go.transform.SetParent(parent, false);
+        Canvas canvas = go.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.sortingOrder = sortingOrder;
+        CanvasScaler scaler = go.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+        scaler.referenceResolution = new Vector2(1920, 1080);
+        scaler.matchWidthOrHeight = 0.5f;
+        go.AddComponent<GraphicRaycaster>();
+        return canvas;
+    }
+
     /// <summary>A full-screen panel with the themed background; it blocks clicks to what lies beneath.</summary>
     public static GameObject MakePanel(Transform parent, string name)
     {

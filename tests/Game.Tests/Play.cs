@@ -22,9 +22,43 @@ public static class Play
         string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         EngineLoop.ResetWorld();
+        SupabaseClient.SetAuthToken(null);
         lock (Log) Log.Clear();
         SceneBuilder.Start();
         EngineLoop.Step(3);
+    }
+
+    /// <summary>Starts the game server stand-in on a free loopback port and points the game and the wallet SDK at it.</summary>
+    public static GameServer.Server StartServer()
+    {
+        var server = new GameServer.Server();
+        server.Start();
+        Environment.SetEnvironmentVariable("WEB_HOSTS", new Uri(SupabaseConfig.SUPABASE_URL).Host + "=127.0.0.1:" + server.Port);
+        Environment.SetEnvironmentVariable("SOLANA_RPC_URL", server.BaseUrl);
+        return server;
+    }
+
+    /// <summary>Runs frames until the condition holds, giving the server real time to answer; false after the real seconds.</summary>
+    public static bool Until(Func<bool> condition, double realSeconds = 15)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > realSeconds) return false;
+            EngineLoop.Step(1);
+            System.Threading.Thread.Sleep(1);
+        }
+        return true;
+    }
+
+    /// <summary>Connects the wallet on the title and answers the disclosure; true once signed in.</summary>
+    public static bool SignIn(bool acceptDisclosure = true)
+    {
+        Click("CONNECT WALLET");
+        string answer = acceptDisclosure ? "ACCEPT" : "DECLINE";
+        if (!Until(() => Buttons(answer).Length == 1)) return false;
+        Click(answer);
+        return Until(() => WalletManager.Instance.IsAuthenticated, acceptDisclosure ? 15 : 1);
     }
 
     /// <summary>The active buttons whose label reads the given text.</summary>
