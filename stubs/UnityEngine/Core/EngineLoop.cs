@@ -42,11 +42,11 @@ namespace UnityEngine
             WorldReset?.Invoke();
         }
 
-        /// <summary>Builds the scene with the registered builder.</summary>
+        /// <summary>Builds the scene with the registered builder, waking its objects after all are made, as a scene load does.</summary>
         public static void BuildScene()
         {
             SynchronizationContext.SetSynchronizationContext(context);
-            SceneBuilder?.Invoke();
+            if (SceneBuilder != null) World.Load(SceneBuilder);
         }
 
         public static void Step(int frames = 1)

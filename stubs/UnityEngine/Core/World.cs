@@ -10,6 +10,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
+        static readonly List<MonoBehaviour> deferred = new List<MonoBehaviour>();
+        static bool loading;
         static int sequence;
         static bool behavioursDirty;
         static MonoBehaviour[] ordered = Array.Empty<MonoBehaviour>();
@@ -48,7 +50,26 @@ namespace UnityEngine
             mb.sequence = ++sequence;
             behaviours.Add(mb);
             behavioursDirty = true;
-            if (mb.gameObject.activeInHierarchy) Wake(mb);
+            if (loading) deferred.Add(mb);
+            else if (mb.gameObject.activeInHierarchy) Wake(mb);
+        }
+
+        /// <summary>Builds a scene as Unity loads one: every object is made first, then woken in execution order.</summary>
+        internal static void Load(Action build)
+        {
+            loading = true;
+            try
+            {
+                build();
+            }
+            finally
+            {
+                loading = false;
+            }
+            MonoBehaviour[] toWake = deferred.OrderBy(Order).ThenBy(b => b.sequence).ToArray();
+            deferred.Clear();
+            foreach (MonoBehaviour mb in toWake)
+                if (!mb.destroyed && mb.gameObject.activeInHierarchy) Wake(mb);
         }
 
         static void Wake(MonoBehaviour mb)
