@@ -1,0 +1,273 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class WaveTests
+{
+    [Fact]
+    public void WaveOneOpensItsPortalAtASpawnPointAndSpawnsThePlannedHuntersFromIt()
+    {
+        StartFreshRun();
+        BeginWave();
+
+        WaveSpawnPortal[] portals = Object.FindObjectsByType<WaveSpawnPortal>(FindObjectsSortMode.None);
+        int[] spawns = portals.Select(p => p.spawnPointIndex).ToArray();
+        Assert.Single(spawns);
+        foreach (WaveSpawnPortal portal in portals)
+            Assert.True(FlatDistance(portal.transform.position, WaveManager.Instance.GetSpawnPointPosition(portal.spawnPointIndex)) < 0.01f);
+        WavePlan plan = WavePlanner.BuildForWave(WaveManager.Instance.CurrentRunSeed, 1, spawns, GameBalanceConfig.Instance);
+
+        Assert.True(EngineLoop.RunUntil(() => Hunters().Length > 0, 5));
+        PlayerHunterAI first = Hunters()[0];
+        Assert.True(FlatDistance(first.transform.position, portals[0].transform.position) <= 3.5f);
+
+        Assert.True(EngineLoop.RunUntil(() => Hunters().Length == plan.TotalSlots, 30));
+        Assert.All(Hunters(), h => Assert.Equal(spawns[0], h.spawnPointIndex));
+        Assert.Equal(plan.perPortal[spawns[0]].Count(k => k == EnemySlotKind.Hunter), Hunters().Length);
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void KillingEveryEnemyAndPortalEndsTheWaveAndTheNextBegins()
+    {
+        StartFreshRun();
+        BeginWave();
+        EngineLoop.RunSeconds(4);
+
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            KillAll();
+            return WaveManager.Instance.CurrentWave == 2 && WaveManager.Instance.IsWaveActive;
+        }, 30));
+
+        Assert.True(GameManager.Instance.GetEnemiesKilled() > 0);
+        Assert.NotEmpty(Object.FindObjectsByType<XPOrb>(FindObjectsSortMode.None));
+        Assert.NotEmpty(Object.FindObjectsByType<MonsterCore>(FindObjectsSortMode.None));
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void TheDefaultPunchHitsAnApproachingHunterWhichDiesAndLeavesItsLoot()
+    {
+        StartFreshRun();
+        PunchAttack punch = PlayerHealth.Local.gameObject.AddComponent<PunchAttack>();
+        punch.Initialize(PlayerHealth.Local.transform, 0);
+        punch.baseDamage = 50f;
+        BeginWave();
+        StandPlayerBeforePortal(10f);
+
+        Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GetEnemiesKilled() > 0, 20));
+
+        int shown = Mathf.RoundToInt(punch.GetDamage());
+        Assert.Contains(Object.FindObjectsByType<Text>(FindObjectsSortMode.None), t => t.text.StartsWith(shown.ToString()));
+        Vector3 player = PlayerHealth.Local.transform.position;
+        Assert.Contains(Object.FindObjectsByType<XPOrb>(FindObjectsSortMode.None), o => FlatDistance(o.transform.position, player) < 8f);
+        Assert.Contains(Object.FindObjectsByType<MonsterCore>(FindObjectsSortMode.None), c => FlatDistance(c.transform.position, player) < 8f);
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void AHunterChasesThePlayerAndHurtsIt()
+    {
+        StartFreshRun();
+        BeginWave();
+        StandPlayerBeforePortal(12f);
+        float full = PlayerHealth.Local.GetMaxHealth();
+
+        Assert.True(EngineLoop.RunUntil(() => PlayerHealth.Local.GetCurrentHealth() < full, 25));
+
+        Vector3 player = PlayerHealth.Local.transform.position;
+        Assert.Contains(Hunters(), h => FlatDistance(h.transform.position, player) < 2.5f);
+    }
+
+    [Fact]
+    public void AnAttackerWalksToTheTreeAndHurtsIt()
+    {
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        // A checkpoint-style start at wave 2, where attackers debut; the player waits away from the portals.
+        GameManager.Instance.StartRun(2);
+        EngineLoop.Step(3);
+        PlayerHealth.Local.transform.position = new Vector3(0f, 0f, 45f);
+        BeginWave();
+        float before = TreeHealth.Instance.GetCurrentHealth();
+
+        Assert.True(EngineLoop.RunUntil(() => TreeHealth.Instance.GetCurrentHealth() < before, 45));
+
+        Assert.Contains(Object.FindObjectsByType<TreeAttackerAI>(FindObjectsSortMode.None),
+            a => TreeHealth.Instance.DistanceToBark(a.transform.position) < 3.5f);
+    }
+
+    [Fact]
+    public void TheTreesDeathEndsTheRun()
+    {
+        StartFreshRun();
+        BeginWave();
+
+        TreeHealth.Instance.TakeDamage(10000f);
+        EngineLoop.Step(3);
+
+        Assert.False(TreeHealth.Instance.IsAlive());
+        Assert.True(GameManager.Instance.GetLastRunResult().wasTreeDeath);
+        Assert.True(PauseManager.Instance.IsPaused);
+        Assert.False(WaveManager.Instance.IsWaveActive);
+        Assert.Empty(BaseEnemyAI.ActiveEnemies);
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void ABossWaveBringsTheBossWithAHealthBarAndItsEndShowsTheExtractAndContinueMarkers()
+    {
+        GameBalanceConfig.Instance.waveTest.startAtWave = 5;
+        try
+        {
+            StartFreshRun();
+            BeginWave();
+            Assert.Equal(5, WaveManager.Instance.CurrentWave);
+
+            BaseEnemyAI boss = BaseEnemyAI.ActiveEnemies.Single(e => e.IsBoss);
+            Assert.True(WaveManager.Instance.IsBossActive());
+            Assert.NotNull(boss.GetComponent<BossBehavior>());
+            Assert.Contains(Object.FindObjectsByType<WorldSpaceHealthBar>(FindObjectsSortMode.None),
+                bar => bar.transform.position.y > boss.transform.position.y && FlatDistance(bar.transform.position, boss.transform.position) < 0.5f);
+
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                KillAll();
+                return BossPortal.Instance.IsActive();
+            }, 30));
+
+            Assert.NotNull(GameObject.Find("ExtractPortal"));
+            Assert.NotNull(GameObject.Find("ContinuePortal"));
+            Assert.True(WaveManager.Instance.IsWaitingForChoice());
+            Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            GameBalanceConfig.Instance.waveTest = new GameBalanceConfig.WaveTestConfig();
+        }
+    }
+
+    [Fact]
+    public void AKingSplitterBreaksIntoAMediumAndASmallThatTheWaveCounts()
+    {
+        GameBalanceConfig.Instance.waveTest.splitterTestOnWave1 = true;
+        try
+        {
+            StartFreshRun();
+            BeginWave();
+            SplitterAI king = Object.FindObjectsByType<SplitterAI>(FindObjectsSortMode.None).Single();
+            int total = WaveManager.Instance.GetTotalEnemiesThisWave();
+
+            king.TakeDamage(100000f);
+            EngineLoop.Step(2);
+
+            SplitterAI[] children = Object.FindObjectsByType<SplitterAI>(FindObjectsSortMode.None).Where(s => s.IsAlive()).ToArray();
+            Assert.Equal(new[] { "MediumSplitter_W1", "SmallSplitter_W1" }, children.Select(c => c.name).OrderBy(n => n));
+            Assert.All(children, c => Assert.Contains(c, BaseEnemyAI.ActiveEnemies));
+            Assert.Equal(total + 2, WaveManager.Instance.GetTotalEnemiesThisWave());
+
+            int kills = WaveManager.Instance.GetEnemiesKilledThisWave();
+            children.Single(c => c.name.StartsWith("Small")).TakeDamage(100000f);
+            Assert.Equal(kills + 1, WaveManager.Instance.GetEnemiesKilledThisWave());
+            Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+        }
+        finally
+        {
+            GameBalanceConfig.Instance.waveTest = new GameBalanceConfig.WaveTestConfig();
+        }
+    }
+
+    [Fact]
+    public void ThePlanForASeedIsTheSameTwiceAndDiffersForAnotherSeed()
+    {
+        GameBalanceConfig cfg = ScriptableObject.CreateInstance<GameBalanceConfig>();
+        int[] spawns = { 3, 0 };
+
+        List<EnemySlotKind> first = Drain(WavePlanner.BuildForWave(42UL, 2, spawns, cfg), spawns);
+        List<EnemySlotKind> again = Drain(WavePlanner.BuildForWave(42UL, 2, spawns, cfg), spawns);
+        List<EnemySlotKind> other = Drain(WavePlanner.BuildForWave(43UL, 2, spawns, cfg), spawns);
+
+        Assert.Equal(first, again);
+        Assert.NotEqual(first, other);
+        Assert.Equal(first.OrderBy(k => k), other.OrderBy(k => k));
+        Assert.Contains(EnemySlotKind.Attacker, first);
+    }
+
+    [Fact]
+    public void RushAndBossWavesFallWhereTheConfigSays()
+    {
+        GameBalanceConfig cfg = ScriptableObject.CreateInstance<GameBalanceConfig>();
+        cfg.bossWaveInterval = 5;
+        cfg.rushStartWave = 41;
+        cfg.rushWaveInterval = 11;
+
+        Assert.Equal(new[] { 41, 52, 63, 74, 85 }, Enumerable.Range(1, 90).Where(w => WavePlanner.IsRushWave(w, cfg)));
+        // Wave 85 is a multiple of the boss interval but a rush wave, so it brings no boss.
+        Assert.Equal(Enumerable.Range(1, 90).Where(w => w % 5 == 0 && w != 85),
+            Enumerable.Range(1, 90).Where(w => WavePlanner.IsBossWave(w, cfg)));
+
+        cfg.rushWaveInterval = 0;
+        Assert.DoesNotContain(Enumerable.Range(1, 90), w => WavePlanner.IsRushWave(w, cfg));
+        Assert.True(WavePlanner.IsBossWave(85, cfg));
+    }
+
+    private static void StartFreshRun()
+    {
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        Play.Click("FRESH RUN");
+    }
+
+    /// <summary>
+    /// Ends the safe gap (presses NEXT WAVE when it is shown, else waits out its timeout), then runs
+    /// one more frame so the wave's first bodies have started.
+    /// </summary>
+    private static void BeginWave()
+    {
+        Assert.True(EngineLoop.RunUntil(() => WaveManager.Instance.IsWaveActive || Play.Buttons("NEXT WAVE").Length == 1, 40));
+        if (!WaveManager.Instance.IsWaveActive) Play.Click("NEXT WAVE");
+        Assert.True(EngineLoop.RunUntil(() => WaveManager.Instance.IsWaveActive, 5));
+        EngineLoop.Step(1);
+    }
+
+    /// <summary>Puts the player the given distance from the wave's portal, on the tree's side.</summary>
+    private static void StandPlayerBeforePortal(float distance)
+    {
+        Vector3 portal = Object.FindObjectsByType<WaveSpawnPortal>(FindObjectsSortMode.None)[0].transform.position;
+        portal.y = 0f;
+        PlayerHealth.Local.transform.position = portal - portal.normalized * distance;
+    }
+
+    private static void KillAll()
+    {
+        foreach (BaseEnemyAI enemy in BaseEnemyAI.ActiveEnemies.ToArray())
+        {
+            if (enemy != null && enemy.IsAlive()) enemy.TakeDamage(1000000f);
+        }
+    }
+
+    private static PlayerHunterAI[] Hunters()
+    {
+        return Object.FindObjectsByType<PlayerHunterAI>(FindObjectsSortMode.None).Where(h => h.IsAlive()).ToArray();
+    }
+
+    private static List<EnemySlotKind> Drain(WavePlan plan, int[] spawns)
+    {
+        var kinds = new List<EnemySlotKind>();
+        foreach (int spawn in spawns)
+        {
+            while (plan.TryPullForPortal(spawn, out EnemySlotKind kind)) kinds.Add(kind);
+        }
+        return kinds;
+    }
+
+    private static float FlatDistance(Vector3 a, Vector3 b)
+    {
+        a.y = 0f;
+        b.y = 0f;
+        return Vector3.Distance(a, b);
+    }
+}
