@@ -3,9 +3,12 @@ using UnityEngine;
 /// <summary>Drop authority that rolls token drops on the client.</summary>
 public class LocalRandomDropAuthority : DropAuthority
 {
+    /// <summary>A boss drops between one token and the per-boss cap; the server checks the cap again at extract.</summary>
     public override bool RollTokenDropForBoss(int wave, out int amount)
     {
-        amount = 0;
-        return false;
+        var cfg = GameBalanceConfig.Instance;
+        int cap = cfg != null ? cfg.tokensPerBoss : 1;
+        amount = cap > 0 ? Random.Range(1, cap + 1) : 0;
+        return amount > 0;
     }
 }

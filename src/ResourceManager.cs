@@ -21,7 +21,15 @@ public class ResourceManager : MonoBehaviour
         if (Instance == this) Instance = null;
     }
 
-    public void AddCores(int amount) { }
+    public void AddCores(int amount)
+    {
+        CurrentCores += amount;
+        OnCoresChanged?.Invoke(CurrentCores);
+    }
 
-    public void ResetForNewRun() { }
+    public void ResetForNewRun()
+    {
+        CurrentCores = 0;
+        OnCoresChanged?.Invoke(CurrentCores);
+    }
 }

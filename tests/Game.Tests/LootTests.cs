@@ -1,0 +1,217 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LootTests
+{
+    [Fact]
+    public void APortalKillLeavesDropsThatWalkingOverCollectsIntoTheRunsCores()
+    {
+        Transform player = StartRunFromHub();
+        WaveSpawnPortal portal = PlacePortal(new Vector3(10f, 0f, 10f), xp: 60, cores: 30);
+
+        portal.TakeDamage(1000f);
+        EngineLoop.RunSeconds(2f);
+
+        Assert.Equal(6, XPOrb.ActiveOrbs.Count);
+        Assert.Equal(60, XPOrb.ActiveOrbs.Sum(o => o.GetXPValue()));
+        Assert.Equal(6, MonsterCore.ActiveCoins.Count);
+        Assert.Equal(30, MonsterCore.TotalActiveGroundValue());
+        int before = ResourceManager.Instance.CurrentCores;
+
+        while (XPOrb.ActiveOrbs.Count + MonsterCore.ActiveCoins.Count > 0)
+        {
+            Component next = XPOrb.ActiveOrbs.Cast<Component>().Concat(MonsterCore.ActiveCoins).First();
+            player.position = new Vector3(next.transform.position.x, 0f, next.transform.position.z);
+            Assert.True(EngineLoop.RunUntil(() => !next.gameObject.activeSelf, 2f));
+        }
+
+        Assert.Equal(before + 30, ResourceManager.Instance.CurrentCores);
+        Assert.False(PoolManager.Instance.AnyLootActive);
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void TwoNearbyDropsMergeIntoOneHoldingBothValues()
+    {
+        StartRunFromHub();
+        Vector3 spot = new Vector3(12f, 0f, 12f);
+        XPOrb a = DropXP(spot, 7);
+        XPOrb b = DropXP(spot + Vector3.right, 5);
+        MonsterCore c = DropCore(spot, 4);
+        MonsterCore d = DropCore(spot + Vector3.forward, 9);
+
+        Assert.True(EngineLoop.RunUntil(() => XPOrb.ActiveOrbs.Count == 1 && MonsterCore.ActiveCoins.Count == 1, 15f));
+
+        Assert.Equal(12, XPOrb.ActiveOrbs[0].GetXPValue());
+        Assert.Contains(XPOrb.ActiveOrbs[0], new[] { a, b });
+        Assert.Equal(13, MonsterCore.ActiveCoins[0].GetCoreValue());
+        Assert.Contains(MonsterCore.ActiveCoins[0], new[] { c, d });
+        Assert.Equal(13, MonsterCore.TotalActiveGroundValue());
+    }
+
+    [Fact]
+    public void DropsOutOfThePlayersReachStayOnTheGroundUntilThePlayerComesClose()
+    {
+        Transform player = StartRunFromHub();
+        player.position = new Vector3(-20f, 0f, 0f);
+        XPOrb orb = DropXP(new Vector3(-15f, 0f, 0f), 3);
+        MonsterCore core = DropCore(new Vector3(-20f, 0f, 3.5f), 2);
+        int before = ResourceManager.Instance.CurrentCores;
+
+        EngineLoop.RunSeconds(3f);
+        Assert.True(orb.isActiveAndEnabled && core.isActiveAndEnabled);
+        Assert.Equal(-15f, orb.transform.position.x, 2);
+        Assert.Equal(3.5f, core.transform.position.z, 2);
+
+        player.position = new Vector3(-18f, 0f, 1.5f);
+        EngineLoop.RunSeconds(2f);
+
+        Assert.False(orb.isActiveAndEnabled || core.isActiveAndEnabled);
+        Assert.Equal(before + 2, ResourceManager.Instance.CurrentCores);
+    }
+
+    [Fact]
+    public void APotionPickedUpWithAFullBagIsHeldAsOverflowAndThePotionGoesBackToThePool()
+    {
+        Transform player = StartRunFromHub();
+        InventoryManager inv = InventoryManager.Instance;
+        inv.FillBagsForTesting();
+        int slot = inv.GetMaxBagSlots() - 1;
+        int stack = inv.GetBagSlotCount(slot);
+
+        PotionPickup.SpawnAt(player.position);
+        GameObject potion = Object.FindObjectsByType<PotionPickup>(FindObjectsSortMode.None).Single().gameObject;
+        Assert.True(EngineLoop.RunUntil(() => !potion.activeSelf, 3f));
+
+        Assert.Equal(1, inv.GetPendingOverflowCount(ShopItemType.HealthPotion));
+        Assert.Equal(stack, inv.GetBagSlotCount(slot));
+        Assert.False(PoolManager.Instance.AnyLootActive);
+        Assert.Same(potion, PoolManager.Instance.GetPotion());
+    }
+
+    [Fact]
+    public void ASamplePickedUpIsAddedToTheQuestSamples()
+    {
+        Transform player = StartRunFromHub();
+        int before = InventoryManager.Instance.GetQuestSampleCount(QuestSampleType.SlimeSample);
+
+        EnemySamplePickup.SpawnAt(player.position, QuestSampleType.SlimeSample);
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<EnemySamplePickup>(FindObjectsSortMode.None).Length == 0, 3f));
+
+        Assert.Equal(before + 1, InventoryManager.Instance.GetQuestSampleCount(QuestSampleType.SlimeSample));
+    }
+
+    [Fact]
+    public void ABrokenCubeDropsAnOrbAndACore()
+    {
+        StartRunFromHub();
+        DestructibleObject[] cubes = Object.FindObjectsByType<DestructibleObject>(FindObjectsSortMode.None);
+        Assert.Equal(6, cubes.Length);
+        DestructibleObject cube = cubes[0];
+        Vector3 at = cube.transform.position;
+
+        ((IDamageable)cube).TakeDamage(10f);
+        EngineLoop.Step(1);
+        Assert.True(cube.IsAlive);
+        Assert.Empty(XPOrb.ActiveOrbs);
+
+        while (cube != null && cube.IsAlive) ((IDamageable)cube).TakeDamage(10f);
+        EngineLoop.RunSeconds(2f);
+
+        Assert.True(cube == null);
+        Assert.Single(XPOrb.ActiveOrbs);
+        Assert.True(XPOrb.ActiveOrbs[0].GetXPValue() > 0);
+        Assert.Single(MonsterCore.ActiveCoins);
+        Assert.True(MonsterCore.TotalActiveGroundValue() > 0);
+        Assert.True(Vector3.Distance(at, XPOrb.ActiveOrbs[0].transform.position) < 4f);
+        Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void PoolsHandOutUpToTheirSizeAndTakeTheirObjectsBack()
+    {
+        Transform player = StartRunFromHub();
+        PoolManager pools = PoolManager.Instance;
+
+        var rocks = Enumerable.Range(0, 10).Select(_ =>
+        {
+            GameObject rock = pools.GetRock();
+            rock.SetActive(true);
+            return rock;
+        }).ToList();
+        Assert.Equal(10, rocks.Distinct().Count());
+        Assert.Null(pools.GetRock());
+
+        pools.ReturnRock(rocks[3]);
+        Assert.Same(rocks[3], pools.GetRock());
+
+        pools.ReturnAllProjectiles();
+        Assert.All(rocks, r => Assert.False(r.activeSelf));
+
+        // Loot left on the ground goes back to its pool when the next run starts.
+        DropXP(player.position + new Vector3(10f, 0f, 0f), 5);
+        GameManager.Instance.StartRun(0);
+        EngineLoop.Step(5);
+        Assert.Empty(XPOrb.ActiveOrbs);
+        Assert.Equal(250, Object.FindObjectsByType<XPOrb>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length);
+
+        // A potion the pool did not hand out is destroyed on return rather than joining the pool.
+        GameObject stray = new GameObject("PotionPickup");
+        stray.AddComponent<PotionPickup>();
+        pools.ReturnPotion(stray);
+        EngineLoop.Step(1);
+        Assert.True(stray == null);
+    }
+
+    [Fact]
+    public void ABossDropsOneTokenUpToTheCap()
+    {
+        Play.Boot();
+
+        Assert.True(DropAuthority.Instance.RollTokenDropForBoss(10, out int amount));
+        Assert.Equal(GameBalanceConfig.Instance.tokensPerBoss, amount);
+    }
+
+    /// <summary>Starts a fresh run from the hub, then stops the waves so only the test's own drops are on the ground.</summary>
+    private static Transform StartRunFromHub()
+    {
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        Play.Click("FRESH RUN");
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<DestructibleObject>(FindObjectsSortMode.None).Length > 0, 5f));
+        WaveManager.Instance.StopWaves();
+        WaveManager.Instance.ClearAllEnemies();
+        return GameObject.FindGameObjectWithTag("Player").transform;
+    }
+
+    private static WaveSpawnPortal PlacePortal(Vector3 position, int xp, int cores)
+    {
+        GameObject go = new GameObject("TestPortal");
+        go.transform.position = position;
+        WaveSpawnPortal portal = go.AddComponent<WaveSpawnPortal>();
+        portal.Initialize(0, 10, xp, cores, 1);
+        return portal;
+    }
+
+    /// <summary>Drops an XP orb from the pool as the droppers do, falling straight down.</summary>
+    private static XPOrb DropXP(Vector3 position, int value)
+    {
+        GameObject go = PoolManager.Instance.GetXPOrb();
+        XPOrb orb = go.GetComponent<XPOrb>();
+        orb.ReinitFromPool(position, value);
+        go.SetActive(true);
+        orb.SetSpawnVelocity(Vector3.up);
+        return orb;
+    }
+
+    private static MonsterCore DropCore(Vector3 position, int value)
+    {
+        GameObject go = PoolManager.Instance.GetMonsterCore();
+        MonsterCore core = go.GetComponent<MonsterCore>();
+        core.ReinitFromPool(position, value);
+        go.SetActive(true);
+        core.SetSpawnVelocity(Vector3.up);
+        return core;
+    }
+}
