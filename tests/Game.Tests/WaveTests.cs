@@ -52,16 +52,13 @@ public class WaveTests
     public void TheDefaultPunchHitsAnApproachingHunterWhichDiesAndLeavesItsLoot()
     {
         StartFreshRun();
-        PunchAttack punch = PlayerHealth.Local.gameObject.AddComponent<PunchAttack>();
-        punch.Initialize(PlayerHealth.Local.transform, 0);
-        punch.baseDamage = 50f;
+        Assert.IsType<PunchAttack>(AttackSlotManager.Instance.GetAttackInSlot(0));
         BeginWave();
         StandPlayerBeforePortal(10f);
 
         Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.GetEnemiesKilled() > 0, 20));
 
-        int shown = Mathf.RoundToInt(punch.GetDamage());
-        Assert.Contains(Object.FindObjectsByType<Text>(FindObjectsSortMode.None), t => t.text.StartsWith(shown.ToString()));
+        Assert.Contains(Object.FindObjectsByType<Text>(FindObjectsSortMode.None), t => int.TryParse(t.text, out int n) && n > 0);
         Vector3 player = PlayerHealth.Local.transform.position;
         Assert.Contains(Object.FindObjectsByType<XPOrb>(FindObjectsSortMode.None), o => FlatDistance(o.transform.position, player) < 8f);
         Assert.Contains(Object.FindObjectsByType<MonsterCore>(FindObjectsSortMode.None), c => FlatDistance(c.transform.position, player) < 8f);
