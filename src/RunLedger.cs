@@ -1,17 +1,60 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
 /// The current run's record (kills, token drops, damage taken, seed, inventory before and after),
-/// the extract submit built from it, and the pending submit kept on disk until the server answers.
+/// the extract submit built from it, and the pending submits kept on disk until the server answers.
 /// </summary>
 public class RunLedger : MonoBehaviour
 {
     public static RunLedger Instance { get; private set; }
 
-    public static bool HasPending => false;
+    /// <summary>The body of POST submit-extract, as the server reads it.</summary>
+    [Serializable]
+    private class SubmitBody
+    {
+        public string run_id;
+        public string wallet_address;
+        public int wave_reached;
+        public int cores_claimed;
+        public int total_kills;
+        public bool extracted;
+        public int build_level;
+        public float client_run_seconds;
+        public string utc_end_time;
+        public SampleEntry[] samples;
+    }
+
+    [Serializable]
+    private class SampleEntry
+    {
+        public string item_id;
+        public int count;
+    }
+
+    // One submit body per line, oldest first.
+    private const string PendingFileName = "pending_submits.jsonl";
+
+    private static string PendingPath => Path.Combine(Application.persistentDataPath, PendingFileName);
+
+    public static bool HasPending => ReadPending().Count > 0;
 
     public string CurrentRunId { get; private set; }
+
+    private string runSeedHex;
+    private float runStartTime;
+    private int killsLogged;
+    private int tokensDropped;
+    private float damageTaken;
+    private Dictionary<QuestSampleType, int> preRunSamples = new Dictionary<QuestSampleType, int>();
+    private Dictionary<ShopItemType, int> preRunInventory = new Dictionary<ShopItemType, int>();
+    private Dictionary<ShopItemType, int> postRunInventory = new Dictionary<ShopItemType, int>();
+
+    // The run's end as captured by SnapshotForExtract; null until the run has ended.
+    private SubmitBody snapshot;
 
     private void Awake()
     {
@@ -23,31 +66,158 @@ public class RunLedger : MonoBehaviour
         if (Instance == this) Instance = null;
     }
 
-    public static string LoadPending() => null;
+    /// <summary>The oldest submit still waiting for the server's answer, or null.</summary>
+    public static string LoadPending()
+    {
+        List<string> pending = ReadPending();
+        return pending.Count > 0 ? pending[0] : null;
+    }
 
-    public static void RemovePendingByRunId(string runId) { }
+    /// <summary>Drops the submits of that run; the others stay.</summary>
+    public static void RemovePendingByRunId(string runId)
+    {
+        List<string> pending = ReadPending();
+        if (pending.RemoveAll(line => RunIdOf(line) == runId) > 0) WritePending(pending);
+    }
 
-    public static void ClearPending() { }
+    public static void ClearPending()
+    {
+        if (File.Exists(PendingPath)) File.Delete(PendingPath);
+    }
 
-    public void SavePending(string json) { }
+    /// <summary>Keeps the submit until the server answers it; a newer body for the same run replaces the older.</summary>
+    public void SavePending(string json)
+    {
+        if (string.IsNullOrEmpty(json)) return;
+        string runId = RunIdOf(json);
+        List<string> pending = ReadPending();
+        pending.RemoveAll(line => RunIdOf(line) == runId);
+        pending.Add(json);
+        WritePending(pending);
+    }
 
-    public string BuildSubmitJson(string wallet) => null;
+    /// <summary>The submit-extract body for the ended run; null before a run has ended.</summary>
+    public string BuildSubmitJson(string wallet)
+    {
+        if (snapshot == null || string.IsNullOrEmpty(snapshot.run_id)) return null;
+        snapshot.wallet_address = wallet;
+        return JsonUtility.ToJson(snapshot);
+    }
 
-    public void ResetForNewRun() { }
+    public void ResetForNewRun()
+    {
+        CurrentRunId = Guid.NewGuid().ToString();
+        runSeedHex = null;
+        runStartTime = Time.time;
+        killsLogged = 0;
+        tokensDropped = 0;
+        damageTaken = 0f;
+        snapshot = null;
+        preRunSamples = InventoryManager.Instance != null
+            ? InventoryManager.Instance.GetQuestSampleSnapshot()
+            : new Dictionary<QuestSampleType, int>();
+        preRunInventory = new Dictionary<ShopItemType, int>();
+        postRunInventory = new Dictionary<ShopItemType, int>();
+    }
 
-    public void SetRunSeedHex(string seedHex) { }
+    public void SetRunSeedHex(string seedHex)
+    {
+        runSeedHex = seedHex;
+    }
 
-    public void SnapshotForExtract(int wave, int kills, int cores, bool extracted, int buildStage, bool survived, int carriedCores) { }
+    /// <summary>Captures the run's end while the world still holds it. Samples gathered this run are carried out only by an extract.</summary>
+    public void SnapshotForExtract(int wave, int kills, int cores, bool extracted, int buildStage, bool survived, int carriedCores)
+    {
+        snapshot = new SubmitBody
+        {
+            run_id = CurrentRunId,
+            wave_reached = wave,
+            cores_claimed = Mathf.Max(0, cores),
+            total_kills = kills,
+            extracted = extracted,
+            build_level = buildStage,
+            client_run_seconds = Time.time - runStartTime,
+            utc_end_time = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture),
+            samples = extracted ? SamplesGathered() : new SampleEntry[0],
+        };
+    }
 
-    public void CapturePreRunInventory(Dictionary<ShopItemType, int> inventory) { }
+    private SampleEntry[] SamplesGathered()
+    {
+        var list = new List<SampleEntry>();
+        if (InventoryManager.Instance == null) return list.ToArray();
+        foreach (var kv in InventoryManager.Instance.GetQuestSampleSnapshot())
+        {
+            preRunSamples.TryGetValue(kv.Key, out int before);
+            string key = InventoryKeys.ToServerKey(kv.Key);
+            if (key != null && kv.Value > before)
+                list.Add(new SampleEntry { item_id = key, count = kv.Value - before });
+        }
+        return list.ToArray();
+    }
 
-    public Dictionary<ShopItemType, int> GetPreRunInventory() => new Dictionary<ShopItemType, int>();
+    public void CapturePreRunInventory(Dictionary<ShopItemType, int> inventory)
+    {
+        preRunInventory = inventory != null ? new Dictionary<ShopItemType, int>(inventory) : new Dictionary<ShopItemType, int>();
+    }
 
-    public void SetPostRunInventory(Dictionary<ShopItemType, int> inventory) { }
+    public Dictionary<ShopItemType, int> GetPreRunInventory()
+    {
+        return new Dictionary<ShopItemType, int>(preRunInventory);
+    }
 
-    public void LogKill(string name, EnemyType type, int wave, string killer) { }
+    public void SetPostRunInventory(Dictionary<ShopItemType, int> inventory)
+    {
+        postRunInventory = inventory != null ? new Dictionary<ShopItemType, int>(inventory) : new Dictionary<ShopItemType, int>();
+    }
 
-    public void LogTokenDrop(int wave, int amount, string source) { }
+    public void LogKill(string name, EnemyType type, int wave, string killer)
+    {
+        killsLogged++;
+    }
 
-    public void NoteDamageTaken(float amount) { }
+    public void LogTokenDrop(int wave, int amount, string source)
+    {
+        tokensDropped += amount;
+    }
+
+    public void NoteDamageTaken(float amount)
+    {
+        damageTaken += amount;
+    }
+
+    private static List<string> ReadPending()
+    {
+        var lines = new List<string>();
+        if (!File.Exists(PendingPath)) return lines;
+        foreach (string line in File.ReadAllLines(PendingPath))
+        {
+            if (!string.IsNullOrWhiteSpace(line)) lines.Add(line.Trim());
+        }
+        return lines;
+    }
+
+    private static void WritePending(List<string> lines)
+    {
+        if (lines.Count == 0)
+        {
+            ClearPending();
+            return;
+        }
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllLines(PendingPath, lines);
+    }
+
+    private static string RunIdOf(string json)
+    {
+        try
+        {
+            SubmitBody body = JsonUtility.FromJson<SubmitBody>(json);
+            return body != null ? body.run_id : null;
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
 }

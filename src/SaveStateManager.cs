@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>Saves the player's state at run end.</summary>
+/// <summary>Saves the player's state at run end: the account progression and everything else kept in PlayerPrefs.</summary>
 public class SaveStateManager : MonoBehaviour
 {
     public static SaveStateManager Instance { get; private set; }
@@ -15,5 +15,9 @@ public class SaveStateManager : MonoBehaviour
         if (Instance == this) Instance = null;
     }
 
-    public void SaveState() { }
+    public void SaveState()
+    {
+        if (MetaProgression.Instance != null) MetaProgression.Instance.Save();
+        else PlayerPrefs.Save();
+    }
 }

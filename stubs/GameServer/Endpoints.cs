@@ -208,8 +208,8 @@ namespace GameServer
                 }
             }
 
-            // The rule: an extracted run keeps its cores as MC; a run that ended any other way keeps none.
-            long credited = extracted ? cores : 0;
+            // The rule: an extracted run keeps its cores as MC; a run that ended any other way keeps its death share.
+            long credited = extracted ? cores : (long)Math.Ceiling(cores * Catalogue.DeathCreditPercent);
             run.Submitted = true;
             p.CreditMc(credited);
             p.CoresEarned += credited;

@@ -314,6 +314,9 @@ namespace GameServer
 
         public const long GLicenseGrantDust = 1 * DustPerCc;
 
+        // A run that ends without an extract keeps this share of its cores (the client's deathCoreCreditPercent).
+        public const double DeathCreditPercent = 0.5;
+
         // The stat gem reset is free, with a cooldown.
         public const int StatGemCooldownSeconds = 300;
         public const int StatGemFreeResets = 100;
