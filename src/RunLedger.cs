@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -26,6 +25,7 @@ public class RunLedger : MonoBehaviour
         public float client_run_seconds;
         public string utc_end_time;
         public SampleEntry[] samples;
+        public bool proving_quest_complete;
     }
 
     [Serializable]
@@ -137,8 +137,9 @@ public class RunLedger : MonoBehaviour
             extracted = extracted,
             build_level = buildStage,
             client_run_seconds = Time.time - runStartTime,
-            utc_end_time = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture),
+            utc_end_time = TimeUtil.NowIsoUtc(),
             samples = extracted ? SamplesGathered() : new SampleEntry[0],
+            proving_quest_complete = QuestSystem.Instance != null && QuestSystem.Instance.ProvingState == QuestSystem.ProvingQuestState.Complete,
         };
     }
 

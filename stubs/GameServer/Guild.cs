@@ -253,6 +253,7 @@ namespace GameServer
                 long dust = wave * Catalogue.BossRewardDustPerWave;
                 string tx = FakeTxSignature();
                 p.PayCc(dust);
+                p.BossRewards.RemoveAll(r => r.wave == wave && r.status != "completed");
                 p.BossRewards.Add(new BossRewardRow
                 {
                     wave = wave,
