@@ -229,9 +229,16 @@ public abstract class BaseEnemyAI : MonoBehaviour, IDamageable
         if (coreValue > 0) SpawnMonsterCore(origin, coreValue);
 
         if (UnityEngine.Random.value < GetPotionDropChance()) PotionPickup.SpawnAt(origin);
+
+        QuestSampleType sample = GetSampleType();
+        if (QuestSystem.Instance != null && UnityEngine.Random.value < QuestSystem.Instance.GetSampleDropChance(sample))
+            EnemySamplePickup.SpawnAt(origin, sample);
     }
 
     protected virtual float GetPotionDropChance() => 0f;
+
+    /// <summary>The quest sample this enemy can drop for an active contract.</summary>
+    protected virtual QuestSampleType GetSampleType() => isBoss ? QuestSampleType.BossSlimeSample : QuestSampleType.SlimeSample;
 
     protected virtual void TriggerDeathEffects()
     {

@@ -88,6 +88,7 @@ public class QuestSystem : MonoBehaviour
     private DateTime shopRestockAtUtc = DateTime.MinValue;
     private DateTime statGemReadyAtUtc = DateTime.MinValue;
     private int payoutTaxBps;
+    private readonly Dictionary<string, float> sampleDropChance = new Dictionary<string, float>();
 
     // Whether the trials count: set when a run starts, cleared by a death or by accepting the quest.
     private bool trackingRun;
@@ -184,6 +185,7 @@ public class QuestSystem : MonoBehaviour
             {
                 if (!row.is_active) continue;
                 defs.Add(ToQuestDef(row));
+                sampleDropChance[row.contract_key] = row.sample_drop_chance;
             }
         }
         QUEST_DEFS = defs.ToArray();
@@ -220,6 +222,19 @@ public class QuestSystem : MonoBehaviour
         DateTime serverNow = ParseUtc(gem?.server_now);
         if (lastReset != DateTime.MinValue && serverNow != DateTime.MinValue)
             statGemReadyAtUtc = DateTime.UtcNow + (lastReset.AddSeconds(gem.cooldown_seconds) - serverNow);
+    }
+
+    /// <summary>The best chance an active contract gives an enemy to drop a sample of this type; 0 when none asks for it.</summary>
+    public float GetSampleDropChance(QuestSampleType type)
+    {
+        float best = 0f;
+        foreach (ActiveContract contract in ActiveContracts)
+        {
+            QuestDef? def = GetQuestDef(contract.questId);
+            if (def.HasValue && def.Value.sampleType == type && sampleDropChance.TryGetValue(contract.questId, out float chance))
+                best = Mathf.Max(best, chance);
+        }
+        return best;
     }
 
     private QuestDef ToQuestDef(SupabaseClient.ContractTemplateRow row)

@@ -92,6 +92,8 @@ public class SplitterAI : BaseEnemyAI
         UpdateVisualState();
     }
 
+    protected override QuestSampleType GetSampleType() => QuestSampleType.SplitterSample;
+
     protected override void UpdateVisualState()
     {
         if (enemyRenderer == null) return;

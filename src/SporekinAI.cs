@@ -46,6 +46,8 @@ public class SporekinAI : BaseEnemyAI
         UpdateVisualState();
     }
 
+    protected override QuestSampleType GetSampleType() => isBoss ? QuestSampleType.BossSlimeSample : QuestSampleType.SporekinSample;
+
     protected override void UpdateVisualState()
     {
         if (enemyRenderer == null) return;

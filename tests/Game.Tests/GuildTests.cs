@@ -113,6 +113,34 @@ public class GuildTests
     }
 
     [Fact]
+    public void AnActiveContractMakesTheEnemiesDropItsSample()
+    {
+        using var server = Play.StartServer();
+        SignIn(server, Licensed);
+        var template = GameServer.Catalogue.FindContract("g_slime_samples");
+        float chance = template.sample_drop_chance;
+        template.sample_drop_chance = 1f;
+        try
+        {
+            Run(SupabaseClient.AcceptContractAsync("g_slime_samples"));
+            Assert.True(Run(QuestSystem.Instance.RefreshFromServerAsync()));
+            GameManager.Instance.StartRun(1);
+            Assert.True(Play.Until(() => BaseEnemyAI.ActiveEnemies.Any(e => e is PlayerHunterAI && e.IsAlive())));
+
+            // Hit until the hunter's portal-spawn invulnerability is over and it dies.
+            BaseEnemyAI hunter = BaseEnemyAI.ActiveEnemies.First(e => e is PlayerHunterAI && e.IsAlive());
+            Assert.True(EngineLoop.RunUntil(() => { hunter.TakeDamage(1e6f); return !hunter.IsAlive(); }, 10));
+            EngineLoop.Step(3);
+
+            Assert.Single(UnityEngine.Object.FindObjectsByType<EnemySamplePickup>(FindObjectsSortMode.None));
+        }
+        finally
+        {
+            template.sample_drop_chance = chance;
+        }
+    }
+
+    [Fact]
     public void AContractIsAbandonedByTwoClicksOnX()
     {
         using var server = Play.StartServer();
