@@ -107,6 +107,13 @@ public class GameManager : MonoBehaviour
             wmObj.AddComponent<WalletManager>();
         }
 
+        // Create Character Skin Manager (before MainMenuUI, whose character preview subscribes to it)
+        if (Object.FindFirstObjectByType<CharacterSkinManager>() == null)
+        {
+            GameObject skinObj = new GameObject("CharacterSkinManager");
+            skinObj.AddComponent<CharacterSkinManager>();
+        }
+
         // Create MainMenuUI if it doesn't exist
         if (Object.FindFirstObjectByType<MainMenuUI>() == null)
         {
@@ -166,13 +173,6 @@ public class GameManager : MonoBehaviour
         {
             GameObject combinerObj = new GameObject("DropCombiner");
             combinerObj.AddComponent<DropCombiner>();
-        }
-
-        // Create Character Skin Manager
-        if (Object.FindFirstObjectByType<CharacterSkinManager>() == null)
-        {
-            GameObject skinObj = new GameObject("CharacterSkinManager");
-            skinObj.AddComponent<CharacterSkinManager>();
         }
 
         // Orby companion

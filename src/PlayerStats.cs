@@ -193,8 +193,11 @@ public class PlayerStats : MonoBehaviour {
         SavePermanentStats();
     }
 
-    /// <summary>Apply stat gem reset: sets PER and the unspent pool.</summary>
+    /// <summary>Apply stat gem reset: zeroes the eight allocated stats, sets PER and the unspent pool.</summary>
     public void ApplyStatGemReset(int newPer, int newUnspent) {
+        _permanentSTR = _permanentVIT = _permanentSPD = _permanentDEX = 0;
+        _permanentINT = _permanentDEF = _permanentEVA = _permanentFAVOR = 0;
+        for (int i = 0; i < 8; i++) manuallyAllocated[i] = 0;
         // This path does not clear manuallyAllocatedPER, so a later ResetAllocatedStats still
         // subtracts the old manual PER count from the value set here.
         _permanentPER       = Mathf.Clamp(newPer,     0, PER_STAT_BASE_CAP);

@@ -223,9 +223,8 @@ public class GuildTests
         Assert.True(Play.Until(() => Texts("CC Balance: 1").Length == 1));
         Assert.Single(Texts("Balance: 1,750 MC"));
 
-        // The server's MC has gone elsewhere since (two potions bought in another session).
-        Run(SupabaseClient.SpendMcAsync("health_potion", Guid.NewGuid().ToString()));
-        Run(SupabaseClient.SpendMcAsync("health_potion", Guid.NewGuid().ToString()));
+        // The server's MC has gone elsewhere since the hub last pulled it.
+        player.McBalance = 750;
         Click("MAX");
         Click("CONVERT");
 
