@@ -10,6 +10,9 @@ public class BossBehavior : MonoBehaviour
 {
     private enum Phase { Circle, Telegraph, Charge, Vulnerable, Slam, Recovery }
 
+    /// <summary>Red of the charge strip and the slam ring; SporeKingBehavior marks its slam with it too.</summary>
+    public static readonly Color TelegraphColor = new Color(1f, 0.1f, 0.1f, 0.45f);
+
     private BaseEnemyAI bossAI;
     private Phase phase;
     private float phaseTime;
@@ -123,8 +126,10 @@ public class BossBehavior : MonoBehaviour
             if (chargeDirection == Vector3.zero) chargeDirection = transform.forward;
             transform.rotation = Quaternion.LookRotation(chargeDirection);
             // The red strip shows the charge path for the whole telegraph.
-            marker = MakeMarker(PrimitiveType.Cube, chargeStart + chargeDirection * (chargeDistance * 0.5f),
-                new Vector3(chargeStripWidth, 0.02f, chargeDistance), Quaternion.LookRotation(chargeDirection));
+            marker = MakeGroundMarker("BossTelegraph", PrimitiveType.Cube,
+                chargeStart + chargeDirection * (chargeDistance * 0.5f),
+                new Vector3(chargeStripWidth, 0.02f, chargeDistance), Quaternion.LookRotation(chargeDirection),
+                TelegraphColor);
         }
         else if (next == Phase.Charge)
         {
@@ -135,8 +140,9 @@ public class BossBehavior : MonoBehaviour
             slamTarget = player != null ? Flat(player.position) : Flat(transform.position);
             BaseEnemyAI.ClampOutsideTree(ref slamTarget, bossAI.GetXZColliderRadius());
             slamTarget.y = groundY;
-            marker = MakeMarker(PrimitiveType.Cylinder, new Vector3(slamTarget.x, 0.05f, slamTarget.z),
-                new Vector3(slamRadius * 2f, 0.02f, slamRadius * 2f), Quaternion.identity);
+            marker = MakeGroundMarker("BossTelegraph", PrimitiveType.Cylinder,
+                new Vector3(slamTarget.x, 0.05f, slamTarget.z),
+                new Vector3(slamRadius * 2f, 0.02f, slamRadius * 2f), Quaternion.identity, TelegraphColor);
         }
     }
 
@@ -227,12 +233,7 @@ public class BossBehavior : MonoBehaviour
         }
         else
         {
-            position = slamTarget;
-            transform.position = position;
-            PlayerHealth player = PlayerHealth.Local;
-            if (player != null && Flat(player.transform.position - slamTarget).magnitude <= slamRadius)
-                player.TakeDamage(bossAI.GetAttackDamage(), transform);
-            HitJuice.Shake(0.4f, 0.3f);
+            LandSlam(transform, slamTarget, slamRadius, bossAI.GetAttackDamage(), 0.4f, 0.3f);
             EnterPhase(Phase.Recovery);
             return;
         }
@@ -250,17 +251,30 @@ public class BossBehavior : MonoBehaviour
         return player != null && player.IsAlive() ? player.transform : null;
     }
 
-    private static Vector3 Flat(Vector3 v)
+    /// <summary>The vector with its height dropped; also used by SporeKingBehavior.</summary>
+    public static Vector3 Flat(Vector3 v)
     {
         v.y = 0f;
         return v;
     }
 
-    /// <summary>A flat red ground marker without a collider, cleared with the run's combat debris.</summary>
-    private static GameObject MakeMarker(PrimitiveType shape, Vector3 position, Vector3 scale, Quaternion rotation)
+    /// <summary>Sets the boss down on the slam spot, hits the player within the radius and shakes the camera.</summary>
+    public static void LandSlam(Transform boss, Vector3 target, float radius, float damage,
+        float shakeIntensity, float shakeDuration)
+    {
+        boss.position = target;
+        PlayerHealth player = PlayerHealth.Local;
+        if (player != null && Flat(player.transform.position - target).magnitude <= radius)
+            player.TakeDamage(damage, boss);
+        HitJuice.Shake(shakeIntensity, shakeDuration);
+    }
+
+    /// <summary>A flat ground marker without a collider, cleared with the run's combat debris.</summary>
+    public static GameObject MakeGroundMarker(string name, PrimitiveType shape, Vector3 position, Vector3 scale,
+        Quaternion rotation, Color color)
     {
         GameObject go = UIHelper.CreatePrimitive(shape);
-        go.name = "BossTelegraph";
+        go.name = name;
         Collider col = go.GetComponent<Collider>();
         if (col != null) DestroyImmediate(col);
         go.transform.position = position;
@@ -268,7 +282,7 @@ public class BossBehavior : MonoBehaviour
         go.transform.localScale = scale;
         go.AddComponent<CombatCleanupTag>();
         Renderer rend = go.GetComponent<Renderer>();
-        if (rend != null) MaterialHelper.SetBaseColor(rend, new Color(1f, 0.1f, 0.1f, 0.45f));
+        if (rend != null) MaterialHelper.SetBaseColor(rend, color);
         return go;
     }
 

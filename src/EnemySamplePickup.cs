@@ -3,12 +3,6 @@ using UnityEngine;
 /// <summary>Enemy sample dropped on the ground, picked up into the bag for guild quests.</summary>
 public class EnemySamplePickup : MonoBehaviour
 {
-    private const float GroundY = 0.3f;
-    private const float Gravity = 9.81f;
-
-    /// <summary>Shared by every sample; searched again once the player it points at is gone.</summary>
-    private static Transform cachedPlayer;
-
     private QuestSampleType sampleType;
     private Color color;
     private Transform visual;
@@ -78,17 +72,7 @@ public class EnemySamplePickup : MonoBehaviour
 
         if (!hasLanded)
         {
-            spawnVelocity.y -= Gravity * dt;
-            transform.position += spawnVelocity * dt;
-            if (transform.position.y <= GroundY)
-            {
-                Vector3 pos = transform.position;
-                pos.y = GroundY;
-                transform.position = pos;
-                basePosition = pos;
-                landTime = Time.time;
-                hasLanded = true;
-            }
+            hasLanded = GroundDrop.Fall(transform, ref spawnVelocity, ref basePosition, ref landTime, dt);
         }
         else if (!UpdateMagnet(cfg))
         {
@@ -107,18 +91,14 @@ public class EnemySamplePickup : MonoBehaviour
     /// <summary>Pulls the landed sample toward a player in range and collects it on contact; false when the player is out of range.</summary>
     private bool UpdateMagnet(GameBalanceConfig cfg)
     {
-        if (cachedPlayer == null)
-        {
-            GameObject player = GameObject.FindGameObjectWithTag("Player");
-            if (player != null) cachedPlayer = player.transform;
-        }
-        if (cachedPlayer == null) return false;
+        Transform player = GroundDrop.FindPlayer();
+        if (player == null) return false;
 
         float range = cfg != null ? cfg.questSampleMagnetRange : 2f;
         float speed = cfg != null ? cfg.questSampleMagnetSpeed : 10f;
         float collectRange = cfg != null ? cfg.questSampleCollectRange : 0.65f;
 
-        Vector3 target = cachedPlayer.position;
+        Vector3 target = player.position;
         if (Vector3.Distance(transform.position, target) > range)
         {
             basePosition.x = transform.position.x;

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>Squash-and-stretch animation of a slime body, on a child of the enemy.</summary>
-public class SlimeAnimator : MonoBehaviour, IEnemyAnimator
+public class SlimeAnimator : EnemyBodyAnimator
 {
     private const float HopSpeed = 9f;
     private const float HopSquash = 0.12f;
@@ -12,32 +12,12 @@ public class SlimeAnimator : MonoBehaviour, IEnemyAnimator
     private const float DeathDuration = 0.35f;
 
     private Vector3 baseScale;
-    private bool moving;
-    private bool dying;
     private float hopTime;
     private float hitTimer;
 
     private void Awake()
     {
         baseScale = transform.localScale;
-    }
-
-    public void SetMoving(bool isMoving)
-    {
-        moving = isMoving;
-    }
-
-    /// <summary>Flattens the body into the ground, restores its shape, then calls onDone.</summary>
-    public void PlayDeath(Action onDone)
-    {
-        // An inactive body cannot run the animation; it is done at once.
-        if (!isActiveAndEnabled)
-        {
-            onDone?.Invoke();
-            return;
-        }
-        dying = true;
-        StartCoroutine(DeathRoutine(onDone));
     }
 
     public void PlayHitReaction()
@@ -66,7 +46,8 @@ public class SlimeAnimator : MonoBehaviour, IEnemyAnimator
         ApplySquash(squash);
     }
 
-    private IEnumerator DeathRoutine(Action onDone)
+    /// <summary>Flattens the body into the ground, restores its shape, then calls onDone.</summary>
+    protected override IEnumerator DeathRoutine(Action onDone)
     {
         float elapsed = 0f;
         while (elapsed < DeathDuration)

@@ -146,7 +146,7 @@ public class SporeKingBehavior : MonoBehaviour
             slamTarget = player != null ? player.transform.position : transform.position;
             BaseEnemyAI.ClampOutsideTree(ref slamTarget, bossAI.GetXZColliderRadius());
             slamTarget.y = groundY;
-            telegraph = MakeDisc("SporeKingTelegraph", slamTarget, slamRadius, new Color(1f, 0.1f, 0.1f, 0.45f));
+            telegraph = MakeDisc("SporeKingTelegraph", slamTarget, slamRadius, BossBehavior.TelegraphColor);
         }
     }
 
@@ -190,11 +190,7 @@ public class SporeKingBehavior : MonoBehaviour
             return;
         }
 
-        transform.position = slamTarget;
-        PlayerHealth player = PlayerHealth.Local;
-        if (player != null && Flat(player.transform.position - slamTarget).magnitude <= slamRadius)
-            player.TakeDamage(bossAI.GetAttackDamage() * slamDamageMult, transform);
-        HitJuice.Shake(0.5f, 0.35f);
+        BossBehavior.LandSlam(transform, slamTarget, slamRadius, bossAI.GetAttackDamage() * slamDamageMult, 0.5f, 0.35f);
         if (telegraph != null) Destroy(telegraph);
         telegraph = null;
         EnterPhase(Phase.Vulnerable);
@@ -215,7 +211,7 @@ public class SporeKingBehavior : MonoBehaviour
         int overlapping = 0;
         foreach (Hazard h in hazards)
         {
-            if (Flat(player.transform.position - h.center).magnitude <= h.radius) overlapping++;
+            if (BossBehavior.Flat(player.transform.position - h.center).magnitude <= h.radius) overlapping++;
         }
         if (overlapping > 0)
             player.TakeDamage(player.GetMaxHealth() * drainPctPerSec * drainTick * overlapping);
@@ -248,24 +244,10 @@ public class SporeKingBehavior : MonoBehaviour
         telegraph = null;
     }
 
-    private static Vector3 Flat(Vector3 v)
-    {
-        v.y = 0f;
-        return v;
-    }
-
     /// <summary>A flat ground disc without a collider, cleared with the run's combat debris.</summary>
     private static GameObject MakeDisc(string name, Vector3 center, float radius, Color color)
     {
-        GameObject go = UIHelper.CreatePrimitive(PrimitiveType.Cylinder);
-        go.name = name;
-        Collider col = go.GetComponent<Collider>();
-        if (col != null) DestroyImmediate(col);
-        go.transform.position = new Vector3(center.x, 0.04f, center.z);
-        go.transform.localScale = new Vector3(radius * 2f, 0.02f, radius * 2f);
-        go.AddComponent<CombatCleanupTag>();
-        Renderer rend = go.GetComponent<Renderer>();
-        if (rend != null) MaterialHelper.SetBaseColor(rend, color);
-        return go;
+        return BossBehavior.MakeGroundMarker(name, PrimitiveType.Cylinder, new Vector3(center.x, 0.04f, center.z),
+            new Vector3(radius * 2f, 0.02f, radius * 2f), Quaternion.identity, color);
     }
 }

@@ -3,38 +3,19 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>Animation of a sporekin body; the Spore King uses the boss visual profile.</summary>
-public class SporekinAnimator : MonoBehaviour, IEnemyAnimator
+public class SporekinAnimator : EnemyBodyAnimator
 {
     private const float WaddleSpeed = 7f;
     private const float WaddleDegrees = 8f;
     private const float DeathDuration = 0.5f;
 
     private bool bossVisualProfile;
-    private bool moving;
-    private bool dying;
     private float waddleTime;
 
     /// <summary>The boss waddles half as wide and takes twice as long to die.</summary>
     public void SetBossVisualProfile(bool isBoss)
     {
         bossVisualProfile = isBoss;
-    }
-
-    public void SetMoving(bool isMoving)
-    {
-        moving = isMoving;
-    }
-
-    /// <summary>Plays the death animation, then calls onDone.</summary>
-    public void PlayDeath(Action onDone)
-    {
-        if (!isActiveAndEnabled)
-        {
-            onDone?.Invoke();
-            return;
-        }
-        dying = true;
-        StartCoroutine(DeathRoutine(onDone));
     }
 
     // Runs after the movement has set the heading, so only the roll is added on top of it.
@@ -56,7 +37,7 @@ public class SporekinAnimator : MonoBehaviour, IEnemyAnimator
     }
 
     /// <summary>Shrinks into the ground, restores the scale, then calls onDone.</summary>
-    private IEnumerator DeathRoutine(Action onDone)
+    protected override IEnumerator DeathRoutine(Action onDone)
     {
         Vector3 startScale = transform.localScale;
         float duration = DeathDuration * (bossVisualProfile ? 2f : 1f);

@@ -57,13 +57,13 @@ public class GuildTests
     public void TheTrialsCountOnlyWithinTheRunAndADeathClearsThem()
     {
         using var server = Play.StartServer();
-        SignIn(server);
+        var player = SignIn(server);
         OpenQuests();
         Click("ACCEPT PROVING QUEST");
         QuestSystem qs = QuestSystem.Instance;
 
         GameManager.Instance.StartRun(0);
-        EngineLoop.Step(3);
+        Assert.True(Play.Until(() => player.StartedRuns.Count == 1));
         WaveManager.Instance.OnBossKilled(5);
         WaveManager.Instance.OnBossKilled(10);
         Assert.Equal(2, qs.CurrentRunProgress.bossKills);
@@ -75,7 +75,7 @@ public class GuildTests
 
         // The next run counts afresh.
         GameManager.Instance.StartRun(0);
-        EngineLoop.Step(3);
+        Assert.True(Play.Until(() => player.StartedRuns.Count == 2));
         WaveManager.Instance.OnBossKilled(5);
         Assert.Equal(1, qs.CurrentRunProgress.bossKills);
         Assert.Equal(QuestSystem.ProvingQuestState.Active, qs.ProvingState);

@@ -22,6 +22,7 @@ public static class Play
         string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         EngineLoop.ResetWorld();
+        UnityEngine.Random.InitState(1);
         SupabaseClient.SetAuthToken(null);
         lock (Log) Log.Clear();
         SceneBuilder.Start();
@@ -38,7 +39,10 @@ public static class Play
         return server;
     }
 
-    /// <summary>Runs frames until the condition holds, giving the server real time to answer; false after the real seconds.</summary>
+    /// <summary>
+    /// Runs frames until the condition holds; false after the real seconds. While a web request is out,
+    /// the simulated clock keeps real speed, so the game's timers don't outrun the server's answer.
+    /// </summary>
     public static bool Until(Func<bool> condition, double realSeconds = 15)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -46,7 +50,7 @@ public static class Play
         {
             if (clock.Elapsed.TotalSeconds > realSeconds) return false;
             EngineLoop.Step(1);
-            System.Threading.Thread.Sleep(1);
+            System.Threading.Thread.Sleep(EngineLoop.PendingIO > 0 ? (int)(EngineLoop.FrameStep * 1000) : 1);
         }
         return true;
     }

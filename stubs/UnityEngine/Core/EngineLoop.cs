@@ -25,6 +25,18 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
+        static int pendingIO;
+
+        /// <summary>Web requests sent and not yet answered on the loop: while any is, a test keeps the simulated clock at real speed.</summary>
+        public static int PendingIO => Volatile.Read(ref pendingIO);
+        internal static void BeginIO() => Interlocked.Increment(ref pendingIO);
+        internal static void EndIO()
+        {
+            int n;
+            do n = Volatile.Read(ref pendingIO);
+            while (n > 0 && Interlocked.CompareExchange(ref pendingIO, n - 1, n) != n);
+        }
+
         /// <summary>Runs the action on the loop's thread during the next frame. Safe from any thread.</summary>
         public static void Post(Action action) => posted.Enqueue(action);
 
@@ -35,6 +47,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invoker.Clear();
             while (posted.TryDequeue(out _)) { }
+            Volatile.Write(ref pendingIO, 0);
             Time.Reset();
             QuitRequested = false;
             PlayerPrefs.Reload();

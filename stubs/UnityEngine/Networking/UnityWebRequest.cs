@@ -62,6 +62,7 @@ namespace UnityEngine.Networking
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
             operation = new UnityWebRequestAsyncOperation(this);
+            EngineLoop.BeginIO();
             HttpRequestMessage message;
             try
             {
@@ -128,6 +129,7 @@ namespace UnityEngine.Networking
         {
             EngineLoop.Post(() =>
             {
+                EngineLoop.EndIO();
                 responseCode = code;
                 result = outcome;
                 error = message;
