@@ -14,7 +14,12 @@ public static class Play
     static Play()
     {
         Debug.Logged += line => { lock (Log) Log.Add(line); };
+        // Until a test starts the server stand-in, the game's server host points at a closed loopback port.
+        MapServerHost(9);
     }
+
+    static void MapServerHost(int port)
+        => Environment.SetEnvironmentVariable("WEB_HOSTS", new Uri(SupabaseConfig.SUPABASE_URL).Host + "=127.0.0.1:" + port);
 
     /// <summary>A fresh world with its own data folder, the scene built, and the first frames run.</summary>
     public static void Boot()
@@ -34,7 +39,7 @@ public static class Play
     {
         var server = new GameServer.Server();
         server.Start();
-        Environment.SetEnvironmentVariable("WEB_HOSTS", new Uri(SupabaseConfig.SUPABASE_URL).Host + "=127.0.0.1:" + server.Port);
+        MapServerHost(server.Port);
         Environment.SetEnvironmentVariable("SOLANA_RPC_URL", server.BaseUrl);
         return server;
     }
