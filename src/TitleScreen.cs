@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The first screen: the title and the two ways in that WalletManager offers — connect the in-game
-/// wallet (then sign in), or play offline. Either dismisses it; TitleScreenNotifier passes that on.
+/// wallet and sign in, or play offline. A completed sign-in or playing offline dismisses it;
+/// TitleScreenNotifier passes that on.
 /// </summary>
 public class TitleScreen : MonoBehaviour
 {
@@ -44,15 +45,21 @@ public class TitleScreen : MonoBehaviour
         busy = true;
         statusText.text = "Connecting wallet...";
         bool connected = await wallet.ConnectWalletAsync();
+        bool signedIn = false;
         if (connected)
         {
             statusText.text = "Signing in...";
-            await wallet.AuthenticateAsync();
+            signedIn = await wallet.AuthenticateAsync();
         }
         busy = false;
         if (!connected)
         {
             statusText.text = "Wallet connection failed. Try again or play offline.";
+            return;
+        }
+        if (!signedIn)
+        {
+            statusText.text = "Sign-in did not complete. Try again or play offline.";
             return;
         }
         Dismiss();

@@ -26,6 +26,9 @@ public class SignInTests
 
         Assert.True(WalletManager.Instance.IsConnected);
         Assert.False(SupabaseClient.HasAuthToken);
+        Assert.Single(Play.Buttons("CONNECT WALLET"));
+        Assert.Single(Play.Buttons("PLAY OFFLINE"));
+        Assert.Contains(UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Text>(UnityEngine.FindObjectsSortMode.None), t => t.text.StartsWith("Sign-in did not complete"));
     }
 
     [Fact]
