@@ -1,12 +1,15 @@
 // The start: does the Unity player's part. Builds the scene, then runs the frame loop at real speed until
 // Application.Quit or, when a number of seconds is given as the first argument, until they have passed.
 // With no screen here, each line typed on standard input presses the on-screen button with that label;
-// an unknown label logs the labels of the buttons shown.
+// an unknown label logs the labels of the buttons shown. A line `hold <Key>[+<Key>...] <seconds>` holds
+// those keyboard keys down for that many real seconds.
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 public static class Program
@@ -22,7 +25,9 @@ public static class Program
             while ((line = Console.ReadLine()) != null)
             {
                 string label = line.Trim();
-                EngineLoop.Post(() => Press(label));
+                string[] words = label.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 3 && words[0] == "hold") Hold(words[1], words[2]);
+                else EngineLoop.Post(() => Press(label));
             }
         }) { IsBackground = true };
         reader.Start();
@@ -30,7 +35,19 @@ public static class Program
         PlayerPrefs.Save();
     }
 
-    static string LabelOf(Button b) => string.Join(" ", b.GetComponentsInChildren<Text>().Select(t => t.text.Replace("\u200A", "")));
+    static string LabelOf(Button b) => string.Join(" ", b.GetComponentsInChildren<Text>().Select(t => t.text.Replace("\u200A", ""))).Trim();
+
+    static void Hold(string keyNames, string seconds)
+    {
+        Key[] keys = keyNames.Split('+').Select(n => Enum.TryParse(n, true, out Key k) && k != Key.None ? k : Key.None).ToArray();
+        if (keys.Contains(Key.None) || !float.TryParse(seconds, NumberStyles.Float, CultureInfo.InvariantCulture, out float held))
+        {
+            EngineLoop.Post(() => Debug.Log("Use: hold <Key>[+<Key>...] <seconds>, keys named as UnityEngine.InputSystem.Key"));
+            return;
+        }
+        EngineLoop.Post(() => { foreach (Key k in keys) Keyboard.current.Press(k); });
+        Task.Delay(TimeSpan.FromSeconds(held)).ContinueWith(_ => EngineLoop.Post(() => { foreach (Key k in keys) Keyboard.current.Release(k); }));
+    }
 
     static void Press(string label)
     {
