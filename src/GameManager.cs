@@ -603,7 +603,7 @@ public class GameManager : MonoBehaviour
         {
             // Targeted by run_id so a newer pending for a different run is kept.
             // Falls back to whole-file delete when run_id is empty.
-            if (!string.IsNullOrEmpty(result.run_id)) RunLedger.RemovePendingByRunId(result.run_id);
+            if (!string.IsNullOrEmpty(result.run_id)) RunLedger.RemovePendingByRunId(result.run_id, delivered: true);
             else RunLedger.ClearPending();
 
             // Claim boss tier-clear rewards once at least one boss wave was reached.

@@ -73,10 +73,14 @@ public class RunLedger : MonoBehaviour
         return pending.Count > 0 ? pending[0] : null;
     }
 
-    /// <summary>Drops the submits of that run; the others stay.</summary>
-    public static void RemovePendingByRunId(string runId)
+    /// <summary>
+    /// Drops the submits of that run; the others stay. Once the server has accepted them (delivered),
+    /// the samples they carried leave the local pool, as the server now holds them.
+    /// </summary>
+    public static void RemovePendingByRunId(string runId, bool delivered = false)
     {
         List<string> pending = ReadPending();
+        if (delivered) pending.FindAll(line => RunIdOf(line) == runId).ForEach(line => TakeFromPool(JsonUtility.FromJson<SubmitBody>(line).samples));
         if (pending.RemoveAll(line => RunIdOf(line) == runId) > 0) WritePending(pending);
     }
 
@@ -141,6 +145,8 @@ public class RunLedger : MonoBehaviour
             samples = extracted ? SamplesGathered() : new SampleEntry[0],
             proving_quest_complete = QuestSystem.Instance != null && QuestSystem.Instance.ProvingState == QuestSystem.ProvingQuestState.Complete,
         };
+        // Without an extract, the samples gathered are lost with the run.
+        if (!extracted) TakeFromPool(SamplesGathered());
     }
 
     private SampleEntry[] SamplesGathered()
@@ -155,6 +161,16 @@ public class RunLedger : MonoBehaviour
                 list.Add(new SampleEntry { item_id = key, count = kv.Value - before });
         }
         return list.ToArray();
+    }
+
+    private static void TakeFromPool(SampleEntry[] samples)
+    {
+        if (InventoryManager.Instance == null || samples == null) return;
+        foreach (SampleEntry entry in samples)
+        {
+            QuestSampleType type = InventoryKeys.QuestSampleFromServerKey(entry.item_id);
+            InventoryManager.Instance.SetQuestSampleAbsolute(type, InventoryManager.Instance.GetQuestSampleCount(type) - entry.count);
+        }
     }
 
     public void CapturePreRunInventory(Dictionary<ShopItemType, int> inventory)

@@ -16,6 +16,7 @@ public class RunEndTests
         StartAtBossPortals(5);
         for (int i = 0; i < 3; i++) GameManager.Instance.AddEnemyKilled();
         ResourceManager.Instance.AddCores(25);
+        PickUpSlimeSamples(2);
 
         PlayerHealth.Local.TakeDamage(10000f);
         EngineLoop.Step(2);
@@ -31,6 +32,8 @@ public class RunEndTests
         Assert.Single(Play.Buttons("FRESH RUN"));
         Assert.Contains("You have fallen!", Shown("Result"));
         Assert.Contains("(-12)", Shown("Result"));
+        // The samples gathered are lost with the run.
+        Assert.Null(InventoryShows(QuestSampleType.SlimeSample));
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
@@ -43,6 +46,7 @@ public class RunEndTests
         string runId = RunLedger.Instance.CurrentRunId;
         Assert.True(server.Player(wallet).StartedRuns.ContainsKey(runId));
         ResourceManager.Instance.AddCores(40);
+        PickUpSlimeSamples(2);
 
         HoldPlayerIn("ExtractPortal");
 
@@ -64,6 +68,9 @@ public class RunEndTests
         Assert.Single(Play.Buttons("FRESH RUN"));
         Assert.Empty(Play.Buttons("CONTINUE"));
         Assert.Equal(0, MetaProgression.Instance.highestCheckpointWave);
+        // The samples carried out are counted once: the server holds them, the local pool no more.
+        Assert.True(Play.Until(() => server.Player(wallet).SampleCount("slime_sample") == 2 && QuestSystem.Instance.GetServerSampleCount(QuestSampleType.SlimeSample) == 2));
+        Assert.Equal("x 2", InventoryShows(QuestSampleType.SlimeSample));
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
@@ -294,6 +301,22 @@ public class RunEndTests
         Assert.True(Play.Until(() => Shown("ResultsPayout").StartsWith("No internet")));
         Assert.Single(Play.Buttons("RETRY SUBMIT"));
         return runId;
+    }
+
+    // Drops that many slime samples at the player's feet and waits until they are picked up.
+    private static void PickUpSlimeSamples(int count)
+    {
+        Vector3 at = GameObject.FindWithTag("Player").transform.position;
+        for (int i = 0; i < count; i++) EnemySamplePickup.SpawnAt(at, QuestSampleType.SlimeSample);
+        Assert.True(Play.Until(() => InventoryManager.Instance.GetQuestSampleCount(QuestSampleType.SlimeSample) == count));
+    }
+
+    // The count on the sample's row of CHARACTER → INVENTORY; null without a row.
+    private static string InventoryShows(QuestSampleType type)
+    {
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
+        return UnityEngine.Object.FindObjectsByType<Text>(FindObjectsSortMode.None).SingleOrDefault(t => t.gameObject.name == "InvQuestCount_" + type)?.text;
     }
 
     private static void GoOnline(GameServer.Server server)
