@@ -69,16 +69,6 @@ namespace GameServer
             }
         }
 
-        // ── POST /rest/v1/players ──
-
-        private static Reply UpsertPlayer(JsonElement body, PlayerState p, DateTime now)
-        {
-            string wallet = Str(body, "wallet_address");
-            if (wallet != null && wallet != p.Wallet) return Reply.Of(403, new { error = "wallet_mismatch" });
-            p.LastLogin = Str(body, "last_login") ?? Iso(now);
-            return Reply.Of(201, null);
-        }
-
         // ── get-progression ──
 
         private Reply GetProgression(Call c)
@@ -131,7 +121,7 @@ namespace GameServer
             });
         }
 
-        // ── get-run-history, get-payouts ──
+        // ── get-run-history ──
 
         private Reply GetRunHistory(Call c)
         {
@@ -142,11 +132,6 @@ namespace GameServer
                 runs = Enumerable.Reverse(p.Runs).ToArray(),
                 conversions = Enumerable.Reverse(p.Conversions).ToArray(),
             });
-        }
-
-        private Reply GetPayouts(Call c)
-        {
-            return Reply.Of(200, new { wallet_address = c.Player.Wallet, payouts = Enumerable.Reverse(c.Player.Payouts).ToArray() });
         }
 
         // ── run-start ──
@@ -217,8 +202,9 @@ namespace GameServer
             if (extracted) p.HighestCheckpointWave = Math.Max(p.HighestCheckpointWave, wave / Catalogue.BossWaveEvery * Catalogue.BossWaveEvery);
             if (buildLevel > p.CreditedLevel)
             {
-                // One stat point per 3 account levels.
-                p.UnspentPoints += buildLevel / 3 - p.CreditedLevel / 3;
+                // The new levels' stat points, as the client credits them: an extract rounds, a death rounds down.
+                float points = (buildLevel - p.CreditedLevel) * (extracted ? Catalogue.ExtractPointPercent : Catalogue.DeathPointPercent);
+                p.UnspentPoints += extracted ? (int)MathF.Round(points) : (int)MathF.Floor(points);
                 p.CreditedLevel = buildLevel;
             }
             if (Bool(b, "proving_quest_complete") == true) p.ProvingQuestComplete = true;

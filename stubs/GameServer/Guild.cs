@@ -176,7 +176,7 @@ namespace GameServer
             });
         }
 
-        // ── abandon-contract, forfeit-active-contracts ──
+        // ── abandon-contract ──
 
         private Reply AbandonContract(Call c)
         {
@@ -184,7 +184,7 @@ namespace GameServer
             long id = Long(c.Body, "contract_id") ?? 0;
             ContractRow row = p.Contracts.FirstOrDefault(r => r.id == id);
             string reason = row == null ? "not-found"
-                : row.state == "abandoned" || row.state == "forfeited" ? "already-abandoned"
+                : row.state == "abandoned" ? "already-abandoned"
                 : row.state != "booked" ? "not-accepted"
                 : null;
             if (reason != null) return Reply.Of(422, new { ok = false, reason_code = reason, contract_id = id });
@@ -201,20 +201,6 @@ namespace GameServer
                 refunded_dust = 0L,
                 forfeited_dust = row.accept_fee_paid_dust,
             });
-        }
-
-        private Reply ForfeitActiveContracts(Call c)
-        {
-            int count = 0;
-            long fees = 0;
-            foreach (ContractRow row in c.Player.Contracts.Where(r => r.state == "booked"))
-            {
-                row.state = "forfeited";
-                row.completed_at = Iso(c.Now);
-                count++;
-                fees += row.accept_fee_paid_dust;
-            }
-            return Reply.Of(200, new { ok = true, forfeited_count = count, total_forfeited_dust = fees });
         }
 
         // ── claim-boss-rewards ──

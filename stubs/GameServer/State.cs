@@ -62,14 +62,12 @@ namespace GameServer
         public long McCreditedToday;
         public long CcCreditedTodayDust;
 
-        public string LastLogin;
         // The wallet's token account for the CC mint, made on first use.
         public string TokenAccount;
 
         public readonly Dictionary<string, StartedRun> StartedRuns = new Dictionary<string, StartedRun>(StringComparer.Ordinal);
         public readonly List<RunRow> Runs = new List<RunRow>();
         public readonly List<ConversionRow> Conversions = new List<ConversionRow>();
-        public readonly List<PayoutRow> Payouts = new List<PayoutRow>();
         public readonly List<ContractRow> Contracts = new List<ContractRow>();
         public readonly List<BossRewardRow> BossRewards = new List<BossRewardRow>();
         public readonly List<AcceptEntry> AcceptLog = new List<AcceptEntry>();
@@ -163,22 +161,7 @@ namespace GameServer
         public string utc_time;
     }
 
-    public sealed class PayoutRow
-    {
-        public string id;
-        public string run_id;
-        public int wave_reached;
-        public float ccore_amount;
-        public string status;
-        public string security_mode;
-        public string tx_signature;
-        public string created_at;
-        public string processed_at;
-        public string failure_reason;
-        public string explorer_url;
-    }
-
-    /// <summary>A contract the player accepted; state is booked, completed, abandoned or forfeited.</summary>
+    /// <summary>A contract the player accepted; state is booked, completed or abandoned.</summary>
     public sealed class ContractRow
     {
         public long id;
@@ -296,16 +279,11 @@ namespace GameServer
 
         public static readonly ContractTemplate[] Contracts =
         {
-            Contract("g_slime_samples", "Slime Cull", "slime_sample", 1, "G", 5, 2 * DustPerCc, 200_000, 0.30f,
-                "The south meadow is thick with slimes. Bring back five samples."),
-            Contract("g_splitter_samples", "Splitter Study", "splitter_sample", 2, "G", 5, 3 * DustPerCc, 300_000, 0.20f,
-                "The alchemists want splitter tissue, five pieces, still wobbling."),
-            Contract("g_sporekin_caps", "Sporekin Harvest", "sporekin_sample", 3, "G", 3, 4 * DustPerCc, 400_000, 0.15f,
-                "Three sporekin caps for the herbalist. Mind the spores."),
-            Contract("f_boss_slime_samples", "Crown of Ooze", "boss_slime_sample", 4, "F", 2, 8 * DustPerCc, 800_000, 0.50f,
-                "Two samples from the great slimes that guard the waves."),
-            Contract("e_dragon_scale", "Scale of the Wyrm", "dragon_scale", 5, "E", 1, 15 * DustPerCc, 1_500_000, 0.05f,
-                "One dragon scale. Nobody has come back with one yet."),
+            Contract("g_slime_samples", "Slime samples", "slime_sample", 1, "G", 5, 2 * DustPerCc, 200_000, 0.30f),
+            Contract("g_splitter_samples", "Splitter samples", "splitter_sample", 2, "G", 5, 3 * DustPerCc, 300_000, 0.20f),
+            Contract("g_sporekin_caps", "Sporekin samples", "sporekin_sample", 3, "G", 3, 4 * DustPerCc, 400_000, 0.15f),
+            Contract("f_boss_slime_samples", "Boss slime samples", "boss_slime_sample", 4, "F", 2, 8 * DustPerCc, 800_000, 0.50f),
+            Contract("e_dragon_scale", "Dragon scale", "dragon_scale", 5, "E", 1, 15 * DustPerCc, 1_500_000, 0.05f),
         };
 
         // Boss rewards: a boss wave is every 5th wave; each pays 0.1 CC per wave number (wave 10 pays 1 CC).
@@ -316,6 +294,10 @@ namespace GameServer
 
         // A run that ends without an extract keeps this share of its cores (the client's deathCoreCreditPercent).
         public const double DeathCreditPercent = 0.5;
+
+        // Stat points per new level: an extract's and a death's share (the client's extractPointPercent, deathPointPercent).
+        public const float ExtractPointPercent = 1f;
+        public const float DeathPointPercent = 0.2f;
 
         // The stat gem reset is free, with a cooldown.
         public const int StatGemCooldownSeconds = 300;
@@ -347,7 +329,7 @@ namespace GameServer
         }
 
         private static ContractTemplate Contract(string key, string name, string sample, int level, string rank, int count,
-            long payoutDust, long feeDust, float dropChance, string lore)
+            long payoutDust, long feeDust, float dropChance)
         {
             return new ContractTemplate
             {
@@ -364,7 +346,7 @@ namespace GameServer
                 weekly_cap = ContractWeeklyCap,
                 is_locked = false,
                 is_active = true,
-                lore_blurb = lore,
+                lore_blurb = "",
                 issued_by = "Guildmaster",
             };
         }

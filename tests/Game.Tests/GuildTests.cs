@@ -90,7 +90,7 @@ public class GuildTests
         var player = SignIn(server, Licensed);
         OpenQuests();
 
-        Click("Slime Cull");
+        Click("Slime samples");
         Click("PAY 1 CC TAX", "QuestDetailModal");
         Assert.True(Play.Until(() => Button("TurnIn_g_slime_samples") != null));
         var booked = player.Contracts.Single();
@@ -153,7 +153,7 @@ public class GuildTests
         Assert.Equal("booked", player.Contracts.Single().state);
         Click("OK?");
 
-        Assert.True(Play.Until(() => Texts("Abandoned: Splitter Study. Items forfeited.").Length == 1));
+        Assert.True(Play.Until(() => Texts("Abandoned: Splitter samples. Items forfeited.").Length == 1));
         Assert.Equal("abandoned", player.Contracts.Single().state);
         Assert.Empty(Buttons("X"));
         Assert.Equal(0, QuestSystem.Instance.ActiveCount);
@@ -175,7 +175,7 @@ public class GuildTests
         template.is_locked = true;
         try
         {
-            Click("Sporekin Harvest");
+            Click("Sporekin samples");
             Click("PAY 1 CC TAX", "QuestDetailModal");
             Assert.True(Play.Until(() => Texts("This contract is locked.").Length == 1));
             Assert.Equal(2, player.Contracts.Count);

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -17,6 +18,7 @@ public class RunEndTests
         for (int i = 0; i < 3; i++) GameManager.Instance.AddEnemyKilled();
         ResourceManager.Instance.AddCores(25);
         PickUpSlimeSamples(2);
+        LevelTo(10);
 
         PlayerHealth.Local.TakeDamage(10000f);
         EngineLoop.Step(2);
@@ -24,7 +26,9 @@ public class RunEndTests
         Assert.Equal("YOU HAVE FALLEN", Shown("ResultsTitle"));
         Assert.StartsWith("Wave 5   |   Kills 3", Shown("ResultsStats"));
         Assert.Equal("Cores kept 13   |   Cores lost 12", Shown("ResultsCores"));
+        Assert.EndsWith("Stat points +2", Shown("ResultsLevels"));
         Assert.True(Play.Until(() => server.Player(wallet).Runs.Count == 1));
+        Assert.True(Play.Until(() => PlayerStats.Instance.unspentStatPoints == 2 && server.Player(wallet).UnspentPoints == 2));
         Assert.False(server.Player(wallet).Runs[0].extracted);
 
         Play.Click("RETURN TO HUB");
@@ -47,10 +51,12 @@ public class RunEndTests
         Assert.True(server.Player(wallet).StartedRuns.ContainsKey(runId));
         ResourceManager.Instance.AddCores(40);
         PickUpSlimeSamples(2);
+        LevelTo(13);
 
         HoldPlayerIn("ExtractPortal");
 
         Assert.Equal("EXTRACTED", Shown("ResultsTitle"));
+        Assert.EndsWith("Stat points +13", Shown("ResultsLevels"));
         Assert.True(Play.Until(() => server.Player(wallet).BossRewards.Count == 1 && MetaProgression.Instance.permanentCores == 40));
         var run = server.Player(wallet).Runs.Single();
         Assert.Equal(runId, run.run_id);
@@ -71,6 +77,7 @@ public class RunEndTests
         // The samples carried out are counted once: the server holds them, the local pool no more.
         Assert.True(Play.Until(() => server.Player(wallet).SampleCount("slime_sample") == 2 && QuestSystem.Instance.GetServerSampleCount(QuestSampleType.SlimeSample) == 2));
         Assert.Equal("x 2", InventoryShows(QuestSampleType.SlimeSample));
+        Assert.Equal(13, PlayerStats.Instance.unspentStatPoints);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
@@ -309,6 +316,21 @@ public class RunEndTests
         Vector3 at = GameObject.FindWithTag("Player").transform.position;
         for (int i = 0; i < count; i++) EnemySamplePickup.SpawnAt(at, QuestSampleType.SlimeSample);
         Assert.True(Play.Until(() => InventoryManager.Instance.GetQuestSampleCount(QuestSampleType.SlimeSample) == count));
+    }
+
+    // Levels the run up to that level, picking the first card of each level-up.
+    private static void LevelTo(int level)
+    {
+        ExperienceSystem xp = ExperienceSystem.Instance;
+        while (xp.CurrentLevel < level)
+        {
+            xp.AddXPDirect(xp.XPRequiredForNextLevel);
+            EngineLoop.Step(2);
+            Keyboard.current.Press(Key.Digit1);
+            EngineLoop.RunSeconds(1.6f);
+            Keyboard.current.Release(Key.Digit1);
+            EngineLoop.Step(2);
+        }
     }
 
     // The count on the sample's row of CHARACTER → INVENTORY; null without a row.
