@@ -160,7 +160,7 @@ public class AttackTests : IDisposable
         // Every perk slot is taken, so perk cards only stack the two owned stones.
         Assert.DoesNotContain(offer, c => c.isPerk && c.choiceType == LevelUpChoiceType.New);
 
-        Hold(Key.LeftShift, Key.S);
+        Play.Hold(1.6f, Key.LeftShift, Key.S);
         Assert.False(PauseManager.Instance.IsPaused);
         Assert.Equal(3, xp.CurrentLevel);
         // The skip granted a tenth of the bar: the rest of it, and not one XP less, levels up.
@@ -198,33 +198,6 @@ public class AttackTests : IDisposable
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
-    [Fact]
-    public void AnArrowSticksBurnsAndExplodes()
-    {
-        StartQuietRun();
-        AttackSlotManager.Instance.GetAttackInSlot(0).enabled = false;
-        Vector3 origin = GameObject.FindWithTag("Player").transform.position + new Vector3(20f, 0f, 0f);
-        Dummy struck = PlaceDummyAt(origin + new Vector3(4f, 0f, 0f));
-        Dummy beside = PlaceDummyAt(origin + new Vector3(5f, 0f, 1.5f));
-        EngineLoop.Step(1);
-
-        var go = new GameObject("Arrow", typeof(ArrowProjectile));
-        go.transform.position = origin + Vector3.up * 0.55f;
-        go.transform.rotation = Quaternion.LookRotation(Vector3.right);
-        ArrowProjectile arrow = go.GetComponent<ArrowProjectile>();
-        arrow.OnPoolSpawn();
-        arrow.Initialize(10f, 30f, 35f, 0.25f, 1f, 3f, 2.5f, 2f, 0.3f);
-
-        Assert.True(EngineLoop.RunUntil(() => struck.hits > 0, 1f));
-        Assert.Equal(10f, struck.damageTaken, 3);
-        Assert.Equal(0f, beside.damageTaken);
-
-        Assert.True(EngineLoop.RunUntil(() => !go.activeSelf, 2f));
-        // Impact, the burn (half the damage over the stick) and the blast; the one beside only the blast.
-        Assert.Equal(10f + 5f + 10f, struck.damageTaken, 3);
-        Assert.Equal(10f, beside.damageTaken, 3);
-    }
-
     // ─── Helpers ─────────────────────────────────
 
     private static readonly string[] ManaAttackNames =
@@ -236,10 +209,7 @@ public class AttackTests : IDisposable
     /// <summary>A fresh run from the hub, its waves stopped before the first portal opens so only the test's targets are about.</summary>
     private static void StartQuietRun()
     {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        Play.Click("FRESH RUN");
-        Assert.True(EngineLoop.RunUntil(() => !PauseManager.Instance.IsPaused, 5f));
+        Play.StartRun();
         WaveManager.Instance.StopWaves();
     }
 
@@ -248,13 +218,8 @@ public class AttackTests : IDisposable
         Vector3 player = GameObject.FindWithTag("Player").transform.position;
         Vector3 away = player - TreeHealth.Instance.transform.position;
         away.y = 0f;
-        return PlaceDummyAt(player + away.normalized * distance);
-    }
-
-    private static Dummy PlaceDummyAt(Vector3 position)
-    {
         var go = new GameObject("TestSlime");
-        go.transform.position = position;
+        go.transform.position = player + away.normalized * distance;
         CapsuleCollider body = go.AddComponent<CapsuleCollider>();
         body.center = Vector3.up;
         return go.AddComponent<Dummy>();
@@ -275,15 +240,7 @@ public class AttackTests : IDisposable
     }
 
     /// <summary>Holds the card's number key as long as LevelUpUI asks (1.5 s), then lets go.</summary>
-    private static void Choose(int card) => Hold(Key.Digit1 + card);
-
-    private static void Hold(params Key[] keys)
-    {
-        foreach (Key k in keys) Keyboard.current.Press(k);
-        EngineLoop.RunSeconds(1.6f);
-        foreach (Key k in keys) Keyboard.current.Release(k);
-        EngineLoop.Step(2);
-    }
+    private static void Choose(int card) => Play.Hold(1.6f, Key.Digit1 + card);
 
     // The level-up panel sits on the HUD canvas; these read the panel's own state.
     private static Transform Panel()

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -15,11 +14,11 @@ public class GuildTests
     public void TheProvingQuestIsAcceptedCompletedInOneRunAndTheLicenceClaimed()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server);
+        var player = Play.SignIn(server);
         OpenQuests();
 
-        Click("ACCEPT PROVING QUEST");
-        Assert.False(Buttons("QUEST IN PROGRESS").Single().interactable);
+        Play.Click("ACCEPT PROVING QUEST");
+        Assert.False(Play.Buttons("QUEST IN PROGRESS").Single().interactable);
 
         // One run: five bosses fall, the tree is healed to full, the level reaches 30.
         GameManager.Instance.StartRun(0);
@@ -38,12 +37,12 @@ public class GuildTests
 
         // The run's submit, as the run ledger builds it, carries the completion to the server.
         RunLedger.Instance.SnapshotForExtract(25, 10, 0, true, 30, true, 0);
-        Assert.Equal("valid", Run(SupabaseClient.SubmitExtractAsync(RunLedger.Instance.BuildSubmitJson(WalletManager.Instance.WalletAddress))).status);
+        Assert.Equal("valid", Play.Run(SupabaseClient.SubmitExtractAsync(RunLedger.Instance.BuildSubmitJson(WalletManager.Instance.WalletAddress))).status);
         Assert.True(player.ProvingQuestComplete);
 
         MainMenuUI.Instance.ShowHub();
         OpenQuests();
-        Click("SIGN UP AS ADVENTURER");
+        Play.Click("SIGN UP AS ADVENTURER");
 
         Assert.True(Play.Until(() => Texts("Adventurer Rank: G").Length == 1));
         Assert.True(player.HasGLicense);
@@ -57,9 +56,9 @@ public class GuildTests
     public void TheTrialsCountOnlyWithinTheRunAndADeathClearsThem()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server);
+        var player = Play.SignIn(server);
         OpenQuests();
-        Click("ACCEPT PROVING QUEST");
+        Play.Click("ACCEPT PROVING QUEST");
         QuestSystem qs = QuestSystem.Instance;
 
         GameManager.Instance.StartRun(0);
@@ -87,11 +86,11 @@ public class GuildTests
     public void AContractIsAcceptedAndTurnedInOnceItsSamplesAreHeld()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server, Licensed);
+        var player = Play.SignIn(server, Licensed);
         OpenQuests();
 
-        Click("Slime samples");
-        Click("PAY 1 CC TAX", "QuestDetailModal");
+        Play.Click("Slime samples");
+        Play.Click("PAY 1 CC TAX", "QuestDetailModal");
         Assert.True(Play.Until(() => Button("TurnIn_g_slime_samples") != null));
         var booked = player.Contracts.Single();
         Assert.Equal(("g_slime_samples", "booked"), (booked.contract_key, booked.state));
@@ -102,7 +101,7 @@ public class GuildTests
         SubmitRun(3, 0, "\"samples\":[{\"item_id\":\"slime_sample\",\"count\":5}]");
         ReopenQuests();
         Assert.True(Play.Until(() => Texts("5 / 5  COMPLETE").Length == 1));
-        Click("TURN IN");
+        Play.Click("TURN IN");
 
         Assert.True(Play.Until(() => booked.state == "completed" && Texts("+2.00 CC  (Tax 0.00)").Length == 1));
         Assert.Equal(0, player.SampleCount("slime_sample"));
@@ -116,14 +115,14 @@ public class GuildTests
     public void AnActiveContractMakesTheEnemiesDropItsSample()
     {
         using var server = Play.StartServer();
-        SignIn(server, Licensed);
+        Play.SignIn(server, Licensed);
         var template = GameServer.Catalogue.FindContract("g_slime_samples");
         float chance = template.sample_drop_chance;
         template.sample_drop_chance = 1f;
         try
         {
-            Run(SupabaseClient.AcceptContractAsync("g_slime_samples"));
-            Assert.True(Run(QuestSystem.Instance.RefreshFromServerAsync()));
+            Play.Run(SupabaseClient.AcceptContractAsync("g_slime_samples"));
+            Assert.True(Play.Run(QuestSystem.Instance.RefreshFromServerAsync()));
             GameManager.Instance.StartRun(1);
             Assert.True(Play.Until(() => BaseEnemyAI.ActiveEnemies.Any(e => e is PlayerHunterAI && e.IsAlive())));
 
@@ -144,18 +143,18 @@ public class GuildTests
     public void AContractIsAbandonedByTwoClicksOnX()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server, Licensed);
-        Run(SupabaseClient.AcceptContractAsync("g_splitter_samples"));
+        var player = Play.SignIn(server, Licensed);
+        Play.Run(SupabaseClient.AcceptContractAsync("g_splitter_samples"));
         OpenQuests();
-        Assert.True(Play.Until(() => Buttons("X").Length == 1));
+        Assert.True(Play.Until(() => Play.Buttons("X").Length == 1));
 
-        Click("X");
+        Play.Click("X");
         Assert.Equal("booked", player.Contracts.Single().state);
-        Click("OK?");
+        Play.Click("OK?");
 
         Assert.True(Play.Until(() => Texts("Abandoned: Splitter samples. Items forfeited.").Length == 1));
         Assert.Equal("abandoned", player.Contracts.Single().state);
-        Assert.Empty(Buttons("X"));
+        Assert.Empty(Play.Buttons("X"));
         Assert.Equal(0, QuestSystem.Instance.ActiveCount);
     }
 
@@ -163,20 +162,20 @@ public class GuildTests
     public void TheServersRefusalsShowTheClientsMessages()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server, Licensed);
-        var turnedIn = Run(SupabaseClient.AcceptContractAsync("g_slime_samples"));
-        var abandoned = Run(SupabaseClient.AcceptContractAsync("g_splitter_samples"));
+        var player = Play.SignIn(server, Licensed);
+        var turnedIn = Play.Run(SupabaseClient.AcceptContractAsync("g_slime_samples"));
+        var abandoned = Play.Run(SupabaseClient.AcceptContractAsync("g_splitter_samples"));
         SubmitRun(3, 0, "\"samples\":[{\"item_id\":\"slime_sample\",\"count\":5}]");
         OpenQuests();
-        Assert.True(Play.Until(() => Buttons("TURN IN").Length == 1 && Buttons("X").Length == 2));
+        Assert.True(Play.Until(() => Play.Buttons("TURN IN").Length == 1 && Play.Buttons("X").Length == 2));
 
         // The server locks a contract the board still shows open.
         var template = GameServer.Catalogue.FindContract("g_sporekin_caps");
         template.is_locked = true;
         try
         {
-            Click("Sporekin samples");
-            Click("PAY 1 CC TAX", "QuestDetailModal");
+            Play.Click("Sporekin samples");
+            Play.Click("PAY 1 CC TAX", "QuestDetailModal");
             Assert.True(Play.Until(() => Texts("This contract is locked.").Length == 1));
             Assert.Equal(2, player.Contracts.Count);
 
@@ -190,14 +189,14 @@ public class GuildTests
         }
 
         // Another session turned one in and abandoned the other since the board was read.
-        Run(SupabaseClient.TurnInContractV3Async(turnedIn.contract_id));
-        Run(SupabaseClient.AbandonContractV3Async(abandoned.contract_id));
+        Play.Run(SupabaseClient.TurnInContractV3Async(turnedIn.contract_id));
+        Play.Run(SupabaseClient.AbandonContractV3Async(abandoned.contract_id));
 
-        Click("TURN IN");
+        Play.Click("TURN IN");
         Assert.True(Play.Until(() => Texts("That contract is not active.").Length == 1));
         Button("Abandon_g_splitter_samples").onClick.Invoke();
         EngineLoop.Step(3);
-        Click("OK?");
+        Play.Click("OK?");
         Assert.True(Play.Until(() => Texts("That contract was already abandoned.").Length == 1));
     }
 
@@ -207,14 +206,14 @@ public class GuildTests
     public void TheBankConvertsMcToCcInBatchesAndRefusesMoreMcThanIsBanked()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server, p => p.McBalance = 3000);
-        Click("ADVENTURER'S GUILD");
-        Click("GUILD BANK");
+        var player = Play.SignIn(server, p => p.McBalance = 3000);
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("GUILD BANK");
         Assert.True(Play.Until(() => Texts("2,500 MC").Length == 1));
 
-        Click("-");
+        Play.Click("-");
         Assert.Single(Texts("1,250 MC"));
-        Click("CONVERT");
+        Play.Click("CONVERT");
 
         Assert.True(Play.Until(() => TxBarText().StartsWith("Converted 1.000 CC")));
         Assert.Equal(1750, player.McBalance);
@@ -225,8 +224,8 @@ public class GuildTests
 
         // The server's MC has gone elsewhere since the hub last pulled it.
         player.McBalance = 750;
-        Click("MAX");
-        Click("CONVERT");
+        Play.Click("MAX");
+        Play.Click("CONVERT");
 
         Assert.True(Play.Until(() => TxBarText() == "Conversion failed: Not enough MC."));
         Assert.Equal(750, player.McBalance);
@@ -238,13 +237,13 @@ public class GuildTests
     public void HistoryListsTheRunsAndConversionsTheServerHolds()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server);
+        var player = Play.SignIn(server);
         string runId = SubmitRun(7, 2500, null);
-        var conversion = Run(SupabaseClient.ConvertMcToCcAsync(1250, Guid.NewGuid().ToString()));
+        var conversion = Play.Run(SupabaseClient.ConvertMcToCcAsync(1250, Guid.NewGuid().ToString()));
         Assert.True(conversion.ok);
 
-        Click("ADVENTURER'S GUILD");
-        Click("HISTORY");
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("HISTORY");
 
         Assert.True(Play.Until(() => Row("RunRow_" + runId) != null));
         Assert.Contains("Wave 7", RowTexts("RunRow_" + runId));
@@ -259,17 +258,17 @@ public class GuildTests
     public void TheRetryBannerClaimsFailedBossRewards()
     {
         using var server = Play.StartServer();
-        var player = SignIn(server, p =>
+        var player = Play.SignIn(server, p =>
         {
             p.StartedRuns["run-b"] = new GameServer.StartedRun { RunId = "run-b", Submitted = true };
             p.Runs.Add(new GameServer.RunRow { run_id = "run-b", wave_reached = 10, extracted = true, validation_status = "valid" });
             p.BossRewards.Add(new GameServer.BossRewardRow { wave = 5, status = "failed", run_id = "run-b" });
             p.BossRewards.Add(new GameServer.BossRewardRow { wave = 10, status = "failed", run_id = "run-b" });
         });
-        Click("ADVENTURER'S GUILD");
+        Play.Click("ADVENTURER'S GUILD");
 
         Assert.True(Play.Until(() => Texts("2 pending boss rewards from 1 run").Length == 1));
-        Click("RETRY");
+        Play.Click("RETRY");
 
         Assert.True(Play.Until(() => TxBarText().StartsWith("Claimed 1 reward group")));
         Assert.Equal(new[] { 5, 10 }, player.BossRewards.Where(r => r.status == "completed").Select(r => r.wave).OrderBy(w => w));
@@ -286,31 +285,17 @@ public class GuildTests
         p.CcPaidDust = 5 * Cc;
     }
 
-    /// <summary>Signs in; the server's state for the wallet is set before the client first pulls it.</summary>
-    static GameServer.PlayerState SignIn(GameServer.Server server, Action<GameServer.PlayerState> setup = null)
-    {
-        Play.Boot();
-        Play.Click("CONNECT WALLET");
-        Assert.True(Play.Until(() => Buttons("ACCEPT").Length == 1));
-        var player = server.Player(WalletManager.Instance.WalletAddress);
-        setup?.Invoke(player);
-        Play.Click("ACCEPT");
-        Assert.True(Play.Until(() => WalletManager.Instance.IsAuthenticated && Buttons("ADVENTURER'S GUILD").Length == 1));
-        Assert.True(Play.Until(() => QuestSystem.Instance.EverRefreshed));
-        return player;
-    }
-
     static void OpenQuests()
     {
-        Click("ADVENTURER'S GUILD");
-        Click("QUESTS");
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("QUESTS");
         Assert.True(Play.Until(() => Texts("Loading contracts...").Length == 0));
     }
 
     static void ReopenQuests()
     {
-        Click("BACK", "GuildQuestsPanel");
-        Click("QUESTS");
+        Play.Click("BACK", "GuildQuestsPanel");
+        Play.Click("QUESTS");
         Assert.True(Play.Until(() => Texts("Loading contracts...").Length == 0));
     }
 
@@ -318,36 +303,19 @@ public class GuildTests
     static string SubmitRun(int wave, int cores, string extraJson)
     {
         string runId = Guid.NewGuid().ToString();
-        Assert.True(Run(SupabaseClient.RunStartAsync(runId)).ok);
+        Assert.True(Play.Run(SupabaseClient.RunStartAsync(runId)).ok);
         string json = "{\"run_id\":\"" + runId + "\",\"wave_reached\":" + wave + ",\"cores_claimed\":" + cores
             + ",\"total_kills\":10,\"extracted\":true,\"utc_end_time\":\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\""
             + (extraJson != null ? "," + extraJson : "") + "}";
-        Assert.Equal("valid", Run(SupabaseClient.SubmitExtractAsync(json)).status);
+        Assert.Equal("valid", Play.Run(SupabaseClient.SubmitExtractAsync(json)).status);
         return runId;
-    }
-
-    /// <summary>The active buttons whose own label reads the given text (letter spacing ignored), optionally under a named object.</summary>
-    static Button[] Buttons(string label, string within = null)
-        => UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-            .Where(b => b.GetComponentsInChildren<Text>().Any(t => t.GetComponentInParent<Button>() == b && Plain(t.text) == label))
-            .Where(b => within == null || b.GetComponentsInParent<Transform>().Any(t => t.name == within))
-            .ToArray();
-
-    /// <summary>Presses the one active, interactable button labelled so, then runs a few frames.</summary>
-    static void Click(string label, string within = null)
-    {
-        Button[] found = Buttons(label, within);
-        Assert.True(found.Length == 1, $"{found.Length} buttons labelled '{label}'");
-        Assert.True(found[0].interactable, $"'{label}' is not interactable");
-        found[0].onClick.Invoke();
-        EngineLoop.Step(3);
     }
 
     static Button Button(string name)
         => UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name);
 
     static Text[] Texts(string text)
-        => UnityEngine.Object.FindObjectsByType<Text>(FindObjectsSortMode.None).Where(t => Plain(t.text) == text).ToArray();
+        => UnityEngine.Object.FindObjectsByType<Text>(FindObjectsSortMode.None).Where(t => Play.Plain(t.text) == text).ToArray();
 
     static GameObject Row(string name)
         => UnityEngine.Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == name)?.gameObject;
@@ -358,13 +326,5 @@ public class GuildTests
     {
         SolanaTxBar bar = UnityEngine.Object.FindFirstObjectByType<SolanaTxBar>();
         return bar == null ? "" : bar.GetComponentsInChildren<Text>().First(t => t.name == "Label").text;
-    }
-
-    static string Plain(string text) => text?.Replace("\u200A", "");
-
-    static T Run<T>(Task<T> task)
-    {
-        Assert.True(Play.Until(() => task.IsCompleted));
-        return task.Result;
     }
 }

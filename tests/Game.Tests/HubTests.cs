@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -15,20 +13,20 @@ public class HubTests
     public void StatsPlusAndMinusThenApplyRaiseStrLocallyAndOnTheServer()
     {
         using var server = Play.StartServer();
-        var player = SignInWith(server, p => p.UnspentPoints = 3);
+        var player = Play.SignIn(server, p => p.UnspentPoints = 3);
         Assert.True(Play.Until(() => PlayerStats.Instance.unspentStatPoints == 3));
 
-        Press("CHARACTER");
-        Press("+", "CPlus_STR");
-        Press("+", "CPlus_STR");
-        Press("-", "CMinus_STR");
+        Play.Click("CHARACTER");
+        Play.Click("+", "CPlus_STR");
+        Play.Click("+", "CPlus_STR");
+        Play.Click("-", "CMinus_STR");
         Assert.Equal(1, PlayerStats.Instance.GetPendingStat(StatType.STR));
-        Press("APPLY");
+        Play.Click("APPLY");
 
         Assert.Equal(1, PlayerStats.Instance.permanentSTR);
         Assert.Equal(2, PlayerStats.Instance.unspentStatPoints);
         Assert.True(Play.Until(() => player.Str == 1));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(1, progression.permanent_str);
         Assert.Equal(2, progression.unspent_points);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
@@ -37,8 +35,9 @@ public class HubTests
     [Fact]
     public void DraggingThePreviewTurnsTheModel()
     {
-        PlayOffline();
-        Press("CHARACTER");
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        Play.Click("CHARACTER");
         Transform model = GameObject.Find("PreviewModel").transform;
         float before = model.localEulerAngles.y;
 
@@ -52,19 +51,20 @@ public class HubTests
     [Fact]
     public void InventoryEquipsAPotionIntoTheBagByEquipAndByDragAndDrop()
     {
-        PlayOffline();
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
         var inv = InventoryManager.Instance;
         inv.AddToInventory(ShopItemType.HealthPotion, 1);
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
-        Press("EQUIP →", "InvRow_HealthPotion");
+        Play.Click("EQUIP →", "InvRow_HealthPotion");
         // With stacks above one, EQUIP asks how many first.
-        if (Find("CONFIRM").Length == 1) Press("CONFIRM");
+        if (Play.Buttons("CONFIRM").Length == 1) Play.Click("CONFIRM");
         Assert.Equal(ShopItemType.HealthPotion, inv.GetBagSlotType(0));
         Assert.Equal(0, inv.GetInventoryCount(ShopItemType.HealthPotion));
 
-        Press("×", "BagSlot_0");
+        Play.Click("×", "BagSlot_0");
         Assert.Equal(ShopItemType.Empty, inv.GetBagSlotType(0));
         Assert.Equal(1, inv.GetInventoryCount(ShopItemType.HealthPotion));
 
@@ -78,20 +78,21 @@ public class HubTests
     [Fact]
     public void InventoryStashesAPotionInAStoredBagAndItsViewTakesItBack()
     {
-        PlayOffline();
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
         var inv = InventoryManager.Instance;
         inv.AddToInventory(ShopItemType.HealthPotion, 1);
         inv.AddToInventory(ShopItemType.BagTier2, 1);
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
         Drag("InvRow_HealthPotion", "InvRow_BagTier2");
         Assert.Equal(ShopItemType.HealthPotion, inv.GetBagTierSlotType(ShopItemType.BagTier2, 0));
         Assert.Equal(0, inv.GetInventoryCount(ShopItemType.HealthPotion));
 
-        Press("VIEW", "InvRow_BagTier2");
+        Play.Click("VIEW", "InvRow_BagTier2");
         Assert.Equal("Bag Tier II (2 slots) — Contents", GameObject.Find("BagPopupTitle").GetComponent<Text>().text);
-        Press("P", "BagPopupSlot_0");
+        Play.Click("P", "BagPopupSlot_0");
         Assert.Equal(ShopItemType.Empty, inv.GetBagTierSlotType(ShopItemType.BagTier2, 0));
         Assert.Equal(1, inv.GetInventoryCount(ShopItemType.HealthPotion));
     }
@@ -99,15 +100,16 @@ public class HubTests
     [Fact]
     public void InventoryDestroysOneItemThroughTheBin()
     {
-        PlayOffline();
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
         var inv = InventoryManager.Instance;
         inv.AddToInventory(ShopItemType.HealthPotion, 2);
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
         Drag("InvRow_HealthPotion", "DestroyBin");
         Assert.Equal(2, inv.GetInventoryCount(ShopItemType.HealthPotion));
-        Press("DESTROY");
+        Play.Click("DESTROY");
 
         Assert.Equal(1, inv.GetInventoryCount(ShopItemType.HealthPotion));
     }
@@ -115,11 +117,12 @@ public class HubTests
     [Fact]
     public void InventoryEquipsOrbyToThePetSlot()
     {
-        PlayOffline();
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
         var inv = InventoryManager.Instance;
         inv.AddToInventory(ShopItemType.Orby, 1);
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
         Drag("InvRow_Orby", "PetSlot");
 
@@ -132,15 +135,15 @@ public class HubTests
     public void ShopBuysAHealthPotionWithMc()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => p.McBalance = 1000);
+        Play.SignIn(server, p => p.McBalance = 1000);
         Assert.True(Play.Until(() => MetaProgression.Instance.permanentCores == 1000));
 
-        Press("ADVENTURER'S GUILD");
-        Press("SHOP");
-        Press("MC", "ShopCard_0");
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("SHOP");
+        Play.Click("MC", "ShopCard_0");
 
         Assert.True(Play.Until(() => InventoryManager.Instance.GetInventoryCount(ShopItemType.HealthPotion) == 1));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(500, progression.total_mc_balance);
         Assert.Contains(progression.inventory, e => e.item == "health_potion" && e.tender == "mc" && e.count == 1);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
@@ -150,18 +153,18 @@ public class HubTests
     public void ShopRefusesWhenTheServerHoldsTooLittleMcWithTheClientsMessage()
     {
         using var server = Play.StartServer();
-        var player = SignInWith(server, p => p.McBalance = 500);
+        var player = Play.SignIn(server, p => p.McBalance = 500);
         Assert.True(Play.Until(() => MetaProgression.Instance.permanentCores == 500));
-        Press("ADVENTURER'S GUILD");
-        Press("SHOP");
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("SHOP");
         // The balance was spent elsewhere after the hub last pulled it.
         player.McBalance = 100;
 
-        Press("MC", "ShopCard_0");
+        Play.Click("MC", "ShopCard_0");
 
         Assert.True(Play.Until(() => InventoryMessage() == "Failed: insufficient_mc"));
         Assert.Equal(0, InventoryManager.Instance.GetInventoryCount(ShopItemType.HealthPotion));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(100, progression.total_mc_balance);
         Assert.Empty(progression.inventory);
     }
@@ -170,17 +173,17 @@ public class HubTests
     public void SellSellsOneUnitForTheRowsMcPrice()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => p.McItems["health_potion"] = 2);
+        Play.SignIn(server, p => p.McItems["health_potion"] = 2);
         var inv = InventoryManager.Instance;
         Assert.True(Play.Until(() => inv.GetInventoryCount(ShopItemType.HealthPotion) == 2));
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
-        Press("SELL", "InvRow_HealthPotion");
-        Press("CONFIRM", "SellConfirmModal");
+        Play.Click("SELL", "InvRow_HealthPotion");
+        Play.Click("CONFIRM", "SellConfirmModal");
 
         Assert.True(Play.Until(() => inv.GetInventoryCount(ShopItemType.HealthPotion) == 1));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(200, progression.total_mc_balance);
         Assert.Contains(progression.inventory, e => e.item == "health_potion" && e.tender == "mc" && e.count == 1);
         Assert.Equal(200, MetaProgression.Instance.permanentCores);
@@ -192,23 +195,23 @@ public class HubTests
     public void SellPaysCcForAUnitBoughtWithCcAndKeepsAUnitTheServerRefuses()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => p.CcItems["health_potion"] = 1);
+        Play.SignIn(server, p => p.CcItems["health_potion"] = 1);
         var inv = InventoryManager.Instance;
         Assert.True(Play.Until(() => inv.GetInventoryCount(ShopItemType.HealthPotion) == 1));
         // Picked up in a run, so the server has no record of it.
         inv.AddToInventory(ShopItemType.HiPotion, 1);
-        Press("CHARACTER");
-        Press("INVENTORY");
+        Play.Click("CHARACTER");
+        Play.Click("INVENTORY");
 
-        Press("SELL", "InvRow_HealthPotion");
-        Press("CONFIRM", "SellConfirmModal");
+        Play.Click("SELL", "InvRow_HealthPotion");
+        Play.Click("CONFIRM", "SellConfirmModal");
         Assert.True(Play.Until(() => inv.GetInventoryCount(ShopItemType.HealthPotion) == 0));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(0.16f, progression.total_ccore_paid, 4);
         Assert.Equal(0, progression.total_mc_balance);
 
-        Press("SELL", "InvRow_HiPotion");
-        Press("CONFIRM", "SellConfirmModal");
+        Play.Click("SELL", "InvRow_HiPotion");
+        Play.Click("CONFIRM", "SellConfirmModal");
         Assert.True(Play.Until(() => InventoryMessage() == "Failed: item_not_owned"));
         Assert.Equal(1, inv.GetInventoryCount(ShopItemType.HiPotion));
     }
@@ -217,12 +220,12 @@ public class HubTests
     public void HoldingTheStatGemResetsTheStats()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => { p.Str = 2; p.Vit = 1; });
+        Play.SignIn(server, p => { p.Str = 2; p.Vit = 1; });
         Assert.True(Play.Until(() => PlayerStats.Instance.permanentSTR == 2));
-        Press("ADVENTURER'S GUILD");
-        Press("SHOP");
-        Press("MC", "ShopCard_3");
-        Assert.Single(Find("CANCEL", "StatGemOverlay"));
+        Play.Click("ADVENTURER'S GUILD");
+        Play.Click("SHOP");
+        Play.Click("MC", "ShopCard_3");
+        Assert.Single(Play.Buttons("CANCEL", "StatGemOverlay"));
 
         Gamepad.Connect().Press(GamepadButton.South);
         EngineLoop.RunSeconds(3.5f);
@@ -230,7 +233,7 @@ public class HubTests
         Assert.True(Play.Until(() => PlayerStats.Instance.unspentStatPoints == 3));
         Assert.Equal(0, PlayerStats.Instance.permanentSTR);
         Assert.Equal(0, PlayerStats.Instance.permanentVIT);
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Equal(0, progression.permanent_str);
         Assert.Equal(3, progression.unspent_points);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
@@ -240,28 +243,28 @@ public class HubTests
     public void StoreBuysTheSkinWithCcAndUnlocksEquipsASkin()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => p.CcPaidDust = 100 * GameServer.Catalogue.DustPerCc);
+        Play.SignIn(server, p => p.CcPaidDust = 100 * GameServer.Catalogue.DustPerCc);
         Assert.True(Play.Until(() => QuestSystem.Instance.LocalCCBalanceDust == 100 * GameServer.Catalogue.DustPerCc));
         Assert.Equal("guardian", CharacterSkinManager.Instance.CurrentSkin.id);
 
-        Press("CHARACTER");
-        Press("UNLOCKS");
-        Press("YBOT\n100 CC");
-        Press("BUY", "BuyBtn");
+        Play.Click("CHARACTER");
+        Play.Click("UNLOCKS");
+        Play.Click("YBOT\n100 CC");
+        Play.Click("BUY", "BuyBtn");
 
         Assert.True(Play.Until(() => CharacterSkinManager.Instance.CurrentSkin.id == "ybot"));
-        var progression = Run(SupabaseClient.GetProgressionAsync());
+        var progression = Play.Run(SupabaseClient.GetProgressionAsync());
         Assert.Contains("ybot", progression.owned_skins);
         Assert.Equal(100f, progression.total_ccore_spent);
 
-        Press("◀  BACK");
-        Press("CHARACTER");
-        Press("UNLOCKS");
-        Assert.Single(Find("YBOT\n✓ EQUIPPED"));
-        Press("GUARDIAN\n✓ OWNED — TAP TO EQUIP");
+        Play.Click("◀  BACK");
+        Play.Click("CHARACTER");
+        Play.Click("UNLOCKS");
+        Assert.Single(Play.Buttons("YBOT\n✓ EQUIPPED"));
+        Play.Click("GUARDIAN\n✓ OWNED — TAP TO EQUIP");
         Assert.Equal("guardian", CharacterSkinManager.Instance.CurrentSkin.id);
-        Assert.Single(Find("GUARDIAN\n✓ EQUIPPED"));
-        Press("YBOT\n✓ OWNED — TAP TO EQUIP");
+        Assert.Single(Play.Buttons("GUARDIAN\n✓ EQUIPPED"));
+        Play.Click("YBOT\n✓ OWNED — TAP TO EQUIP");
         Assert.Equal("ybot", CharacterSkinManager.Instance.CurrentSkin.id);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
@@ -269,14 +272,15 @@ public class HubTests
     [Fact]
     public void HowToPlayShowsItsSevenTabs()
     {
-        PlayOffline();
-        Press("HOW TO PLAY");
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        Play.Click("HOW TO PLAY");
         Text content = GameObject.Find("HTPText").GetComponent<Text>();
 
         var shown = new List<string>();
         foreach (string tab in new[] { "CONTROLS", "THE GUARDIAN", "COMBAT", "LEVEL UP", "BOSSES", "EXTRACT SMART", "ECONOMY" })
         {
-            Press(tab);
+            Play.Click(tab);
             Assert.DoesNotContain(content.text, shown);
             shown.Add(content.text);
         }
@@ -287,57 +291,15 @@ public class HubTests
     public void DisconnectWalletReloadsTheSceneToTheTitle()
     {
         using var server = Play.StartServer();
-        SignInWith(server, p => { });
+        Play.SignIn(server, p => { });
 
-        Press("DISCONNECT WALLET");
+        Play.Click("DISCONNECT WALLET");
 
-        Assert.True(Play.Until(() => Find("CONNECT WALLET").Length == 1));
-        Assert.Empty(Find("FRESH RUN"));
+        Assert.True(Play.Until(() => Play.Buttons("CONNECT WALLET").Length == 1));
+        Assert.Empty(Play.Buttons("FRESH RUN"));
         Assert.False(WalletManager.Instance.IsConnected);
         Assert.False(SupabaseClient.HasAuthToken);
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
-    }
-
-    static void PlayOffline()
-    {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-    }
-
-    /// <summary>
-    /// Makes the wallet first, so the server holds the player's state before the sign-in pulls it,
-    /// and returns once both pulls have landed: the game's (stats, inventory) and the hub's sync.
-    /// </summary>
-    static GameServer.PlayerState SignInWith(GameServer.Server server, Action<GameServer.PlayerState> setUp)
-    {
-        Play.Boot();
-        Play.Click("CONNECT WALLET");
-        Assert.True(Play.Until(() => Play.Buttons("ACCEPT").Length == 1));
-        GameServer.PlayerState player = server.Player(WalletManager.Instance.WalletAddress);
-        setUp(player);
-        bool statsPulled = false;
-        PlayerStats.Instance.OnStatsChanged += () => statsPulled = true;
-        Play.Click("ACCEPT");
-        Assert.True(Play.Until(() => WalletManager.Instance.IsAuthenticated));
-        Assert.True(Play.Until(() => statsPulled && Find("CHARACTER").Length == 1 && GameObject.Find("GuildSyncOverlay") == null));
-        return player;
-    }
-
-    /// <summary>Active buttons by label (letter-spacing hair spaces ignored), optionally under an object of that name.</summary>
-    static Button[] Find(string label, string under = null)
-        => UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-            .Where(b => b.GetComponentsInChildren<Text>().Any(t => t.text.Replace("\u200A", "").Trim() == label))
-            .Where(b => under == null || b.GetComponentsInParent<Transform>().Any(t => t.name == under))
-            .ToArray();
-
-    /// <summary>Presses the one interactable button labelled so, then runs a few frames.</summary>
-    static void Press(string label, string under = null)
-    {
-        Button[] found = Find(label, under);
-        Assert.True(found.Length == 1, $"{found.Length} buttons labelled '{label}'");
-        Assert.True(found[0].interactable, $"'{label}' is not interactable");
-        found[0].onClick.Invoke();
-        EngineLoop.Step(3);
     }
 
     /// <summary>Drags from one object and drops on another, as the event system delivers it.</summary>
@@ -358,10 +320,4 @@ public class HubTests
     static string InventoryMessage()
         => UnityEngine.Object.FindObjectsByType<Text>(FindObjectsInactive.Include, FindObjectsSortMode.None)
             .Single(t => t.name == "InvEmpty").text;
-
-    static T Run<T>(Task<T> task)
-    {
-        Assert.True(Play.Until(() => task.IsCompleted));
-        return task.Result;
-    }
 }

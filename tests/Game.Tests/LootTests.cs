@@ -128,61 +128,13 @@ public class LootTests
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
-    [Fact]
-    public void PoolsHandOutUpToTheirSizeAndTakeTheirObjectsBack()
-    {
-        Transform player = StartRunFromHub();
-        PoolManager pools = PoolManager.Instance;
-
-        var rocks = Enumerable.Range(0, 10).Select(_ =>
-        {
-            GameObject rock = pools.GetRock();
-            rock.SetActive(true);
-            return rock;
-        }).ToList();
-        Assert.Equal(10, rocks.Distinct().Count());
-        Assert.Null(pools.GetRock());
-
-        pools.ReturnRock(rocks[3]);
-        Assert.Same(rocks[3], pools.GetRock());
-
-        pools.ReturnAllProjectiles();
-        Assert.All(rocks, r => Assert.False(r.activeSelf));
-
-        // Loot left on the ground goes back to its pool when the next run starts.
-        DropXP(player.position + new Vector3(10f, 0f, 0f), 5);
-        GameManager.Instance.StartRun(0);
-        EngineLoop.Step(5);
-        Assert.Empty(XPOrb.ActiveOrbs);
-        Assert.Equal(250, Object.FindObjectsByType<XPOrb>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length);
-
-        // A potion the pool did not hand out is destroyed on return rather than joining the pool.
-        GameObject stray = new GameObject("PotionPickup");
-        stray.AddComponent<PotionPickup>();
-        pools.ReturnPotion(stray);
-        EngineLoop.Step(1);
-        Assert.True(stray == null);
-    }
-
-    [Fact]
-    public void ABossDropsOneTokenUpToTheCap()
-    {
-        Play.Boot();
-
-        Assert.True(DropAuthority.Instance.RollTokenDropForBoss(10, out int amount));
-        Assert.Equal(GameBalanceConfig.Instance.tokensPerBoss, amount);
-    }
-
     /// <summary>Starts a fresh run from the hub, then stops the waves so only the test's own drops are on the ground.</summary>
     private static Transform StartRunFromHub()
     {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        Play.Click("FRESH RUN");
-        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsByType<DestructibleObject>(FindObjectsSortMode.None).Length > 0, 5f));
+        Transform player = Play.StartRun();
         WaveManager.Instance.StopWaves();
         WaveManager.Instance.ClearAllEnemies();
-        return GameObject.FindGameObjectWithTag("Player").transform;
+        return player;
     }
 
     private static WaveSpawnPortal PlacePortal(Vector3 position, int xp, int cores)

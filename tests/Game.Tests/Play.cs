@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using Xunit;
 
 /// <summary>Test helper: boots the game's scene through the start's builder and acts as the player would.</summary>
 public static class Play
@@ -60,27 +63,71 @@ public static class Play
         return true;
     }
 
-    /// <summary>Connects the wallet on the title and answers the disclosure; true once signed in.</summary>
-    public static bool SignIn(bool acceptDisclosure = true)
+    /// <summary>
+    /// Boots and signs in from the title; the server's state for the wallet is set before the client
+    /// first pulls it. Returns once the hub holds the pulled state: stats, inventory and the guild's.
+    /// </summary>
+    public static GameServer.PlayerState SignIn(GameServer.Server server, Action<GameServer.PlayerState> setUp = null)
     {
+        Boot();
         Click("CONNECT WALLET");
-        string answer = acceptDisclosure ? "ACCEPT" : "DECLINE";
-        if (!Until(() => Buttons(answer).Length == 1)) return false;
-        Click(answer);
-        return Until(() => WalletManager.Instance.IsAuthenticated, acceptDisclosure ? 15 : 1);
+        Assert.True(Until(() => Buttons("ACCEPT").Length == 1));
+        GameServer.PlayerState player = server.Player(WalletManager.Instance.WalletAddress);
+        setUp?.Invoke(player);
+        bool statsPulled = false;
+        PlayerStats.Instance.OnStatsChanged += () => statsPulled = true;
+        Click("ACCEPT");
+        Assert.True(Until(() => WalletManager.Instance.IsAuthenticated && statsPulled && QuestSystem.Instance.EverRefreshed
+            && Buttons("FRESH RUN").Length == 1 && GameObject.Find("GuildSyncOverlay") == null));
+        return player;
     }
 
-    /// <summary>The active buttons whose label reads the given text.</summary>
-    public static Button[] Buttons(string label)
-        => UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-            .Where(b => b.GetComponentsInChildren<Text>().Any(t => t.text == label)).ToArray();
-
-    /// <summary>Presses the one active button labelled so, then runs a few frames.</summary>
-    public static void Click(string label)
+    /// <summary>Boots, plays offline and presses FRESH RUN; returns the player once the run is being played.</summary>
+    public static Transform StartRun()
     {
-        Button[] found = Buttons(label);
-        if (found.Length != 1) throw new InvalidOperationException($"{found.Length} buttons labelled '{label}'");
+        Boot();
+        Click("PLAY OFFLINE");
+        Click("FRESH RUN");
+        Assert.True(EngineLoop.RunUntil(() => !PauseManager.Instance.IsPaused, 5f));
+        return GameObject.FindWithTag("Player").transform;
+    }
+
+    /// <summary>Holds the keys for the simulated seconds, then releases them and lets the release land.</summary>
+    public static void Hold(float seconds, params Key[] keys)
+    {
+        foreach (Key k in keys) Keyboard.current.Press(k);
+        EngineLoop.RunSeconds(seconds);
+        foreach (Key k in keys) Keyboard.current.Release(k);
+        EngineLoop.Step(2);
+    }
+
+    /// <summary>Runs frames until the task is done; its result.</summary>
+    public static T Run<T>(Task<T> task)
+    {
+        Assert.True(Until(() => task.IsCompleted));
+        return task.Result;
+    }
+
+    /// <summary>
+    /// The active buttons whose own label reads the given text (letter spacing and surrounding spaces
+    /// ignored), optionally under an object of that name.
+    /// </summary>
+    public static Button[] Buttons(string label, string within = null)
+        => UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
+            .Where(b => b.GetComponentsInChildren<Text>().Any(t => t.GetComponentInParent<Button>() == b && Plain(t.text) == label))
+            .Where(b => within == null || b.GetComponentsInParent<Transform>().Any(t => t.name == within))
+            .ToArray();
+
+    /// <summary>Presses the one active, interactable button labelled so, then runs a few frames.</summary>
+    public static void Click(string label, string within = null)
+    {
+        Button[] found = Buttons(label, within);
+        Assert.True(found.Length == 1, $"{found.Length} buttons labelled '{label}'");
+        Assert.True(found[0].interactable, $"'{label}' is not interactable");
         found[0].onClick.Invoke();
         EngineLoop.Step(3);
     }
+
+    /// <summary>A label as read: without the letter-spacing hair spaces and surrounding spaces.</summary>
+    public static string Plain(string text) => text?.Replace("\u200A", "").Trim();
 }

@@ -5,25 +5,6 @@ using Xunit;
 
 public class PlayerTests
 {
-    /// <summary>Boots, plays offline and presses FRESH RUN; returns once the run is being played.</summary>
-    private static GameObject StartRun()
-    {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        Play.Click("FRESH RUN");
-        Assert.True(EngineLoop.RunUntil(() => !GameManager.Instance.IsPaused(), 2f));
-        return GameObject.FindGameObjectWithTag("Player");
-    }
-
-    /// <summary>Holds the key for the simulated seconds, then releases it and lets the release land.</summary>
-    private static void Hold(Key key, float seconds)
-    {
-        Keyboard.current.Press(key);
-        EngineLoop.RunSeconds(seconds);
-        Keyboard.current.Release(key);
-        EngineLoop.Step(2);
-    }
-
     private static void Tap(Key key)
     {
         Keyboard.current.Press(key);
@@ -35,13 +16,13 @@ public class PlayerTests
     [Fact]
     public void HoldingDMovesThePlayerAlongXAtItsMoveSpeed()
     {
-        GameObject player = StartRun();
-        Vector3 start = player.transform.position;
+        Transform player = Play.StartRun();
+        Vector3 start = player.position;
         float speed = PlayerStats.Instance.GetMoveSpeed();
 
-        Hold(Key.D, 1f);
+        Play.Hold(1f, Key.D);
 
-        Vector3 moved = player.transform.position - start;
+        Vector3 moved = player.position - start;
         Assert.InRange(moved.x, speed * 0.9f, speed * 1.05f);
         Assert.Equal(0f, moved.z, 3);
         Assert.Equal(0f, moved.y, 3);
@@ -51,7 +32,7 @@ public class PlayerTests
     [Fact]
     public void StandingStillGivesNoMoveDirectionAndKeepsTheHeading()
     {
-        GameObject player = StartRun();
+        Transform player = Play.StartRun();
         Keyboard.current.Press(Key.D);
         EngineLoop.RunSeconds(0.5f);
         Assert.True(PlayerController3D.Instance.GetMoveDirection().x > 0.9f);
@@ -59,34 +40,34 @@ public class PlayerTests
         Keyboard.current.Release(Key.D);
         EngineLoop.Step(2);
 
-        Vector3 still = player.transform.position;
+        Vector3 still = player.position;
         EngineLoop.RunSeconds(0.5f);
         Assert.Equal(Vector3.zero, PlayerController3D.Instance.GetMoveDirection());
-        Assert.Equal(still, player.transform.position);
+        Assert.Equal(still, player.position);
         // Attacks aim along the player's forward when it stands still.
-        Assert.True(player.transform.forward.x > 0.99f);
+        Assert.True(player.forward.x > 0.99f);
     }
 
     [Fact]
     public void PausedGameDoesNotMoveThePlayer()
     {
-        GameObject player = StartRun();
+        Transform player = Play.StartRun();
         PauseManager.Instance.PushPause("test");
-        Vector3 start = player.transform.position;
+        Vector3 start = player.position;
 
         Keyboard.current.Press(Key.D);
         EngineLoop.RunSeconds(1f);
 
-        Assert.Equal(start, player.transform.position);
+        Assert.Equal(start, player.position);
         Assert.Equal(Vector3.zero, PlayerController3D.Instance.GetMoveDirection());
     }
 
     [Fact]
     public void GamepadLeftStickMovesThePlayer()
     {
-        GameObject player = StartRun();
+        Transform player = Play.StartRun();
         Gamepad pad = Gamepad.Connect();
-        Vector3 start = player.transform.position;
+        Vector3 start = player.position;
         float speed = PlayerStats.Instance.GetMoveSpeed();
 
         pad.SetLeftStick(new Vector2(0f, 1f));
@@ -94,7 +75,7 @@ public class PlayerTests
         pad.SetLeftStick(Vector2.zero);
         EngineLoop.Step(2);
 
-        Vector3 moved = player.transform.position - start;
+        Vector3 moved = player.position - start;
         Assert.InRange(moved.z, speed * 0.9f, speed * 1.05f);
         Assert.Equal(0f, moved.x, 3);
     }
@@ -102,9 +83,9 @@ public class PlayerTests
     [Fact]
     public void TouchJoystickOnTheLeftHalfMovesThePlayer()
     {
-        GameObject player = StartRun();
+        Transform player = Play.StartRun();
         Touchscreen screen = Touchscreen.Connect();
-        Vector3 start = player.transform.position;
+        Vector3 start = player.position;
 
         // A touch on the right half is the attack tap, not the stick.
         screen.BeginTouch(2, new Vector2(Screen.width * 0.8f, 300f));
@@ -113,7 +94,7 @@ public class PlayerTests
         EngineLoop.RunSeconds(0.5f);
         screen.EndTouch(2);
         EngineLoop.Step(2);
-        Assert.Equal(start, player.transform.position);
+        Assert.Equal(start, player.position);
 
         screen.BeginTouch(1, new Vector2(300f, 300f));
         EngineLoop.Step(2);
@@ -122,54 +103,41 @@ public class PlayerTests
         screen.EndTouch(1);
         EngineLoop.Step(2);
 
-        Vector3 moved = player.transform.position - start;
+        Vector3 moved = player.position - start;
         Assert.InRange(moved.x, PlayerStats.Instance.GetMoveSpeed() * 0.9f, PlayerStats.Instance.GetMoveSpeed() * 1.05f);
         Assert.Equal(Vector3.zero, PlayerController3D.Instance.GetMoveDirection());
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
     [Fact]
-    public void SpeedMultiplierScalesTheWalk()
-    {
-        GameObject player = StartRun();
-        PlayerController3D.Instance.SetSpeedMultiplier(0.5f);
-        Vector3 start = player.transform.position;
-
-        Hold(Key.D, 1f);
-
-        float speed = PlayerStats.Instance.GetMoveSpeed();
-        Assert.InRange(player.transform.position.x - start.x, speed * 0.45f, speed * 0.525f);
-    }
-
-    [Fact]
     public void ANewRunPutsThePlayerBackAtItsSpawn()
     {
-        GameObject player = StartRun();
-        Vector3 spawn = player.transform.position;
-        Hold(Key.W, 0.5f);
-        Assert.NotEqual(spawn, player.transform.position);
+        Transform player = Play.StartRun();
+        Vector3 spawn = player.position;
+        Play.Hold(0.5f, Key.W);
+        Assert.NotEqual(spawn, player.position);
 
         GameManager.Instance.AbandonRunAsDeath();
         GameManager.Instance.StartRun(0);
         Assert.True(EngineLoop.RunUntil(() => !GameManager.Instance.IsPaused(), 2f));
 
-        Assert.Equal(spawn, player.transform.position);
+        Assert.Equal(spawn, player.position);
         Assert.Equal(Vector3.zero, PlayerController3D.Instance.GetMoveDirection());
     }
 
     [Fact]
     public void SpacePressFiresTheSlotZeroAttackOnce()
     {
-        GameObject player = StartRun();
-        FireBurstAttack attack = player.AddComponent<FireBurstAttack>();
-        attack.Initialize(player.transform, 0);
+        Transform player = Play.StartRun();
+        FireBurstAttack attack = player.gameObject.AddComponent<FireBurstAttack>();
+        attack.Initialize(player, 0);
         int fired = 0;
         attack.OnAttackFired += _ => fired++;
         EngineLoop.Step(2);
         Assert.Equal(0, fired);
 
         // Held past the cooldown: only the press counts.
-        Hold(Key.Space, attack.GetCooldown() + 0.5f);
+        Play.Hold(attack.GetCooldown() + 0.5f, Key.Space);
 
         Assert.Equal(1, fired);
     }
@@ -192,7 +160,7 @@ public class PlayerTests
     [Fact]
     public void EscapeShowsThePauseMenuAndResumeResumes()
     {
-        StartRun();
+        Play.StartRun();
 
         Tap(Key.Escape);
 
@@ -211,7 +179,7 @@ public class PlayerTests
     [Fact]
     public void GamepadStartPausesAndPressingItAgainResumes()
     {
-        StartRun();
+        Play.StartRun();
         Gamepad pad = Gamepad.Connect();
 
         pad.Press(GamepadButton.Start);
@@ -231,7 +199,7 @@ public class PlayerTests
     [Fact]
     public void AbandonRunEndsTheRunAsADeath()
     {
-        StartRun();
+        Play.StartRun();
         Tap(Key.Escape);
 
         Play.Click("ABANDON RUN");

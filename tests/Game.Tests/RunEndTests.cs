@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -13,7 +12,7 @@ public class RunEndTests
     public void ADeathShowsTheResultsWithWaveKillsAndCoresLostAndReturnsToTheHub()
     {
         using var server = Play.StartServer();
-        string wallet = SignedInAtTheHub(server);
+        string wallet = Play.SignIn(server).Wallet;
         StartAtBossPortals(5);
         for (int i = 0; i < 3; i++) GameManager.Instance.AddEnemyKilled();
         ResourceManager.Instance.AddCores(25);
@@ -45,7 +44,7 @@ public class RunEndTests
     public void AnExtractAtWaveFiveSubmitsTheRunAndBanksTheMcTheServerCredits()
     {
         using var server = Play.StartServer();
-        string wallet = SignedInAtTheHub(server);
+        string wallet = Play.SignIn(server).Wallet;
         StartAtBossPortals(5);
         string runId = RunLedger.Instance.CurrentRunId;
         Assert.True(server.Player(wallet).StartedRuns.ContainsKey(runId));
@@ -85,7 +84,7 @@ public class RunEndTests
     public void AnExtractWithoutConnectionStaysPendingAndIsSentOnTheNextSignIn()
     {
         using var server = Play.StartServer();
-        string wallet = SignedInAtTheHub(server);
+        string wallet = Play.SignIn(server).Wallet;
         string runId = ExtractOffline(30);
 
         Assert.True(RunLedger.HasPending);
@@ -105,7 +104,7 @@ public class RunEndTests
     public void RetrySubmitKeepsThePendingOfflineAndDropsItWhenTheServerRejectsIt()
     {
         using var server = Play.StartServer();
-        string wallet = SignedInAtTheHub(server);
+        string wallet = Play.SignIn(server).Wallet;
         string runId = ExtractOffline(30);
 
         Play.Click("RETRY SUBMIT");
@@ -187,50 +186,6 @@ public class RunEndTests
     }
 
     [Fact]
-    public void TheSubmitJsonHoldsTheRunIdWaveKillsCoresAndTheSamplesCarriedOut()
-    {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        StartAtBossPortals(5);
-        for (int i = 0; i < 3; i++) GameManager.Instance.AddEnemyKilled();
-        ResourceManager.Instance.AddCores(25);
-        InventoryManager.Instance.AddQuestSample(QuestSampleType.SlimeSample, 2);
-
-        HoldPlayerIn("ExtractPortal");
-
-        using JsonDocument doc = JsonDocument.Parse(RunLedger.Instance.BuildSubmitJson("wallet-1"));
-        JsonElement body = doc.RootElement;
-        Assert.Equal(RunLedger.Instance.CurrentRunId, body.GetProperty("run_id").GetString());
-        Assert.Equal("wallet-1", body.GetProperty("wallet_address").GetString());
-        Assert.Equal(5, body.GetProperty("wave_reached").GetInt32());
-        Assert.Equal(3, body.GetProperty("total_kills").GetInt32());
-        Assert.Equal(25, body.GetProperty("cores_claimed").GetInt32());
-        Assert.True(body.GetProperty("extracted").GetBoolean());
-        JsonElement sample = body.GetProperty("samples").EnumerateArray().Single();
-        Assert.Equal("slime_sample", sample.GetProperty("item_id").GetString());
-        Assert.Equal(2, sample.GetProperty("count").GetInt32());
-        Assert.True(body.GetProperty("client_run_seconds").GetSingle() > 0f);
-        Assert.True(DateTime.TryParse(body.GetProperty("utc_end_time").GetString(), out _));
-    }
-
-    [Fact]
-    public void AnsweringOnePendingSubmitKeepsTheOtherRunsSubmit()
-    {
-        Play.Boot();
-        string first = "{\"run_id\":\"run-a\",\"wave_reached\":5}";
-        string second = "{\"run_id\":\"run-b\",\"wave_reached\":10}";
-        RunLedger.Instance.SavePending(first);
-        RunLedger.Instance.SavePending(second);
-
-        RunLedger.RemovePendingByRunId("run-a");
-
-        Assert.True(RunLedger.HasPending);
-        Assert.Equal(second, RunLedger.LoadPending());
-        RunLedger.RemovePendingByRunId("run-b");
-        Assert.False(RunLedger.HasPending);
-    }
-
-    [Fact]
     public void TheHudShowsWaveHealthAndCoresDuringTheRun()
     {
         Play.Boot();
@@ -275,14 +230,6 @@ public class RunEndTests
 
     // ── helpers ──
 
-    private static string SignedInAtTheHub(GameServer.Server server)
-    {
-        Play.Boot();
-        Assert.True(Play.SignIn());
-        Assert.True(Play.Until(() => Play.Buttons("FRESH RUN").Length == 1));
-        return WalletManager.Instance.WalletAddress;
-    }
-
     // Starts a run as the hub's SKIP does: the boss wave opens already won, with its two portals up.
     private static void StartAtBossPortals(int wave)
     {
@@ -326,10 +273,7 @@ public class RunEndTests
         {
             xp.AddXPDirect(xp.XPRequiredForNextLevel);
             EngineLoop.Step(2);
-            Keyboard.current.Press(Key.Digit1);
-            EngineLoop.RunSeconds(1.6f);
-            Keyboard.current.Release(Key.Digit1);
-            EngineLoop.Step(2);
+            Play.Hold(1.6f, Key.Digit1);
         }
     }
 

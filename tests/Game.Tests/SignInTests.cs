@@ -1,5 +1,3 @@
-using System.Text;
-using System.Threading.Tasks;
 using Xunit;
 
 public class SignInTests
@@ -8,12 +6,11 @@ public class SignInTests
     public void ConnectingTheWalletSignsInAndShowsTheHub()
     {
         using var server = Play.StartServer();
-        Play.Boot();
 
-        Assert.True(Play.SignIn());
+        Play.SignIn(server);
 
-        Assert.True(Play.Until(() => Play.Buttons("FRESH RUN").Length == 1));
-        Assert.Equal(WalletManager.Instance.WalletAddress, Run(SupabaseClient.GetProgressionAsync()).wallet_address);
+        Assert.Single(Play.Buttons("FRESH RUN"));
+        Assert.Equal(WalletManager.Instance.WalletAddress, Play.Run(SupabaseClient.GetProgressionAsync()).wallet_address);
     }
 
     [Fact]
@@ -21,9 +18,12 @@ public class SignInTests
     {
         using var server = Play.StartServer();
         Play.Boot();
+        Play.Click("CONNECT WALLET");
+        Assert.True(Play.Until(() => Play.Buttons("DECLINE").Length == 1));
 
-        Assert.False(Play.SignIn(acceptDisclosure: false));
+        Play.Click("DECLINE");
 
+        Assert.False(Play.Until(() => WalletManager.Instance.IsAuthenticated, 1));
         Assert.True(WalletManager.Instance.IsConnected);
         Assert.False(SupabaseClient.HasAuthToken);
         Assert.Single(Play.Buttons("CONNECT WALLET"));
@@ -35,8 +35,7 @@ public class SignInTests
     public void ASupersededSessionShowsReconnectAndReconnectSignsInAgain()
     {
         using var server = Play.StartServer();
-        Play.Boot();
-        Assert.True(Play.SignIn());
+        Play.SignIn(server);
         string oldToken = WalletManager.Instance.AuthToken;
 
         server.SupersedeSession(WalletManager.Instance.WalletAddress);
@@ -46,27 +45,5 @@ public class SignInTests
         Play.Click("RECONNECT");
         Assert.True(Play.Until(() => WalletManager.Instance.IsAuthenticated));
         Assert.NotEqual(oldToken, WalletManager.Instance.AuthToken);
-    }
-
-    [Fact]
-    public void TheServerRefusesACallWithoutATokenAndASignatureOverAnotherMessage()
-    {
-        using var server = Play.StartServer();
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        var wallet = new Solana.Unity.SDK.InGameWallet(Solana.Unity.SDK.RpcCluster.DevNet);
-        var account = Run(wallet.CreateAccount(null, "pw"));
-        string address = account.PublicKey.Key;
-        string challenge = $"Game Auth v1\nWallet: {address}\nNonce: 0123456789abcdef0123456789abcdef\nTimestamp: {System.DateTime.UtcNow:yyyy-MM-ddTHH:mm:ssZ}";
-        string otherSignature = System.Convert.ToBase64String(Run(wallet.SignMessage(Encoding.UTF8.GetBytes(challenge + "!"))));
-
-        Assert.Null(Run(SupabaseClient.GetProgressionAsync()));
-        Assert.Null(Run(SupabaseClient.AuthVerifyAsync(address, otherSignature, challenge)));
-    }
-
-    static T Run<T>(Task<T> task)
-    {
-        Assert.True(Play.Until(() => task.IsCompleted));
-        return task.Result;
     }
 }

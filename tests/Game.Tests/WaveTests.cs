@@ -9,7 +9,7 @@ public class WaveTests
     [Fact]
     public void WaveOneOpensItsPortalAtASpawnPointAndSpawnsThePlannedHuntersFromIt()
     {
-        StartFreshRun();
+        Play.StartRun();
         BeginWave();
 
         WaveSpawnPortal[] portals = Object.FindObjectsByType<WaveSpawnPortal>(FindObjectsSortMode.None);
@@ -32,7 +32,7 @@ public class WaveTests
     [Fact]
     public void KillingEveryEnemyAndPortalEndsTheWaveAndTheNextBegins()
     {
-        StartFreshRun();
+        Play.StartRun();
         BeginWave();
         EngineLoop.RunSeconds(4);
 
@@ -51,7 +51,7 @@ public class WaveTests
     [Fact]
     public void TheDefaultPunchHitsAnApproachingHunterWhichDiesAndLeavesItsLoot()
     {
-        StartFreshRun();
+        Play.StartRun();
         Assert.IsType<PunchAttack>(AttackSlotManager.Instance.GetAttackInSlot(0));
         BeginWave();
         StandPlayerBeforePortal(10f);
@@ -68,7 +68,7 @@ public class WaveTests
     [Fact]
     public void AHunterChasesThePlayerAndHurtsIt()
     {
-        StartFreshRun();
+        Play.StartRun();
         BeginWave();
         StandPlayerBeforePortal(12f);
         float full = PlayerHealth.Local.GetMaxHealth();
@@ -100,7 +100,7 @@ public class WaveTests
     [Fact]
     public void TheTreesDeathEndsTheRun()
     {
-        StartFreshRun();
+        Play.StartRun();
         BeginWave();
 
         TreeHealth.Instance.TakeDamage(10000f);
@@ -120,7 +120,7 @@ public class WaveTests
         GameBalanceConfig.Instance.waveTest.startAtWave = 5;
         try
         {
-            StartFreshRun();
+            Play.StartRun();
             BeginWave();
             Assert.Equal(5, WaveManager.Instance.CurrentWave);
 
@@ -153,7 +153,7 @@ public class WaveTests
         GameBalanceConfig.Instance.waveTest.splitterTestOnWave1 = true;
         try
         {
-            StartFreshRun();
+            Play.StartRun();
             BeginWave();
             SplitterAI king = Object.FindObjectsByType<SplitterAI>(FindObjectsSortMode.None).Single();
             int total = WaveManager.Instance.GetTotalEnemiesThisWave();
@@ -209,13 +209,6 @@ public class WaveTests
         cfg.rushWaveInterval = 0;
         Assert.DoesNotContain(Enumerable.Range(1, 90), w => WavePlanner.IsRushWave(w, cfg));
         Assert.True(WavePlanner.IsBossWave(85, cfg));
-    }
-
-    private static void StartFreshRun()
-    {
-        Play.Boot();
-        Play.Click("PLAY OFFLINE");
-        Play.Click("FRESH RUN");
     }
 
     /// <summary>
