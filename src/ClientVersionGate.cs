@@ -7,16 +7,14 @@ using UnityEngine.UI;
 /// </summary>
 public static class ClientVersionGate
 {
-    public static bool IsForceUpdateRequired { get; private set; }
-    public static string MinVersion { get; private set; }
-    public static string DownloadUrl { get; private set; }
+    private static string MinVersion { get; set; }
+    private static string DownloadUrl { get; set; }
 
     private static GameObject overlay;
     private static Text messageText;
 
     public static void TriggerForceUpdate(string minVersion, string downloadUrl)
     {
-        IsForceUpdateRequired = true;
         MinVersion = minVersion;
         DownloadUrl = downloadUrl;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>Drop authority that rolls token drops on the client.</summary>
 public class LocalRandomDropAuthority : DropAuthority
 {
-    /// <summary>A boss drops between one token and the per-boss cap; the server checks the cap again at extract.</summary>
+    /// <summary>A boss drops between one token and the per-boss cap.</summary>
     public override bool RollTokenDropForBoss(int wave, out int amount)
     {
         var cfg = GameBalanceConfig.Instance;

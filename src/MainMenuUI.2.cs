@@ -384,7 +384,7 @@ public partial class MainMenuUI : MonoBehaviour
         // Quest turn-in samples owned by this player, read from the QuestSystem cache.
         foreach (QuestSampleType st in System.Enum.GetValues(typeof(QuestSampleType)))
         {
-            // Blank is skipped, like Empty for shop items, so it never gets a row.
+            // Empty is skipped, as for shop items, so it never gets a row.
             if (st == QuestSampleType.Empty) continue;
             int qCount = QuestSystem.Instance != null ? QuestSystem.Instance.GetTotalSampleCount(st) : 0;
             if (qCount <= 0) continue;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>Saves the state of a run in progress.</summary>
+/// <summary>Made by GameManager at start; nothing in the game calls it, so it holds no members.</summary>
 public class RunSaveManager : MonoBehaviour
 {
 }

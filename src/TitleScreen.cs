@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The first screen: the title and the two ways in that WalletManager offers — connect the in-game
+/// The first screen: the two ways in that WalletManager offers — connect the in-game
 /// wallet and sign in, or play offline. A completed sign-in or playing offline dismisses it;
 /// TitleScreenNotifier passes that on.
 /// </summary>
@@ -21,21 +21,14 @@ public class TitleScreen : MonoBehaviour
         canvasObj = UITheme.MakeOverlayCanvas("TitleCanvas", transform, 200).gameObject;
         Transform panel = UITheme.MakePanel(canvasObj.transform, "TitlePanel").transform;
 
-        Text title = UITheme.MakeText(panel, "Title", "TREE GUARDIAN", 72, TextAnchor.MiddleCenter, UITheme.TextPrimary, true);
-        SetAnchors(title.rectTransform, 0.62f, 0.76f);
         statusText = UITheme.MakeText(panel, "Status", "", 24, TextAnchor.MiddleCenter, UITheme.TextSecondary);
-        SetAnchors(statusText.rectTransform, 0.16f, 0.22f);
+        statusText.rectTransform.anchorMin = new Vector2(0f, 0.16f);
+        statusText.rectTransform.anchorMax = new Vector2(1f, 0.22f);
 
         UITheme.MakeButton("ConnectWalletBtn", panel, new Vector2(0.35f, 0.42f), new Vector2(0.65f, 0.50f),
             "CONNECT WALLET", UITheme.AccentPrimary, OnConnectClicked, null, 30);
         UITheme.MakeButton("PlayOfflineBtn", panel, new Vector2(0.35f, 0.30f), new Vector2(0.65f, 0.38f),
             "PLAY OFFLINE", UITheme.BgCard, OnPlayOfflineClicked, null, 30);
-    }
-
-    private static void SetAnchors(RectTransform rt, float yMin, float yMax)
-    {
-        rt.anchorMin = new Vector2(0f, yMin);
-        rt.anchorMax = new Vector2(1f, yMax);
     }
 
     private async void OnConnectClicked()

@@ -48,7 +48,7 @@ public static class UIHelper
 
     /// <summary>
     /// The scene's screen-space HUD canvas named "UICanvas" (found even while the hub hides it);
-    /// created when the scene has none. <paramref name="context"/> names the caller in the log.
+    /// created when the scene has none. <paramref name="context"/> names the caller.
     /// </summary>
     public static Canvas FindUICanvas(string context)
     {
@@ -57,8 +57,6 @@ public static class UIHelper
             if (c.gameObject.name == UICanvasName) return c;
         }
 
-        Canvas canvas = UITheme.MakeOverlayCanvas(UICanvasName, null, 0);
-        Debug.Log("[UIHelper] " + context + ": created " + UICanvasName);
-        return canvas;
+        return UITheme.MakeOverlayCanvas(UICanvasName, null, 0);
     }
 }
