@@ -17,9 +17,7 @@ namespace Solana.Unity.SDK
         private const int TagSize = 16;
         private const int Iterations = 100_000;
 
-        public InGameWallet(RpcCluster rpcCluster = RpcCluster.DevNet, string customRpcUri = null,
-            string customStreamingRpcUri = null, bool autoConnectOnStartup = false)
-            : base(rpcCluster, customRpcUri)
+        public InGameWallet(RpcCluster rpcCluster)
         {
         }
 

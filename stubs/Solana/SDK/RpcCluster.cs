@@ -3,9 +3,6 @@ namespace Solana.Unity.SDK
 {
     public enum RpcCluster
     {
-        MainNet = 0,
         DevNet = 1,
-        TestNet = 2,
-        LocalNet = 3,
     }
 }

@@ -8,19 +8,14 @@ namespace Solana.Unity.SDK
 {
     public abstract class WalletBase
     {
-        private readonly string customRpcUri;
+        // The game builds its wallet on DevNet only.
+        private const string DevNetUrl = "https://api.devnet.solana.com";
+
         private IRpcClient rpcClient;
 
-        protected WalletBase(RpcCluster rpcCluster, string customRpcUri)
-        {
-            RpcCluster = rpcCluster;
-            this.customRpcUri = customRpcUri;
-        }
-
-        public RpcCluster RpcCluster { get; }
         public Account Account { get; protected set; }
 
-        public IRpcClient ActiveRpcClient => rpcClient ??= new RpcClient(customRpcUri ?? DefaultUrl(RpcCluster));
+        public IRpcClient ActiveRpcClient => rpcClient ??= new RpcClient(DevNetUrl);
 
         // Null when there is no account to log into or the password does not open it.
         public async Task<Account> Login(string password = null)
@@ -41,16 +36,5 @@ namespace Solana.Unity.SDK
         }
 
         protected abstract Task<Account> LoginCore(string password);
-
-        private static string DefaultUrl(RpcCluster cluster)
-        {
-            switch (cluster)
-            {
-                case RpcCluster.MainNet: return "https://api.mainnet-beta.solana.com";
-                case RpcCluster.TestNet: return "https://api.testnet.solana.com";
-                case RpcCluster.LocalNet: return "http://127.0.0.1:8899";
-                default: return "https://api.devnet.solana.com";
-            }
-        }
     }
 }

@@ -26,11 +26,6 @@ namespace UnityEngine
             running.Remove(c);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in running.Where(c => ReferenceEquals(c.owner, owner) && c.routine == routine).ToArray()) Stop(c);
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in running.Where(c => ReferenceEquals(c.owner, owner)).ToArray()) Stop(c);
@@ -113,14 +108,8 @@ namespace UnityEngine
 
         static readonly List<Call> calls = new List<Call>();
 
-        internal static void Add(MonoBehaviour owner, string method, float delay, float repeat)
-            => calls.Add(new Call { owner = owner, method = method, time = Time.time + delay, repeat = repeat });
-
         internal static void Cancel(MonoBehaviour owner, string method)
             => calls.RemoveAll(c => ReferenceEquals(c.owner, owner) && (method == null || c.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => calls.Any(c => ReferenceEquals(c.owner, owner) && (method == null || c.method == method));
 
         internal static void Clear() => calls.Clear();
 

@@ -23,8 +23,6 @@ namespace UnityEngine
                 return null;
             });
 
-        internal static bool Has(object target, string name) => Find(target.GetType(), name, 0) != null;
-
         /// <summary>Calls the message if the object has it; an exception is logged as Unity does. An IEnumerator result is returned (Start may be a coroutine).</summary>
         internal static object Send(object target, string name, object arg)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (string.IsNullOrEmpty(path) || !typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance)) return null;
@@ -40,8 +39,5 @@ namespace UnityEngine
 
         public static T GetBuiltinResource<T>(string path) where T : Object
             => typeof(T) == typeof(Font) ? (T)(Object)new Font(path) : null;
-
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() => null;
     }
 }

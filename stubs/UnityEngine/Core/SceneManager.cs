@@ -7,10 +7,7 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        public string name => "Main";
         public int buildIndex => 0;
-        public bool isLoaded => true;
-        public bool IsValid() => true;
     }
 
     public static class SceneManager
@@ -20,9 +17,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene();
 
         public static void LoadScene(int sceneBuildIndex) => Reload();
-        public static void LoadScene(string sceneName) => Reload();
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Reload();
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Reload();
 
         /// <summary>As in Unity, the load happens at the end of the frame: what is not DontDestroyOnLoad goes, then the scene is built again.</summary>
         static void Reload()

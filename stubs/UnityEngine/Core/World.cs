@@ -27,8 +27,6 @@ namespace UnityEngine
             }
         }
 
-        internal static int RootIndex(Transform t) => objects.Where(o => !o.destroyed && o.transformRef.parentRef == null).ToList().IndexOf(t.gameObject);
-
         internal static MonoBehaviour[] Ordered()
         {
             if (behavioursDirty)

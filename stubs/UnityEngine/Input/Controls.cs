@@ -305,15 +305,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public TouchPhaseControl phase { get; }
 
-        public bool isInProgress
-        {
-            get
-            {
-                TouchPhase p = phase.current;
-                return p == TouchPhase.Began || p == TouchPhase.Moved || p == TouchPhase.Stationary;
-            }
-        }
-
         internal void Set(Touchscreen.TouchRecord r)
         {
             if (r == null)

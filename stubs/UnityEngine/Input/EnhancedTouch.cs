@@ -42,10 +42,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
         public int index { get; }
 
         public Touch currentTouch { get; internal set; }
-
-        public bool isActive => currentTouch.valid;
-
-        public Vector2 screenPosition => currentTouch.valid ? currentTouch.screenPosition : Vector2.zero;
     }
 
     // A touch as seen in this frame. activeTouches throws unless EnhancedTouchSupport is enabled,
@@ -75,17 +71,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
             }
         }
 
-        public static ReadOnlyArray<Finger> activeFingers
-        {
-            get
-            {
-                CheckEnabled();
-                return new ReadOnlyArray<Finger>(s_ActiveFingers);
-            }
-        }
-
-        public bool valid => m_Record != null;
-
         public Touchscreen screen { get; }
 
         public Finger finger { get; }
@@ -94,23 +79,11 @@ namespace UnityEngine.InputSystem.EnhancedTouch
 
         public TouchPhase phase => m_Record?.phase ?? TouchPhase.None;
 
-        public bool began => phase == TouchPhase.Began;
-
         public bool ended => phase == TouchPhase.Ended || phase == TouchPhase.Canceled;
 
         public bool inProgress => phase == TouchPhase.Began || phase == TouchPhase.Moved || phase == TouchPhase.Stationary;
 
-        public bool isInProgress => inProgress;
-
         public Vector2 screenPosition => m_Record?.position ?? Vector2.zero;
-
-        public Vector2 startScreenPosition => m_Record?.startPosition ?? Vector2.zero;
-
-        public Vector2 delta => m_Record?.delta ?? Vector2.zero;
-
-        public double startTime => m_Record?.startTime ?? 0.0;
-
-        public double time => m_Record?.time ?? 0.0;
 
         private static void CheckEnabled()
         {

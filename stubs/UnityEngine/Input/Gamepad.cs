@@ -83,14 +83,6 @@ namespace UnityEngine.InputSystem
 
         public ButtonControl buttonWest { get; }
 
-        public ButtonControl aButton => buttonSouth;
-
-        public ButtonControl bButton => buttonEast;
-
-        public ButtonControl xButton => buttonWest;
-
-        public ButtonControl yButton => buttonNorth;
-
         public ButtonControl leftStickButton { get; }
 
         public ButtonControl rightStickButton { get; }
@@ -138,8 +130,6 @@ namespace UnityEngine.InputSystem
         public static Gamepad Connect() => InputSystem.AddDevice<Gamepad>();
 
         public void SetLeftStick(Vector2 value) => leftStick.SetValue(value);
-
-        public void SetRightStick(Vector2 value) => rightStick.SetValue(value);
 
         public void SetButton(GamepadButton button, bool down) => this[button].SetPressed(down);
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -181,8 +180,6 @@ namespace UnityEngine.InputSystem.Utilities
                 return m_Array[index];
             }
         }
-
-        public TValue[] ToArray() => m_Array == null ? new TValue[0] : (TValue[])m_Array.Clone();
 
         public IEnumerator<TValue> GetEnumerator()
         {

@@ -1,10 +1,8 @@
 // Stand-in for the Input System package's pointers (UnityEngine.InputSystem.Pointer and Mouse).
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.LowLevel;
 
 namespace UnityEngine.InputSystem.LowLevel
 {
-    public enum MouseButton { Left, Right, Middle, Forward, Back }
 }
 
 namespace UnityEngine.InputSystem
@@ -62,27 +60,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl forwardButton { get; }
 
         public ButtonControl backButton { get; }
-
-        public ButtonControl this[MouseButton button]
-        {
-            get
-            {
-                switch (button)
-                {
-                    case MouseButton.Left: return leftButton;
-                    case MouseButton.Right: return rightButton;
-                    case MouseButton.Middle: return middleButton;
-                    case MouseButton.Forward: return forwardButton;
-                    default: return backButton;
-                }
-            }
-        }
-
-        public void SetPosition(Vector2 screenPosition) => position.SetValue(screenPosition);
-
-        public void SetButton(MouseButton button, bool down) => this[button].SetPressed(down);
-
-        public void SetScroll(Vector2 value) => scroll.SetValue(value);
 
         public override void MakeCurrent()
         {

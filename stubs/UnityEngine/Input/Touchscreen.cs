@@ -1,7 +1,6 @@
 // Stand-in for the Input System package's touchscreen (UnityEngine.InputSystem.Touchscreen).
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -61,8 +60,6 @@ namespace UnityEngine.InputSystem
 
         public TouchControl primaryTouch { get; }
 
-        public ReadOnlyArray<TouchControl> touches => new ReadOnlyArray<TouchControl>(m_Touches);
-
         // This frame's touches, in the order they began.
         internal List<TouchRecord> Active => m_Active;
 
@@ -93,14 +90,6 @@ namespace UnityEngine.InputSystem
             {
                 if (!m_Pending.TryGetValue(touchId, out PendingTouch p) || !p.down) return;
                 p.down = false;
-            }
-        }
-
-        public void EndAllTouches()
-        {
-            lock (InputSystem.Sync)
-            {
-                foreach (int id in m_PendingOrder.ToArray()) EndTouch(id);
             }
         }
 

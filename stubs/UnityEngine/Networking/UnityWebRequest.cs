@@ -51,13 +51,6 @@ namespace UnityEngine.Networking
             headers.Add(new KeyValuePair<string, string>(name, value));
         }
 
-        public string GetRequestHeader(string name)
-        {
-            foreach (KeyValuePair<string, string> h in headers)
-                if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
@@ -137,11 +130,6 @@ namespace UnityEngine.Networking
                 isDone = true;
                 operation.Complete();
             });
-        }
-
-        public void Abort()
-        {
-            cancel.Cancel();
         }
 
         public void Dispose()

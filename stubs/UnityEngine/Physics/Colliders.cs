@@ -3,10 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     [Flags]
     public enum RigidbodyConstraints
     {
@@ -21,17 +18,7 @@ namespace UnityEngine
 
         public bool enabled { get => enabledFlag; set => enabledFlag = value; }
         public bool isTrigger { get => trigger; set => trigger = value; }
-        public PhysicsMaterial sharedMaterial { get; set; }
-        public PhysicsMaterial material { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
-        public Bounds bounds
-        {
-            get
-            {
-                float r = BoundingRadius();
-                return new Bounds(WorldCenter, new Vector3(r * 2f, r * 2f, r * 2f));
-            }
-        }
 
         internal bool Active => enabledFlag && !destroyed && gameObject.activeInHierarchy;
         internal abstract Vector3 WorldCenter { get; }
@@ -42,15 +29,6 @@ namespace UnityEngine
 
         /// <summary>Distance along the ray to the shape's surface, or -1 when missed.</summary>
         internal abstract float RayDistance(Vector3 origin, Vector3 dir, float radius);
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            float d = RayDistance(ray.origin, ray.direction.normalized, 0f);
-            if (d < 0f || d > maxDistance) return false;
-            hitInfo = RaycastHit.Make(this, ray.origin + ray.direction.normalized * d, d);
-            return true;
-        }
 
         protected static float MaxAbs(Vector3 v) => Mathf.Max(Mathf.Abs(v.x), Mathf.Max(Mathf.Abs(v.y), Mathf.Abs(v.z)));
 
@@ -141,7 +119,6 @@ namespace UnityEngine
         public Vector3 center { get => centerValue; set => centerValue = value; }
         public float radius { get => radiusValue; set => radiusValue = value; }
         public float height { get => heightValue; set => heightValue = value; }
-        public int direction { get => directionValue; set => directionValue = value; }
 
         internal override Vector3 WorldCenter => transform.TransformPoint(centerValue);
         Vector3 Axis => directionValue == 0 ? Vector3.right : directionValue == 2 ? Vector3.forward : Vector3.up;
@@ -194,35 +171,15 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : BoxCollider
-    {
-        public bool convex { get; set; }
-        public Mesh sharedMesh { get; set; }
-    }
-
-    public class PhysicsMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
-    }
-
     public class Rigidbody : Component
     {
-        [SerializeField] float massValue = 1f;
         [SerializeField] float dragValue;
-        [SerializeField] float angularDrag = 0.05f;
         [SerializeField] bool gravity = true;
         [SerializeField] bool kinematic;
         [SerializeField] RigidbodyConstraints constraintsValue;
 
         public Vector3 velocity { get; set; }
         public Vector3 linearVelocity { get => velocity; set => velocity = value; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get => massValue; set => massValue = value; }
-        public float drag { get => dragValue; set => dragValue = value; }
-        public float linearDamping { get => dragValue; set => dragValue = value; }
-        public float angularDamping { get => angularDrag; set => angularDrag = value; }
         public bool useGravity { get => gravity; set => gravity = value; }
         public bool isKinematic { get => kinematic; set => kinematic = value; }
         public RigidbodyConstraints constraints { get => constraintsValue; set => constraintsValue = value; }
@@ -231,32 +188,6 @@ namespace UnityEngine
             get => (constraintsValue & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
             set => constraintsValue = value ? constraintsValue | RigidbodyConstraints.FreezeRotation : constraintsValue & ~RigidbodyConstraints.FreezeRotation;
         }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            if (kinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / massValue * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / massValue; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-            }
-        }
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void Sleep() => velocity = Vector3.zero;
-        public void WakeUp() { }
-        public bool IsSleeping() => false;
 
         internal void Integrate(float dt)
         {
@@ -278,22 +209,11 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; private set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 
         internal static RaycastHit Make(Collider c, Vector3 point, float distance)
         {
             Vector3 n = point - c.WorldCenter;
             return new RaycastHit { collider = c, point = point, distance = distance, normal = n.sqrMagnitude > 0f ? n.normalized : Vector3.up };
         }
-    }
-
-    public class Collision
-    {
-        public Collider collider { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Vector3 relativeVelocity { get; internal set; }
     }
 }

@@ -69,17 +69,6 @@ namespace UnityEngine
 
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
 
-        public string[] shaderKeywords
-        {
-            get { return m_Keywords.ToArray(); }
-            set
-            {
-                m_Keywords.Clear();
-                if (value == null) return;
-                foreach (string k in value) EnableKeyword(k);
-            }
-        }
-
         public void EnableKeyword(string keyword)
         {
             if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword);
@@ -101,11 +90,6 @@ namespace UnityEngine
             else m_Tags[tag] = val;
         }
 
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "")
-        {
-            return m_Tags.TryGetValue(tag, out string v) ? v : defaultValue;
-        }
-
         /// <summary>True for a property the shader declares (the common surface set) or one set on this material.</summary>
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
         public bool HasProperty(int nameID) { return m_Values.Has(nameID) || Shader.DeclaresCommon(nameID); }
@@ -121,11 +105,6 @@ namespace UnityEngine
             return new Color(0f, 0f, 0f, 0f);
         }
 
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { m_Values.Vectors[nameID] = value; }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return ShaderProperties.ToVector(GetColor(nameID)); }
-
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Values.Floats[nameID] = value; }
         public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
@@ -133,25 +112,10 @@ namespace UnityEngine
 
         // SetInt/GetInt are float-backed in Unity; SetInteger/GetInteger hold real integers.
         public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
-
-        public void SetInteger(string name, int value) { SetInteger(Shader.PropertyToID(name), value); }
-        public void SetInteger(int nameID, int value) { m_Values.Integers[nameID] = value; }
-        public int GetInteger(string name) { return GetInteger(Shader.PropertyToID(name)); }
-        public int GetInteger(int nameID) { return m_Values.Integers.TryGetValue(nameID, out int v) ? v : 0; }
 
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Values.Textures[nameID] = value; }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return m_Values.Textures.TryGetValue(nameID, out Texture t) ? t : null; }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            m_Values.CopyFrom(mat.m_Values);
-            m_Keywords.Clear();
-            m_Keywords.AddRange(mat.m_Keywords);
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Mesh (Unity engine): vertex data kept as state, with real bounds and normals recalculation.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -15,16 +14,6 @@ namespace UnityEngine
         public Mesh()
         {
             name = string.Empty;
-        }
-
-        public bool isReadable
-        {
-            get { return true; }
-        }
-
-        public int vertexCount
-        {
-            get { return m_Vertices.Length; }
         }
 
         public Bounds bounds
@@ -53,30 +42,6 @@ namespace UnityEngine
             set { SetTriangles(value, 0); }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-            set { m_Normals = CheckLength(value, "normals") ?? m_Normals; }
-        }
-
-        public Vector2[] uv
-        {
-            get { return (Vector2[])m_UV.Clone(); }
-            set { m_UV = CheckLength(value, "uv") ?? m_UV; }
-        }
-
-        public Color[] colors
-        {
-            get { return (Color[])m_Colors.Clone(); }
-            set { m_Colors = CheckLength(value, "colors") ?? m_Colors; }
-        }
-
-        public void SetVertices(List<Vector3> inVertices) { vertices = inVertices != null ? inVertices.ToArray() : null; }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals != null ? inNormals.ToArray() : null; }
-        public void SetColors(List<Color> inColors) { colors = inColors != null ? inColors.ToArray() : null; }
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs != null ? uvs.ToArray() : null; }
-        public void SetTriangles(List<int> inTriangles, int submesh) { SetTriangles(inTriangles != null ? inTriangles.ToArray() : null, submesh); }
-
         /// <summary>As in Unity, indices out of range of the vertices are rejected with an error and the triangles are left unchanged.</summary>
         public void SetTriangles(int[] inTriangles, int submesh)
         {
@@ -95,20 +60,6 @@ namespace UnityEngine
                 }
             }
             m_Triangles = (int[])tris.Clone();
-        }
-
-        public void MarkDynamic()
-        {
-        }
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Normals = new Vector3[0];
-            m_UV = new Vector2[0];
-            m_Colors = new Color[0];
-            m_Triangles = new int[0];
-            m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
         public void RecalculateBounds()
@@ -142,17 +93,6 @@ namespace UnityEngine
             }
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             m_Normals = n;
-        }
-
-        private T[] CheckLength<T>(T[] value, string what)
-        {
-            if (value == null) return new T[0];
-            if (value.Length != 0 && value.Length != m_Vertices.Length)
-            {
-                Debug.LogError("Mesh." + what + " is too small or too large. The supplied array needs to be the same size as the Mesh.vertices array.");
-                return null;
-            }
-            return (T[])value.Clone();
         }
     }
 }

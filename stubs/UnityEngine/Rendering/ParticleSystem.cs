@@ -5,20 +5,16 @@ namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
-        [SerializeField] private float m_Duration = 5f;
         [SerializeField] private bool m_Loop = true;
-        [SerializeField] private bool m_PlayOnAwake = true;
         [SerializeField] private MinMaxCurve m_StartLifetime = 5f;
         [SerializeField] private MinMaxCurve m_StartSpeed = 5f;
         [SerializeField] private MinMaxCurve m_StartSize = 1f;
         [SerializeField] private MinMaxGradient m_StartColor = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private int m_MaxParticles = 1000;
         [SerializeField] private bool m_EmissionEnabled = true;
-        [SerializeField] private MinMaxCurve m_RateOverTime = 10f;
         [SerializeField] private bool m_ShapeEnabled = true;
         [SerializeField] private ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
         [SerializeField] private float m_Radius = 1f;
-        [SerializeField] private float m_Angle = 25f;
 
         private bool m_Playing;
         private bool m_Paused;
@@ -28,26 +24,9 @@ namespace UnityEngine
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public ShapeModule shape { get { return new ShapeModule(this); } }
 
-        public bool isPlaying { get { return m_Playing && !m_Paused; } }
-        public bool isPaused { get { return m_Paused; } }
-        public bool isStopped { get { return !m_Playing && !m_Paused; } }
-
-        /// <summary>Particles emitted with Emit since the last Clear, capped at maxParticles; they never expire here.</summary>
-        public int particleCount { get { return m_ParticleCount; } }
-
         public void Play(bool withChildren = true)
         {
             ForEach(withChildren, ps => { ps.m_Playing = true; ps.m_Paused = false; });
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            ForEach(withChildren, ps => { if (ps.m_Playing) ps.m_Paused = true; });
-        }
-
-        public void Stop(bool withChildren = true)
-        {
-            ForEach(withChildren, ps => { ps.m_Playing = false; ps.m_Paused = false; });
         }
 
         public void Clear(bool withChildren = true)
@@ -75,10 +54,7 @@ namespace UnityEngine
             private readonly ParticleSystem m_System;
 
             internal MainModule(ParticleSystem system) { m_System = system; }
-
-            public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
             public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
-            public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
             public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
             public MinMaxCurve startSpeed { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value; } }
             public MinMaxCurve startSize { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value; } }
@@ -93,7 +69,6 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem system) { m_System = system; }
 
             public bool enabled { get { return m_System.m_EmissionEnabled; } set { m_System.m_EmissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return m_System.m_RateOverTime; } set { m_System.m_RateOverTime = value; } }
         }
 
         public struct ShapeModule
@@ -105,7 +80,6 @@ namespace UnityEngine
             public bool enabled { get { return m_System.m_ShapeEnabled; } set { m_System.m_ShapeEnabled = value; } }
             public ParticleSystemShapeType shapeType { get { return m_System.m_ShapeType; } set { m_System.m_ShapeType = value; } }
             public float radius { get { return m_System.m_Radius; } set { m_System.m_Radius = value; } }
-            public float angle { get { return m_System.m_Angle; } set { m_System.m_Angle = value; } }
         }
 
         [Serializable]
@@ -128,11 +102,6 @@ namespace UnityEngine
                 m_ConstantMin = min;
                 m_ConstantMax = max;
             }
-
-            public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
-            public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
 
             public static implicit operator MinMaxCurve(float constant)
             {
@@ -160,11 +129,6 @@ namespace UnityEngine
                 m_ColorMin = min;
                 m_ColorMax = max;
             }
-
-            public ParticleSystemGradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public Color color { get { return m_ColorMax; } set { m_ColorMax = value; } }
-            public Color colorMin { get { return m_ColorMin; } set { m_ColorMin = value; } }
-            public Color colorMax { get { return m_ColorMax; } set { m_ColorMax = value; } }
 
             public static implicit operator MinMaxGradient(Color color)
             {

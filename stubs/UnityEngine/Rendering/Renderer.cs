@@ -1,55 +1,20 @@
 // Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer and MeshFilter (Unity engine): state only, no drawing.
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public class Renderer : Component
     {
-        [SerializeField] private bool m_Enabled = true;
         [SerializeField] private Material[] m_Materials = new Material[0];
-        [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
-        [SerializeField] private bool m_ReceiveShadows = true;
         [SerializeField] private int m_SortingOrder;
-        [SerializeField] private string m_SortingLayerName = "Default";
 
         // The materials this renderer copied for itself through `material`/`materials` (not serialized).
         private Material[] m_Instances;
         private MaterialPropertyBlock m_PropertyBlock;
 
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set { m_Enabled = value; }
-        }
-
-        /// <summary>Unity counts a renderer visible when a camera sees it; here every enabled renderer on an active object is.</summary>
-        public bool isVisible
-        {
-            get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; }
-        }
-
-        public ShadowCastingMode shadowCastingMode
-        {
-            get { return m_CastShadows; }
-            set { m_CastShadows = value; }
-        }
-
-        public bool receiveShadows
-        {
-            get { return m_ReceiveShadows; }
-            set { m_ReceiveShadows = value; }
-        }
-
         public int sortingOrder
         {
             get { return m_SortingOrder; }
             set { m_SortingOrder = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = value; }
         }
 
         public Material sharedMaterial
@@ -77,18 +42,6 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                int count = m_Materials != null ? m_Materials.Length : 0;
-                var result = new Material[count];
-                for (int i = 0; i < count; i++) result[i] = InstanceAt(i);
-                return result;
-            }
-            set { sharedMaterials = value; }
-        }
-
         /// <summary>World-space bounds: the local bounds of what is drawn, carried through the transform; a point at the position otherwise.</summary>
         public Bounds bounds
         {
@@ -107,11 +60,6 @@ namespace UnityEngine
                 }
                 return world;
             }
-        }
-
-        public bool HasPropertyBlock()
-        {
-            return m_PropertyBlock != null && !m_PropertyBlock.isEmpty;
         }
 
         /// <summary>The renderer keeps a copy of the block's values; null clears them.</summary>
@@ -179,12 +127,6 @@ namespace UnityEngine
         [SerializeField] private Mesh m_Mesh;
         [SerializeField] private bool m_UpdateWhenOffscreen;
 
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
-
         public bool updateWhenOffscreen
         {
             get { return m_UpdateWhenOffscreen; }
@@ -201,35 +143,10 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         [SerializeField] private Mesh m_Mesh;
-        private Mesh m_Instance;
 
         public Mesh sharedMesh
         {
             get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
-
-        /// <summary>Like Renderer.material, the first read gives this filter its own copy of the shared mesh.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_Mesh == null) return null;
-                if (!ReferenceEquals(m_Instance, m_Mesh))
-                {
-                    var copy = new Mesh();
-                    copy.name = m_Mesh.name + " Instance";
-                    copy.vertices = m_Mesh.vertices;
-                    copy.normals = m_Mesh.normals;
-                    copy.uv = m_Mesh.uv;
-                    copy.colors = m_Mesh.colors;
-                    copy.triangles = m_Mesh.triangles;
-                    copy.bounds = m_Mesh.bounds;
-                    m_Mesh = copy;
-                    m_Instance = copy;
-                }
-                return m_Instance;
-            }
             set { m_Mesh = value; }
         }
     }

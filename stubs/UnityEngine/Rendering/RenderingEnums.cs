@@ -16,11 +16,6 @@ namespace UnityEngine.Rendering
     {
         Disabled = 0, Never = 1, Less = 2, Equal = 3, LessEqual = 4, Greater = 5, NotEqual = 6, GreaterEqual = 7, Always = 8
     }
-
-    public enum ShadowCastingMode
-    {
-        Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3
-    }
 }
 
 namespace UnityEngine
@@ -55,11 +50,6 @@ namespace UnityEngine
     public enum LightType
     {
         Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4
-    }
-
-    public enum LightShadows
-    {
-        None = 0, Hard = 1, Soft = 2
     }
 
     public enum LineAlignment

@@ -53,11 +53,6 @@ namespace UnityEngine
             get { return (int)Rendering.RenderQueue.Geometry; }
         }
 
-        public bool isSupported
-        {
-            get { return true; }
-        }
-
         internal bool IsUniversal
         {
             get { return name != null && name.StartsWith("Universal Render Pipeline/", System.StringComparison.Ordinal) && !name.Contains("/2D/"); }

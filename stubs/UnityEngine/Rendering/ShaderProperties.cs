@@ -11,11 +11,6 @@ namespace UnityEngine
         internal readonly Dictionary<int, Vector4> Vectors = new Dictionary<int, Vector4>();
         internal readonly Dictionary<int, Texture> Textures = new Dictionary<int, Texture>();
 
-        internal bool IsEmpty
-        {
-            get { return Floats.Count == 0 && Integers.Count == 0 && Vectors.Count == 0 && Textures.Count == 0; }
-        }
-
         internal bool Has(int id)
         {
             return Floats.ContainsKey(id) || Integers.ContainsKey(id) || Vectors.ContainsKey(id) || Textures.ContainsKey(id);

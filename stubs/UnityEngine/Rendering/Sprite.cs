@@ -33,26 +33,6 @@ namespace UnityEngine
             get { return m_Texture; }
         }
 
-        public Rect rect
-        {
-            get { return m_Rect; }
-        }
-
-        public Rect textureRect
-        {
-            get { return m_Rect; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-        }
-
-        public float pixelsPerUnit
-        {
-            get { return m_PixelsPerUnit; }
-        }
-
         /// <summary>Local bounds in world units around the pivot; Unity gives sprites a depth of 0.2.</summary>
         public Bounds bounds
         {

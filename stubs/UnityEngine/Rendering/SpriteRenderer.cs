@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = new Color(1f, 1f, 1f, 1f);
-        [SerializeField] private bool m_FlipX;
-        [SerializeField] private bool m_FlipY;
 
         public SpriteRenderer()
         {
@@ -24,18 +22,6 @@ namespace UnityEngine
         {
             get { return m_Color; }
             set { m_Color = value; }
-        }
-
-        public bool flipX
-        {
-            get { return m_FlipX; }
-            set { m_FlipX = value; }
-        }
-
-        public bool flipY
-        {
-            get { return m_FlipY; }
-            set { m_FlipY = value; }
         }
 
         internal override bool TryGetLocalBounds(out Bounds local)

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-        public int anisoLevel { get; set; } = 1;
-
         internal void SetSize(int w, int h)
         {
             m_Width = w;
@@ -55,57 +53,11 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        public bool isReadable
-        {
-            get { return m_Readable; }
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
-            SetSize(width, height);
-            m_Pixels = new Color[width * height];
-            return true;
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            CheckReadable();
-            if (width == 0 || height == 0) return;
-            m_Pixels[Wrap(y, height) * width + Wrap(x, width)] = color;
-        }
-
-        /// <summary>Out-of-range coordinates clamp or repeat by wrapMode, as in Unity (SetPixel too).</summary>
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            if (width == 0 || height == 0) return new Color(0f, 0f, 0f, 0f);
-            return m_Pixels[Wrap(y, height) * width + Wrap(x, width)];
-        }
-
         public void SetPixels(Color[] colors)
         {
             CheckReadable();
             if (colors == null || colors.Length < m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height.");
             Array.Copy(colors, m_Pixels, m_Pixels.Length);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            CheckReadable();
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least blockWidth*blockHeight.");
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-                }
-            }
-        }
-
-        public Color[] GetPixels()
-        {
-            CheckReadable();
-            return (Color[])m_Pixels.Clone();
         }
 
         public void SetPixels32(Color32[] colors)
@@ -139,13 +91,6 @@ namespace UnityEngine
         private void CheckReadable()
         {
             if (!m_Readable) throw new ArgumentException("Texture '" + name + "' is not readable.");
-        }
-
-        private int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return v < 0 ? 0 : (v >= size ? size - 1 : v);
-            int m = v % size;
-            return m < 0 ? m + size : m;
         }
 
         private static byte ToByte(float f)
@@ -184,11 +129,6 @@ namespace UnityEngine
         public void Release()
         {
             m_Created = false;
-        }
-
-        public bool IsCreated()
-        {
-            return m_Created;
         }
     }
 }

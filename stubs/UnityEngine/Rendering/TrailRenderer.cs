@@ -10,8 +10,6 @@ namespace UnityEngine
         [SerializeField] private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private float m_MinVertexDistance = 0.1f;
         [SerializeField] private LineAlignment m_Alignment = LineAlignment.View;
-        [SerializeField] private bool m_Emitting = true;
-        [SerializeField] private bool m_Autodestruct;
 
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }
@@ -20,16 +18,5 @@ namespace UnityEngine
         public Color endColor { get { return m_EndColor; } set { m_EndColor = value; } }
         public float minVertexDistance { get { return m_MinVertexDistance; } set { m_MinVertexDistance = value; } }
         public LineAlignment alignment { get { return m_Alignment; } set { m_Alignment = value; } }
-        public bool emitting { get { return m_Emitting; } set { m_Emitting = value; } }
-        public bool autodestruct { get { return m_Autodestruct; } set { m_Autodestruct = value; } }
-
-        public int positionCount
-        {
-            get { return 0; }
-        }
-
-        public void Clear()
-        {
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Rendering.Universal.UniversalAdditionalCameraData (Unity URP): per-camera URP settings as state.
-using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.Universal
 {
@@ -11,21 +10,11 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalAdditionalCameraData : MonoBehaviour
     {
         [SerializeField] private CameraRenderType m_CameraType = CameraRenderType.Base;
-        [SerializeField] private List<Camera> m_Cameras = new List<Camera>();
         [SerializeField] private bool m_RenderPostProcessing;
         [SerializeField] private bool m_RenderShadows = true;
 
         public CameraRenderType renderType { get { return m_CameraType; } set { m_CameraType = value; } }
         public bool renderPostProcessing { get { return m_RenderPostProcessing; } set { m_RenderPostProcessing = value; } }
         public bool renderShadows { get { return m_RenderShadows; } set { m_RenderShadows = value; } }
-
-        public List<Camera> cameraStack
-        {
-            get
-            {
-                if (m_Cameras == null) m_Cameras = new List<Camera>();
-                return m_Cameras;
-            }
-        }
     }
 }

@@ -12,11 +12,7 @@ namespace UnityEngine
     {
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private int m_SortingOrder;
-        [SerializeField] private bool m_OverrideSorting;
-        [SerializeField] private bool m_PixelPerfect;
-        [SerializeField] private float m_PlaneDistance = 100f;
         [SerializeField] private Camera m_Camera;
-        [SerializeField] private string m_SortingLayerName = "Default";
         private float m_ScaleFactor = 1f;
 
         public RenderMode renderMode
@@ -31,25 +27,7 @@ namespace UnityEngine
 
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
-
-        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
-
-        public float scaleFactor
-        {
-            get => m_ScaleFactor;
-            set
-            {
-                if (value > 0f) m_ScaleFactor = value;
-                ApplyScreenLayout();
-            }
-        }
 
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
@@ -113,8 +91,6 @@ namespace UnityEngine
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
-
-        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
 
         // Whether the groups on t and its parents let selectables be interactable (interactable)
         // or let graphics take raycasts (blocksRaycasts), as Unity combines them.

@@ -20,9 +20,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Text : MaskableGraphic
@@ -34,11 +31,7 @@ namespace UnityEngine.UI
         [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
         [SerializeField] private HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
         [SerializeField] private VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
-        [SerializeField] private bool m_BestFit;
-        [SerializeField] private int m_MinSize = 10;
-        [SerializeField] private int m_MaxSize = 40;
         [SerializeField] private float m_LineSpacing = 1f;
-        [SerializeField] private bool m_RichText = true;
 
         // Never null, as in Unity: setting null stores the empty string.
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
@@ -55,15 +48,7 @@ namespace UnityEngine.UI
 
         public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
 
-        public bool resizeTextForBestFit { get => m_BestFit; set => m_BestFit = value; }
-
-        public int resizeTextMinSize { get => m_MinSize; set => m_MinSize = value; }
-
-        public int resizeTextMaxSize { get => m_MaxSize; set => m_MaxSize = value; }
-
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
-
-        public bool supportRichText { get => m_RichText; set => m_RichText = value; }
     }
 
     public class Image : MaskableGraphic
@@ -74,15 +59,11 @@ namespace UnityEngine.UI
 
         public enum OriginHorizontal { Left, Right }
 
-        public enum OriginVertical { Bottom, Top }
-
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;
         [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private bool m_FillCenter = true;
         [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
         [SerializeField] private int m_FillOrigin;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
@@ -91,13 +72,9 @@ namespace UnityEngine.UI
 
         public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
 
-        public bool fillCenter { get => m_FillCenter; set => m_FillCenter = value; }
-
         public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
 
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
 
         public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
     }

@@ -23,18 +23,6 @@ namespace UnityEngine
             m_Top = top;
             m_Bottom = bottom;
         }
-
-        public int left { get => m_Left; set => m_Left = value; }
-
-        public int right { get => m_Right; set => m_Right = value; }
-
-        public int top { get => m_Top; set => m_Top = value; }
-
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
-
-        public int horizontal => m_Left + m_Right;
-
-        public int vertical => m_Top + m_Bottom;
     }
 }
 
@@ -44,25 +32,16 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         [SerializeField] private RectOffset m_Padding = new RectOffset();
-        [SerializeField] private TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
-
-        public TextAnchor childAlignment { get => m_ChildAlignment; set => m_ChildAlignment = value; }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        [SerializeField] private float m_Spacing;
         [SerializeField] private bool m_ChildForceExpandWidth = true;
         [SerializeField] private bool m_ChildForceExpandHeight = true;
         [SerializeField] private bool m_ChildControlWidth = true;
         [SerializeField] private bool m_ChildControlHeight = true;
-        [SerializeField] private bool m_ChildScaleWidth;
-        [SerializeField] private bool m_ChildScaleHeight;
-        [SerializeField] private bool m_ReverseArrangement;
-
-        public float spacing { get => m_Spacing; set => m_Spacing = value; }
 
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => m_ChildForceExpandWidth = value; }
 
@@ -71,48 +50,10 @@ namespace UnityEngine.UI
         public bool childControlWidth { get => m_ChildControlWidth; set => m_ChildControlWidth = value; }
 
         public bool childControlHeight { get => m_ChildControlHeight; set => m_ChildControlHeight = value; }
-
-        public bool childScaleWidth { get => m_ChildScaleWidth; set => m_ChildScaleWidth = value; }
-
-        public bool childScaleHeight { get => m_ChildScaleHeight; set => m_ChildScaleHeight = value; }
-
-        public bool reverseArrangement { get => m_ReverseArrangement; set => m_ReverseArrangement = value; }
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-
-        public enum Axis { Horizontal, Vertical }
-
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-
-        [SerializeField] private Corner m_StartCorner = Corner.UpperLeft;
-        [SerializeField] private Axis m_StartAxis = Axis.Horizontal;
-        [SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
-        [SerializeField] private Vector2 m_Spacing = Vector2.zero;
-        [SerializeField] private Constraint m_Constraint = Constraint.Flexible;
-        [SerializeField] private int m_ConstraintCount = 2;
-
-        public Corner startCorner { get => m_StartCorner; set => m_StartCorner = value; }
-
-        public Axis startAxis { get => m_StartAxis; set => m_StartAxis = value; }
-
-        public Vector2 cellSize { get => m_CellSize; set => m_CellSize = value; }
-
-        public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
-
-        public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
-
-        public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Mathf.Max(1, value); }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -141,46 +82,6 @@ namespace UnityEngine.UI
         public float aspectRatio { get => m_AspectRatio; set => m_AspectRatio = value; }
     }
 
-    [RequireComponent(typeof(RectTransform))]
-    public class LayoutElement : UIBehaviour
-    {
-        [SerializeField] private bool m_IgnoreLayout;
-        [SerializeField] private float m_MinWidth = -1f;
-        [SerializeField] private float m_MinHeight = -1f;
-        [SerializeField] private float m_PreferredWidth = -1f;
-        [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
-        [SerializeField] private float m_FlexibleHeight = -1f;
-        [SerializeField] private int m_LayoutPriority = 1;
-
-        public bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
-
-        public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
-
-        public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
-
-        public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
-
-        public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
-
-        public float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
-
-        public float flexibleHeight { get => m_FlexibleHeight; set => m_FlexibleHeight = value; }
-
-        public int layoutPriority { get => m_LayoutPriority; set => m_LayoutPriority = value; }
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-        }
-    }
-
     // Sets the scale factor of the canvas it sits on; the canvas reads it when it lays itself out.
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
@@ -194,8 +95,6 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
         [SerializeField] private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         [SerializeField] private float m_MatchWidthOrHeight;
-        [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField] private float m_DynamicPixelsPerUnit = 1f;
 
         public ScaleMode uiScaleMode
         {
@@ -203,16 +102,6 @@ namespace UnityEngine.UI
             set
             {
                 m_UiScaleMode = value;
-                Refresh();
-            }
-        }
-
-        public float scaleFactor
-        {
-            get => m_ScaleFactor;
-            set
-            {
-                m_ScaleFactor = Mathf.Max(0.01f, value);
                 Refresh();
             }
         }
@@ -227,16 +116,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public ScreenMatchMode screenMatchMode
-        {
-            get => m_ScreenMatchMode;
-            set
-            {
-                m_ScreenMatchMode = value;
-                Refresh();
-            }
-        }
-
         public float matchWidthOrHeight
         {
             get => m_MatchWidthOrHeight;
@@ -246,10 +125,6 @@ namespace UnityEngine.UI
                 Refresh();
             }
         }
-
-        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-
-        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
 
         internal float ComputeScaleFactor(float screenWidth, float screenHeight)
         {
@@ -283,8 +158,5 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        [SerializeField] private bool m_IgnoreReversedGraphics = true;
-
-        public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
     }
 }

@@ -13,12 +13,8 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-        private Vector2 m_Velocity;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
 
@@ -30,33 +26,12 @@ namespace UnityEngine.UI
 
         public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
 
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-
         public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
-
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
-
-        public Vector2 normalizedPosition { get => m_NormalizedPosition; set => m_NormalizedPosition = value; }
-
-        public float horizontalNormalizedPosition
-        {
-            get => m_NormalizedPosition.x;
-            set => m_NormalizedPosition = new Vector2(value, m_NormalizedPosition.y);
-        }
 
         public float verticalNormalizedPosition
         {
             get => m_NormalizedPosition.y;
             set => m_NormalizedPosition = new Vector2(m_NormalizedPosition.x, value);
-        }
-
-        public void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
         }
     }
 
@@ -66,14 +41,11 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_ShowMaskGraphic = true;
 
         public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
-
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
     {
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -85,13 +57,10 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] private bool m_UseGraphicAlpha = true;
 
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
 
         public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
     }
 
     public class Outline : Shadow

@@ -27,11 +27,6 @@ namespace UnityEngine.Events
             if (i >= 0) List.RemoveAt(i);
         }
 
-        public void RemoveAllListeners()
-        {
-            List.Clear();
-        }
-
         protected Delegate[] Snapshot()
         {
             return List.ToArray();
@@ -48,19 +43,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (Delegate d in Snapshot()) ((UnityAction)d)();
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0);
         }
     }
 }
