@@ -80,8 +80,11 @@ public class RunLedger : MonoBehaviour
     public static void RemovePendingByRunId(string runId, bool delivered = false)
     {
         List<string> pending = ReadPending();
-        if (delivered) pending.FindAll(line => RunIdOf(line) == runId).ForEach(line => TakeFromPool(JsonUtility.FromJson<SubmitBody>(line).samples));
-        if (pending.RemoveAll(line => RunIdOf(line) == runId) > 0) WritePending(pending);
+        List<string> sent = pending.FindAll(line => RunIdOf(line) == runId);
+        if (sent.Count == 0) return;
+        if (delivered) sent.ForEach(line => TakeFromPool(JsonUtility.FromJson<SubmitBody>(line).samples));
+        pending.RemoveAll(sent.Contains);
+        WritePending(pending);
     }
 
     public static void ClearPending()

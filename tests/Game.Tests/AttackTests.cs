@@ -69,7 +69,7 @@ public class AttackTests : IDisposable
         StartQuietRun();
         List<LevelUpChoice> offer = CaptureOffers();
 
-        LevelUp();
+        Play.LevelUp();
         LevelUpChoice second = offer[1];
         Assert.Equal(LevelUpChoiceType.New, second.choiceType);
         Choose(1);
@@ -81,7 +81,7 @@ public class AttackTests : IDisposable
         Assert.Equal(1, equipped.level);
         Assert.Null(AttackSlotManager.Instance.GetAttackInSlot(2));
 
-        LevelUp();
+        Play.LevelUp();
         Assert.DoesNotContain(offer, c => c.displayName == second.displayName);
         string third = offer[0].displayName;
         Choose(0);
@@ -101,7 +101,7 @@ public class AttackTests : IDisposable
         List<LevelUpChoice> offer = CaptureOffers();
 
         // With both mana slots taken, the level-2 cards upgrade what is equipped.
-        LevelUp();
+        Play.LevelUp();
         Assert.All(offer, c => Assert.Equal(LevelUpChoiceType.Upgrade, c.choiceType));
         Assert.Equal(new[] { "Flame Burst", "Punch", "Shadow Strike" }, offer.Select(c => c.displayName).OrderBy(n => n));
         Choose(offer.FindIndex(c => c.displayName == "Flame Burst"));
@@ -145,7 +145,7 @@ public class AttackTests : IDisposable
         List<LevelUpChoice> offer = CaptureOffers();
         ExperienceSystem xp = ExperienceSystem.Instance;
 
-        LevelUp();
+        Play.LevelUp();
         Assert.False(SkipShown());
         Choose(0);
 
@@ -155,7 +155,7 @@ public class AttackTests : IDisposable
         PerkManager.Instance.AddStack(PerkType.GravityStone);
         Assert.Equal(strBefore + 1, PlayerStats.Instance.TotalSTR);
 
-        LevelUp();
+        Play.LevelUp();
         Assert.True(SkipShown());
         // Every perk slot is taken, so perk cards only stack the two owned stones.
         Assert.DoesNotContain(offer, c => c.isPerk && c.choiceType == LevelUpChoiceType.New);
@@ -230,13 +230,6 @@ public class AttackTests : IDisposable
         var offer = new List<LevelUpChoice>();
         AttackSlotManager.Instance.OnLevelUpChoicesReady += choices => { offer.Clear(); offer.AddRange(choices); };
         return offer;
-    }
-
-    private static void LevelUp()
-    {
-        ExperienceSystem.Instance.AddXPDirect(ExperienceSystem.Instance.XPRequiredForNextLevel);
-        EngineLoop.Step(2);
-        Assert.True(PauseManager.Instance.IsPaused);
     }
 
     /// <summary>Holds the card's number key as long as LevelUpUI asks (1.5 s), then lets go.</summary>

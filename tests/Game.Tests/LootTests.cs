@@ -146,24 +146,17 @@ public class LootTests
         return portal;
     }
 
-    /// <summary>Drops an XP orb from the pool as the droppers do, falling straight down.</summary>
-    private static XPOrb DropXP(Vector3 position, int value)
-    {
-        GameObject go = PoolManager.Instance.GetXPOrb();
-        XPOrb orb = go.GetComponent<XPOrb>();
-        orb.ReinitFromPool(position, value);
-        go.SetActive(true);
-        orb.SetSpawnVelocity(Vector3.up);
-        return orb;
-    }
+    private static XPOrb DropXP(Vector3 position, int value) => Drop<XPOrb>(PoolManager.Instance.GetXPOrb(), position, value);
 
-    private static MonsterCore DropCore(Vector3 position, int value)
+    private static MonsterCore DropCore(Vector3 position, int value) => Drop<MonsterCore>(PoolManager.Instance.GetMonsterCore(), position, value);
+
+    /// <summary>Drops an XP orb or a core from the pool as the droppers do, falling straight down.</summary>
+    private static T Drop<T>(GameObject go, Vector3 position, int value) where T : GroundDrop
     {
-        GameObject go = PoolManager.Instance.GetMonsterCore();
-        MonsterCore core = go.GetComponent<MonsterCore>();
-        core.ReinitFromPool(position, value);
+        T drop = go.GetComponent<T>();
+        drop.ReinitFromPool(position, value);
         go.SetActive(true);
-        core.SetSpawnVelocity(Vector3.up);
-        return core;
+        drop.SetSpawnVelocity(Vector3.up);
+        return drop;
     }
 }

@@ -101,6 +101,14 @@ public static class Play
         EngineLoop.Step(2);
     }
 
+    /// <summary>Gives the run the XP of one level; the level-up's choices are then shown and the game paused.</summary>
+    public static void LevelUp()
+    {
+        ExperienceSystem.Instance.AddXPDirect(ExperienceSystem.Instance.XPRequiredForNextLevel);
+        EngineLoop.Step(2);
+        Assert.True(PauseManager.Instance.IsPaused);
+    }
+
     /// <summary>Runs frames until the task is done; its result.</summary>
     public static T Run<T>(Task<T> task)
     {

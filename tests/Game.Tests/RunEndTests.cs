@@ -268,11 +268,9 @@ public class RunEndTests
     // Levels the run up to that level, picking the first card of each level-up.
     private static void LevelTo(int level)
     {
-        ExperienceSystem xp = ExperienceSystem.Instance;
-        while (xp.CurrentLevel < level)
+        while (ExperienceSystem.Instance.CurrentLevel < level)
         {
-            xp.AddXPDirect(xp.XPRequiredForNextLevel);
-            EngineLoop.Step(2);
+            Play.LevelUp();
             Play.Hold(1.6f, Key.Digit1);
         }
     }

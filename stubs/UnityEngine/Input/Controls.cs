@@ -160,15 +160,14 @@ namespace UnityEngine.InputSystem.Controls
             y.Commit();
         }
 
-        internal virtual void Force(Vector2 value)
+        internal void Force(Vector2 value)
         {
             x.Force(value.x);
             y.Force(value.y);
         }
     }
 
-    // A thumbstick: ReadValue applies the default radial deadzone of the Input System
-    // (0.125 to 0.925), and up/down/left/right are buttons on the processed value.
+    // A thumbstick: ReadValue applies the default radial deadzone of the Input System (0.125 to 0.925).
     public class StickControl : Vector2Control
     {
         private const float DeadzoneMin = 0.125f;
@@ -178,19 +177,7 @@ namespace UnityEngine.InputSystem.Controls
 
         internal StickControl(string name) : base(name)
         {
-            up = new ButtonControl("up");
-            down = new ButtonControl("down");
-            left = new ButtonControl("left");
-            right = new ButtonControl("right");
         }
-
-        public ButtonControl up { get; }
-
-        public ButtonControl down { get; }
-
-        public ButtonControl left { get; }
-
-        public ButtonControl right { get; }
 
         public override Vector2 ReadValue() => Process(m_Raw);
 
@@ -202,28 +189,6 @@ namespace UnityEngine.InputSystem.Controls
         internal override void Commit()
         {
             m_Raw = m_PendingRaw;
-            Apply(Process(m_Raw));
-        }
-
-        internal override void Force(Vector2 value)
-        {
-            m_PendingRaw = value;
-            m_Raw = value;
-            Apply(Process(value));
-        }
-
-        private void Apply(Vector2 v)
-        {
-            x.Force(v.x);
-            y.Force(v.y);
-            up.SetPending(Math.Max(v.y, 0f));
-            down.SetPending(Math.Max(-v.y, 0f));
-            left.SetPending(Math.Max(-v.x, 0f));
-            right.SetPending(Math.Max(v.x, 0f));
-            up.Commit();
-            down.Commit();
-            left.Commit();
-            right.Commit();
         }
 
         private static Vector2 Process(Vector2 v)
@@ -253,14 +218,6 @@ namespace UnityEngine.InputSystem.Controls
         public ButtonControl left { get; }
 
         public ButtonControl right { get; }
-
-        internal override void SetPending(Vector2 value)
-        {
-            up.SetPending(value.y > 0f ? 1f : 0f);
-            down.SetPending(value.y < 0f ? 1f : 0f);
-            left.SetPending(value.x < 0f ? 1f : 0f);
-            right.SetPending(value.x > 0f ? 1f : 0f);
-        }
 
         internal override void Commit()
         {
