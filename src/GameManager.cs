@@ -410,7 +410,7 @@ public class GameManager : MonoBehaviour
             var replayResult = await SupabaseClient.SubmitExtractAsync(pending);
             // HandleSubmitResult clears the pending buffer only on a server answer; a null result
             // leaves it in place for the background loop.
-            HandleSubmitResult(replayResult);
+            HandleSubmitResult(replayResult, pending);
         }
         catch (System.Exception)
         {
@@ -472,7 +472,7 @@ public class GameManager : MonoBehaviour
             // before entering.
             isSubmitting = true;
             var result = await SupabaseClient.SubmitExtractAsync(pendingJson);
-            HandleSubmitResult(result);
+            HandleSubmitResult(result, pendingJson);
         }
         catch (System.Exception) { }
         finally { isSubmitting = false; }
@@ -488,25 +488,25 @@ public class GameManager : MonoBehaviour
         bool ownsSubmit = false;
         try
         {
-            // Returns before taking ownership, so an in-flight submit's flag is left alone. This
-            // run's submit is then not built or buffered here.
-            if (isSubmitting) return;
             if (RunLedger.Instance == null || WalletManager.Instance == null) return;
 
             string json = RunLedger.Instance.BuildSubmitJson(WalletManager.Instance.WalletAddress);
             if (string.IsNullOrEmpty(json)) return;
 
-            isSubmitting = true;
-            ownsSubmit = true;
             // Buffered before the request, so a crash or failure mid-request still leaves the JSON
             // on disk for a retry.
             RunLedger.Instance.SavePending(json);
+            // Returns before taking ownership, so an in-flight submit's flag is left alone. This
+            // run's submit then waits in the buffer for a retry.
+            if (isSubmitting) return;
+            isSubmitting = true;
+            ownsSubmit = true;
 
             if (RunResultsUI.Instance != null)
                 RunResultsUI.Instance.UpdatePayoutStatus("Submitting...");
 
             var result = await SupabaseClient.SubmitExtractAsync(json);
-            HandleSubmitResult(result);
+            HandleSubmitResult(result, json);
         }
         catch (System.Exception)
         {
@@ -569,13 +569,17 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    private void HandleSubmitResult(SupabaseClient.SubmitExtractResult result)
+    private void HandleSubmitResult(SupabaseClient.SubmitExtractResult result, string submittedJson)
     {
+        // A replayed submit answers for an earlier run, not for the one lastRunResult and the
+        // results popup hold.
+        bool forLastRun = RunLedger.Instance != null && RunLedger.RunIdOf(submittedJson) == RunLedger.Instance.CurrentRunId;
+
         // A null result means no server answer, so the pending buffer is deliberately kept.
         if (result == null)
         {
             // Offline / network fault -- buffer stays for the background loop to retry.
-            if (RunResultsUI.Instance != null)
+            if (RunResultsUI.Instance != null && forLastRun)
                 RunResultsUI.Instance.UpdatePayoutStatus(RemoteStrings.Get("ui_str_payout_offline_retry", "No internet detected - retrying in background"));
             return;
         }
@@ -606,16 +610,17 @@ public class GameManager : MonoBehaviour
             if (!string.IsNullOrEmpty(result.run_id)) RunLedger.RemovePendingByRunId(result.run_id, delivered: true);
             else RunLedger.ClearPending();
 
-            // Claim boss tier-clear rewards once at least one boss wave was reached.
-            if (!string.IsNullOrEmpty(result.run_id) && waveReached >= 5)
+            // Claim boss tier-clear rewards once the submitted run reached at least one boss wave.
+            int submittedWave = RunLedger.WaveReachedOf(submittedJson);
+            if (!string.IsNullOrEmpty(result.run_id) && submittedWave >= 5)
             {
-                FireClaimBossRewards(result.run_id, waveReached);
+                FireClaimBossRewards(result.run_id, submittedWave);
             }
 
             long bankedTotal = result.mc_total_kept;
             long deferredToday = result.mc_pending;
-            // lastRunResult is whatever the most recent EndRun produced; for a boot-time replay it
-            // may be unset.
+            // lastRunResult is whatever the most recent EndRun produced; the text is shown only for
+            // that run.
             string penaltyNote = lastRunResult.wasExtraction ? "" : " (50% death penalty)";
 
             string bankedText;
@@ -629,7 +634,7 @@ public class GameManager : MonoBehaviour
                 bankedText = $"+{bankedTotal:N0} MC banked{penaltyNote}";
 
             string devnetCopy = "Devnet alpha. Convert MC to CCORE at the Guild Bank.";
-            if (RunResultsUI.Instance != null)
+            if (RunResultsUI.Instance != null && forLastRun)
                 RunResultsUI.Instance.UpdatePayoutStatus(bankedText, true, null, devnetCopy);
 
             // Apply the server's answer to MetaProgression.
@@ -638,19 +643,22 @@ public class GameManager : MonoBehaviour
 
             // Copy the server's MC breakdown onto the run result so the popup
             // shows the same numbers the server credited.
-            lastRunResult.mcDirect = result.mc_direct;
-            lastRunResult.mcPending = result.mc_pending;
-            lastRunResult.mcPenaltyKept = result.mc_penalty_kept;
-            lastRunResult.mcToTreasury = result.mc_to_treasury;
-            lastRunResult.dailyCap = result.daily_cap;
-            lastRunResult.vaultCap = result.vault_cap;
-            lastRunResult.creditedToday = result.credited_today;
-            // The flag tells RunResultsUI that the MC fields now hold server values rather than
-            // local estimates.
-            lastRunResult.serverSegmentsPresent = true;
-            // Re-render the popup's MC blocks now that server segments are on the result.
-            if (RunResultsUI.Instance != null)
-                RunResultsUI.Instance.ApplyServerSegments(lastRunResult);
+            if (forLastRun)
+            {
+                lastRunResult.mcDirect = result.mc_direct;
+                lastRunResult.mcPending = result.mc_pending;
+                lastRunResult.mcPenaltyKept = result.mc_penalty_kept;
+                lastRunResult.mcToTreasury = result.mc_to_treasury;
+                lastRunResult.dailyCap = result.daily_cap;
+                lastRunResult.vaultCap = result.vault_cap;
+                lastRunResult.creditedToday = result.credited_today;
+                // The flag tells RunResultsUI that the MC fields now hold server values rather than
+                // local estimates.
+                lastRunResult.serverSegmentsPresent = true;
+                // Re-render the popup's MC blocks now that server segments are on the result.
+                if (RunResultsUI.Instance != null)
+                    RunResultsUI.Instance.ApplyServerSegments(lastRunResult);
+            }
 
             // Re-query server progression after every successful extract submit.
             RefreshProgressionFromServerAsync();
@@ -662,7 +670,7 @@ public class GameManager : MonoBehaviour
             if (!string.IsNullOrEmpty(result.run_id)) RunLedger.RemovePendingByRunId(result.run_id);
             else RunLedger.ClearPending();
 
-            if (RunResultsUI.Instance != null)
+            if (RunResultsUI.Instance != null && forLastRun)
                 RunResultsUI.Instance.UpdatePayoutStatus(statusMsg, isPending: false);
         }
     }

@@ -460,6 +460,7 @@ public class InventoryManager : MonoBehaviour
     public bool EquipBag(ShopItemType type)
     {
         if (!IsBag(type)) return false;
+        if (GetBagSlot() == type) return true;
         // The new bag must already be in inventory. The bag it replaces goes back to inventory
         // only after this check passes.
         if (GetInventoryCount(type) < 1) return false;
@@ -580,11 +581,13 @@ public class InventoryManager : MonoBehaviour
         ShopItemType type = GetBagTierSlotType(bagType, slot);
         int c = GetBagTierSlotCount(bagType, slot);
         if (type == ShopItemType.Empty || c <= 0) return 0;
-        // The AddToInventory result is ignored. If the cap clamps the add, the slot is still
-        // cleared, and the full count is returned.
+        // The add stops at the per-type cap; what it leaves out stays in the slot, and only what
+        // moved is returned.
+        int before = GetInventoryCount(type);
         AddToInventory(type, c);
-        SetBagTierSlot(bagType, slot, ShopItemType.Empty, 0);
-        return c;
+        int moved = GetInventoryCount(type) - before;
+        SetBagTierSlot(bagType, slot, type, c - moved);
+        return moved;
     }
 
     private void StashActiveSlotsInto(ShopItemType bagType)
@@ -797,10 +800,16 @@ public class InventoryManager : MonoBehaviour
         ShopItemType type = GetBagSlotType(slotIndex);
         int count = GetBagSlotCount(slotIndex);
         if (type == ShopItemType.Empty || count <= 0) return false;
-        // The clamped add in AddToInventory can drop part of the count at the cap, while the slot
-        // is still cleared.
-        AddToInventory(type, count);
-        ClearBagSlot(slotIndex);
+        // The add stops at the per-type cap; what it leaves out stays in the slot.
+        int before = GetInventoryCount(type);
+        if (!AddToInventory(type, count)) return false;
+        int left = count - (GetInventoryCount(type) - before);
+        if (left <= 0) ClearBagSlot(slotIndex);
+        else
+        {
+            PlayerPrefs.SetInt("bagCount_" + slotIndex, left);
+            PlayerPrefs.Save();
+        }
         SFXManager.Instance?.Play(SFXType.Equip, 0.45f);
         return true;
     }

@@ -171,7 +171,8 @@ public partial class MainMenuUI : MonoBehaviour
         // Sliced drawing keeps the corner radius from stretching with the button, as long as the
         // sprite has borders.
         img.type = Image.Type.Sliced;
-        img.color = bg;
+        // White, so the colour block below tints it to bg instead of multiplying bg by itself.
+        img.color = Color.white;
         img.raycastTarget = true;
 
         Button btn = btnGO.GetComponent<Button>();
@@ -391,7 +392,8 @@ public partial class MainMenuUI : MonoBehaviour
             mi.transform.localEulerAngles = new Vector3(0f, 180f, 0f); // face forward (toward camera)
             mi.transform.localScale = skin.localScale;
 
-            Animator anim = mi.GetComponent<Animator>() ?? mi.AddComponent<Animator>();
+            Animator anim = mi.GetComponent<Animator>();
+            if (anim == null) anim = mi.AddComponent<Animator>();
             if (skin.controller != null) anim.runtimeAnimatorController = skin.controller;
             if (skin.avatarOverride != null) anim.avatar = skin.avatarOverride;
             anim.applyRootMotion = false;

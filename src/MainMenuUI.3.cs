@@ -495,7 +495,7 @@ public partial class MainMenuUI : MonoBehaviour
         invEmptyText.fontSize = 24;
         invEmptyText.fontStyle = FontStyle.Bold;
 
-        yield return new WaitForSecondsRealtime(MOBILE_FONT_SCALE);
+        yield return new WaitForSecondsRealtime(1.5f);
 
         // After the wait, the text's styling is restored and the inventory view is rebuilt to
         // redraw its normal contents.

@@ -330,7 +330,7 @@ public partial class MainMenuUI : MonoBehaviour
         arrowText.text = "▶";
         arrowText.color = Color.yellow;
         arrowText.alignment = TextAnchor.MiddleCenter;
-        arrowObj.GetComponent<RectTransform>().sizeDelta = new Vector2(SYNC_POLL_INTERVAL, 40);
+        arrowObj.GetComponent<RectTransform>().sizeDelta = new Vector2(30, 40);
         selectionArrow = arrowObj;
         selectionArrow.SetActive(false);
 

@@ -235,8 +235,6 @@ public partial class MainMenuUI : MonoBehaviour {
     void OnGuildBankTileClicked() {
         guildPanel.SetActive(false);
         guildBankPanel.SetActive(true);
-        // Reset convert-in-progress flag in case user navigated away mid-flight.
-        bankConvertInProgress = false;
         // Default to MAX.
         bankSelectedMcAmount = 0;
         SetBankAmountMax();
@@ -371,10 +369,10 @@ public partial class MainMenuUI : MonoBehaviour {
             // fall through; result stays null and we handle below
         }
 
-        // The panel can be closed while the request is awaited. In that case the bar is hidden and
-        // the flag is cleared, so the next visit can start a new conversion, and the method
-        // returns without touching the panel.
-        if (guildBankPanel == null || !guildBankPanel.activeInHierarchy) {
+        // The panel can be closed while the request is awaited. A failure then hides the bar and
+        // clears the flag, so the next visit can start a new conversion, and the method returns
+        // without touching the panel; a success is still applied and shown below.
+        if ((result == null || !result.ok) && (guildBankPanel == null || !guildBankPanel.activeInHierarchy)) {
             if (txBar != null) txBar.HideImmediate();
             bankConvertInProgress = false;
             return;
@@ -485,8 +483,9 @@ public partial class MainMenuUI : MonoBehaviour {
         } catch (System.Exception) { }
 
         // The panel may have been closed while the request was awaited. Rows are only built while
-        // it is still showing.
+        // it is still showing, and an earlier refresh may have built its rows meanwhile.
         if (guildHistoryPanel == null || !guildHistoryPanel.activeInHierarchy) return;
+        ClearGuildPayoutRows();
 
         if (resp == null) {
             SetGuildEmptyMessage("Server unavailable. Try again later.");

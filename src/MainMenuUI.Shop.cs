@@ -544,12 +544,11 @@ public partial class MainMenuUI : MonoBehaviour
     private IEnumerator PurchaseFlash(int index)
     {
         if (itemCardOutlines[index] == null) yield break;
-        var original = itemCardOutlines[index].effectColor;
         itemCardOutlines[index].effectColor = Color.white;
         // Realtime wait, so the flash still ends when Time.timeScale is 0 in the menu.
         yield return new WaitForSecondsRealtime(0.15f);
-        // Restores the colour captured before the flash, so the rarity border comes back.
-        itemCardOutlines[index].effectColor = original;
+        // Restores the card's rarity border, also when this flash began during another one.
+        itemCardOutlines[index].effectColor = GetItemBorderColor(shopInventory[index].type);
     }
 
     private async Task RefreshShopStateFromServer()

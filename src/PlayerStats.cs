@@ -140,9 +140,12 @@ public class PlayerStats : MonoBehaviour {
 
     public void ApplyPendingStats() {
         int cap = PER_STAT_BASE_CAP;
-        // Points beyond the cap are lost: with a cap of 125, a stat at 124 with 3 pending ends at
-        // 125, yet all 3 points still leave the unspent pool and all 3 are recorded in
-        // manuallyAllocated.
+        // Points beyond the cap stay in the unspent pool: with a cap of 125, a stat at 124 with 3
+        // pending ends at 125, and only 1 point is spent and recorded in manuallyAllocated.
+        for (int i = 0; i < 8; i++) {
+            int over = pendingStats[i] - Mathf.Max(0, cap - GetPermanentStat((StatType)i));
+            if (over > 0) { pendingStats[i] -= over; _pendingPointsUsed -= over; }
+        }
         _permanentSTR = Mathf.Min(_permanentSTR + pendingStats[0], cap);
         _permanentVIT = Mathf.Min(_permanentVIT + pendingStats[1], cap);
         _permanentSPD = Mathf.Min(_permanentSPD + pendingStats[2], cap);
@@ -151,8 +154,6 @@ public class PlayerStats : MonoBehaviour {
         _permanentDEF = Mathf.Min(_permanentDEF + pendingStats[5], cap);
         _permanentEVA = Mathf.Min(_permanentEVA + pendingStats[6], cap);
         _permanentFAVOR = Mathf.Min(_permanentFAVOR + pendingStats[7], cap);
-        // manuallyAllocated records the raw pending count, not the gain after the cap, and
-        // ResetAllocatedStats later subtracts that full amount.
         for (int i = 0; i < 8; i++) manuallyAllocated[i] += pendingStats[i];
         _unspentStatPoints -= _pendingPointsUsed;
         // ResetPending must come after the pool is reduced, since it zeroes _pendingPointsUsed.
@@ -198,8 +199,7 @@ public class PlayerStats : MonoBehaviour {
         _permanentSTR = _permanentVIT = _permanentSPD = _permanentDEX = 0;
         _permanentINT = _permanentDEF = _permanentEVA = _permanentFAVOR = 0;
         for (int i = 0; i < 8; i++) manuallyAllocated[i] = 0;
-        // This path does not clear manuallyAllocatedPER, so a later ResetAllocatedStats still
-        // subtracts the old manual PER count from the value set here.
+        manuallyAllocatedPER = 0;
         _permanentPER       = Mathf.Clamp(newPer,     0, PER_STAT_BASE_CAP);
         _unspentStatPoints  = Mathf.Max(0, newUnspent);
         SavePermanentStats();
@@ -234,8 +234,8 @@ public class PlayerStats : MonoBehaviour {
         if (xp == null || xp.Length < 8 || xpLevels == null || xpLevels.Length < 8) return;
         for (int i = 0; i < 8; i++) {
             _statXP[i]      = Mathf.Max(0f, xp[i]);
-            // Restored XP levels do not update the _permanent fields until LoadPermanentStats runs
-            // SyncPermanentFromXPLevels again.
+            // Restored XP levels do not update the _permanent fields, which also hold allocated
+            // and bonus points.
             _statXPLevel[i] = Mathf.Clamp(xpLevels[i], 0, MAX_STAT_LEVEL);
         }
 
@@ -399,25 +399,23 @@ public class PlayerStats : MonoBehaviour {
     }
 
     /// <summary>
-    /// On load, permanent stats are rebuilt only from XP levels. Points gained from pending
-    /// allocation or playstyle bonuses are not stored in the pSTR to pFAVOR keys that this path
-    /// reads.
+    /// On load, permanent stats come from the pSTR to pFAVOR keys, which also hold points from
+    /// pending allocation and playstyle bonuses; a stat with no saved key starts at its XP level.
     /// </summary>
     private void SyncPermanentFromXPLevels() {
-        _permanentSTR = _statXPLevel[0];
-        _permanentVIT = _statXPLevel[1];
-        _permanentSPD = _statXPLevel[2];
-        _permanentDEX = _statXPLevel[3];
-        _permanentINT = _statXPLevel[4];
-        _permanentDEF = _statXPLevel[5];
-        _permanentEVA = _statXPLevel[6];
-        _permanentFAVOR = _statXPLevel[7];
+        _permanentSTR = PlayerPrefs.GetInt("pSTR", _statXPLevel[0]);
+        _permanentVIT = PlayerPrefs.GetInt("pVIT", _statXPLevel[1]);
+        _permanentSPD = PlayerPrefs.GetInt("pSPD", _statXPLevel[2]);
+        _permanentDEX = PlayerPrefs.GetInt("pDEX", _statXPLevel[3]);
+        _permanentINT = PlayerPrefs.GetInt("pINT", _statXPLevel[4]);
+        _permanentDEF = PlayerPrefs.GetInt("pDEF", _statXPLevel[5]);
+        _permanentEVA = PlayerPrefs.GetInt("pEVA", _statXPLevel[6]);
+        _permanentFAVOR = PlayerPrefs.GetInt("pFAVOR", _statXPLevel[7]);
     }
 
     /// <summary>Reset all manually-allocated stat points back to the unspent pool.</summary>
     public void ResetAllocatedStats() {
-        // Every manual point goes back to the pool, including ones that the cap dropped when they
-        // were applied.
+        // Every manual point goes back to the pool.
         int totalPoints = 0;
         for (int i = 0; i < 8; i++) {
             totalPoints += manuallyAllocated[i];
@@ -774,7 +772,6 @@ public class PlayerStats : MonoBehaviour {
             _statXP[i] = PlayerPrefs.GetFloat($"statXP_{i}", 0f);
             _statXPLevel[i] = PlayerPrefs.GetInt($"statXPLv_{i}", 0);
         }
-        SyncPermanentFromXPLevels();
 
         // Migrate legacy keys
         if (!PlayerPrefs.HasKey("pFAVOR") && PlayerPrefs.HasKey("pLUCK")) {
@@ -785,6 +782,7 @@ public class PlayerStats : MonoBehaviour {
             PlayerPrefs.SetInt("pEVA", PlayerPrefs.GetInt("pDODGE", 0));
             PlayerPrefs.DeleteKey("pDODGE");
         }
+        SyncPermanentFromXPLevels();
 
         for (int i = 0; i < 8; i++) {
             playstyleActivity[i] = PlayerPrefs.GetFloat($"pActivity_{i}", 0f);
@@ -794,8 +792,7 @@ public class PlayerStats : MonoBehaviour {
         for (int i = 0; i < 8; i++) manuallyAllocated[i] = PlayerPrefs.GetInt($"pManual_{i}", 0);
         manuallyAllocatedPER = PlayerPrefs.GetInt("pManualPER", 0);
 
-        // PER is the only permanent stat read straight from its key, because it has no XP level to
-        // rebuild it from.
+        // PER has no XP level to fall back on, so it reads 0 when its key is missing.
         _permanentPER = PlayerPrefs.GetInt("pPER", 0);
         _unspentStatPoints = PlayerPrefs.GetInt("pUnspent", 0);
         _totalLevelsEverReached = PlayerPrefs.GetInt("pTotalLevels", 0);
@@ -846,8 +843,7 @@ public class PlayerStats : MonoBehaviour {
     [ContextMenu("Debug: Max All Stats")]
     void DebugMaxAllStats() {
         int cap = PER_STAT_BASE_CAP;
-        // Only permanent fields are set. XP levels stay as they were, so the next load rebuilds
-        // stats from them.
+        // Only permanent fields are set. XP levels stay as they were.
         _permanentSTR = _permanentVIT = _permanentSPD = _permanentDEX = cap;
         _permanentINT = _permanentPER = _permanentDEF = _permanentEVA = _permanentFAVOR = cap;
         SavePermanentStats();

@@ -228,12 +228,16 @@ public class RunLedger : MonoBehaviour
         File.WriteAllLines(PendingPath, lines);
     }
 
-    private static string RunIdOf(string json)
+    /// <summary>The wave a submit body reached; 0 when it can't be read.</summary>
+    public static int WaveReachedOf(string json) => BodyOf(json)?.wave_reached ?? 0;
+
+    public static string RunIdOf(string json) => BodyOf(json)?.run_id;
+
+    private static SubmitBody BodyOf(string json)
     {
         try
         {
-            SubmitBody body = JsonUtility.FromJson<SubmitBody>(json);
-            return body != null ? body.run_id : null;
+            return JsonUtility.FromJson<SubmitBody>(json);
         }
         catch (Exception)
         {

@@ -222,7 +222,7 @@ public class WalletManager : MonoBehaviour
             string nonce = System.Guid.NewGuid().ToString("N");
             // The challenge sent to AuthVerifyAsync is the exact string that was signed, with a
             // fresh nonce and a UTC timestamp each time.
-            string timestamp = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            string timestamp = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
             string challenge = $"EDGE:Survive Auth v1\nWallet: {walletAddress}\nNonce: {nonce}\nTimestamp: {timestamp}";
             byte[] messageBytes = System.Text.Encoding.UTF8.GetBytes(challenge);
             byte[] signature = await wallet.SignMessage(messageBytes);

@@ -33,6 +33,24 @@ public class HubTests
     }
 
     [Fact]
+    public void AppliedStatPointsAreKeptAcrossAReload()
+    {
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        PlayerStats.Instance.AwardStatPoints(1);
+        Play.Click("CHARACTER");
+        Play.Click("+", "CPlus_STR");
+        Play.Click("APPLY");
+
+        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+        EngineLoop.Step(3);
+        Play.Click("PLAY OFFLINE");
+
+        Assert.Equal(1, PlayerStats.Instance.permanentSTR);
+        Assert.Equal(0, PlayerStats.Instance.unspentStatPoints);
+    }
+
+    [Fact]
     public void DraggingThePreviewTurnsTheModel()
     {
         Play.Boot();
@@ -55,6 +73,7 @@ public class HubTests
         Play.Click("PLAY OFFLINE");
         var inv = InventoryManager.Instance;
         inv.AddToInventory(ShopItemType.HealthPotion, 1);
+        inv.AddToInventory(ShopItemType.StarterBag, 1);
         Play.Click("CHARACTER");
         Play.Click("INVENTORY");
 
@@ -72,6 +91,11 @@ public class HubTests
         Assert.Equal(ShopItemType.HealthPotion, inv.GetBagSlotType(0));
         Assert.Equal(1, inv.GetBagSlotCount(0));
         Assert.Equal(0, inv.GetInventoryCount(ShopItemType.HealthPotion));
+
+        // Equipping the bag already equipped changes nothing: the potion stays and so does the spare bag.
+        Play.Click("EQUIP", "InvRow_StarterBag");
+        Assert.Equal(ShopItemType.HealthPotion, inv.GetBagSlotType(0));
+        Assert.Equal(1, inv.GetInventoryCount(ShopItemType.StarterBag));
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 

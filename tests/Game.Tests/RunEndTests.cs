@@ -122,6 +122,38 @@ public class RunEndTests
     }
 
     [Fact]
+    public void ARunEndingWhileAnEarlierSubmitIsOutStaysPendingAndThatAnswerKeepsToItsOwnRun()
+    {
+        using var server = Play.StartServer();
+        var player = Play.SignIn(server);
+        string earlierRun = ExtractOffline(30);
+        Play.Click("RETURN TO HUB");
+        GoOnline(server);
+        MainMenuUI.Instance.Hide();
+        GameManager.Instance.StartRun(1);
+        Assert.True(Play.Until(() => WaveManager.Instance.CurrentWave == 1));
+        string thisRun = RunLedger.Instance.CurrentRunId;
+
+        // The earlier run's submit goes out as the background retry sends it; this run ends before its answer.
+        GameManager.Instance.RetryPendingSubmitNow();
+        GameManager.Instance.AbandonRunAsDeath();
+
+        // The earlier run's answer claims its own boss wave and banks its MC, and leaves this run's results alone.
+        Assert.True(Play.Until(() => player.BossRewards.Count == 1 && MetaProgression.Instance.permanentCores == 30));
+        Assert.Equal(earlierRun, player.BossRewards[0].run_id);
+        Assert.Equal(5, player.BossRewards[0].wave);
+        Assert.Equal("", Shown("ResultsPayout"));
+        Assert.Equal("Banked MC 0", Shown("ResultsMc"));
+        Assert.Contains(thisRun, RunLedger.LoadPending());
+
+        Play.Click("RETRY SUBMIT");
+        Assert.True(Play.Until(() => player.Runs.Count == 2 && !RunLedger.HasPending));
+        Assert.Equal(thisRun, player.Runs[1].run_id);
+        Assert.Equal(1, player.Runs[1].wave_reached);
+        Assert.StartsWith("+0 MC banked", Shown("ResultsPayout"));
+    }
+
+    [Fact]
     public void ContinueFromTheHubSkipsToTheCheckpointWavesPortals()
     {
         Play.Boot();
