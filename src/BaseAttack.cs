@@ -249,7 +249,7 @@ public abstract class BaseAttack : MonoBehaviour
     {
         GameBalanceConfig balance = GameBalanceConfig.Instance;
         // Example: base 10, level 3 and 0.1 per level give 10 * 1.2 = 12 before STR is added.
-        float dmg = baseDamage * (1f + (level - 1) * balance.attackDamagePerLevel);
+        float dmg = baseDamage * (1f + (level - 1) * (balance != null ? balance.attackDamagePerLevel : 0.28f));
         // Flat STR is added before the mana multiplier, so the multiplier scales it too.
         if (PlayerStats.Instance != null) dmg += PlayerStats.Instance.TotalSTR; // a default stat, not an attack-wide bonus — see PlayerStats.TotalSTR.
         return ApplyManaMultIfEligible(dmg);
@@ -260,19 +260,19 @@ public abstract class BaseAttack : MonoBehaviour
         GameBalanceConfig balance = GameBalanceConfig.Instance;
         // Example: 2s cooldown, level 6 and 0.1 per level give 2 * 0.5 = 1s; the 0.2s floor stops
         // high levels from going to zero or negative.
-        float cd = Mathf.Max(0.2f, cooldown * (1f - (level - 1) * balance.attackCooldownReductionPerLevel));
+        float cd = Mathf.Max(0.2f, cooldown * (1f - (level - 1) * (balance != null ? balance.attackCooldownReductionPerLevel : 0.055f)));
         // One flat, attack-agnostic divisor from the player's stats.
         if (PlayerStats.Instance != null) cd /= PlayerStats.Instance.GetAttackSpeedMult();
         // A second floor after the speed divisor keeps stat stacking from going below the config
         // minimum.
-        return Mathf.Max(balance.minAttackCooldown, cd);
+        return Mathf.Max(balance != null ? balance.minAttackCooldown : 0.15f, cd);
     }
 
     public virtual float GetRange()
     {
         GameBalanceConfig balance = GameBalanceConfig.Instance;
         // Unlike the cooldown, range has no cap and grows linearly with level.
-        return range * (1f + (level - 1) * balance.attackRangePerLevel);
+        return range * (1f + (level - 1) * (balance != null ? balance.attackRangePerLevel : 0.05f));
     }
 
     public static int MAX_LEVEL

@@ -88,19 +88,19 @@ public class BowArrowAttack : BaseAttack
     {
         var cfg = GameBalanceConfig.Instance;
         // Grows linearly from the level-1 base. For example, a base of 2 and 0.5 per level gives 3
-        // at level 3. These getters have no config fallback.
-        return cfg.bowExplosionRadiusBase + (level - 1) * cfg.bowExplosionRadiusPerLevel;
+        // at level 3. Without a config these getters use the config's default values.
+        return (cfg != null ? cfg.bowExplosionRadiusBase : 3f) + (level - 1) * (cfg != null ? cfg.bowExplosionRadiusPerLevel : 0.3f);
     }
 
     float GetKnockbackDist()
     {
         var cfg = GameBalanceConfig.Instance;
-        return cfg.bowKnockbackBase + (level - 1) * cfg.bowKnockbackPerLevel;
+        return (cfg != null ? cfg.bowKnockbackBase : 2f) + (level - 1) * (cfg != null ? cfg.bowKnockbackPerLevel : 0.25f);
     }
 
     float GetKnockbackStun()
     {
-        return GameBalanceConfig.Instance.bowKnockbackStun;
+        return GameBalanceConfig.Instance != null ? GameBalanceConfig.Instance.bowKnockbackStun : 0.3f;
     }
 
     Transform FindNearestOnScreen(Transform origin, float maxDist)

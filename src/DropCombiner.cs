@@ -200,7 +200,10 @@ public class DropCombiner : MonoBehaviour
                 XPOrb root = kv.Key;
                 List<XPOrb> absorbed = kv.Value;
 
-                // Absorbs run one after another, each waiting for its own animation to finish.
+                // Absorbs run one after another, each waiting for its own animation to finish. An
+                // orb collected while earlier absorbs ran is no longer combinable and leaves the
+                // claim.
+                absorbed.RemoveAll(a => a == null || !a.IsCombinable());
                 if (root != null && root.IsCombinable() && absorbed.Count > 0)
                 {
                     yield return StartCoroutine(ExecuteXPStationaryAbsorb(root, absorbed, vibrateDur, suckDur));
@@ -416,8 +419,8 @@ public class DropCombiner : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the seed first, then every other pool entry strictly within the squared radius of
-    /// the seed. The result is a new list on each call.
+    /// Returns the seed first, then every other combinable pool entry strictly within the squared
+    /// radius of the seed. The result is a new list on each call.
     /// </summary>
     private List<XPOrb> BuildXPCluster(XPOrb root, List<XPOrb> pool, float radiusSq)
     {
@@ -428,7 +431,7 @@ public class DropCombiner : MonoBehaviour
         for (int i = 0; i < pool.Count; i++)
         {
             XPOrb u = pool[i];
-            if (u == null || u == root) continue;
+            if (u == null || u == root || !u.IsCombinable()) continue;
             if ((p - u.transform.position).sqrMagnitude < radiusSq)
                 cluster.Add(u);
         }
@@ -503,6 +506,9 @@ public class DropCombiner : MonoBehaviour
                 MonsterCore root = kv.Key;
                 List<MonsterCore> absorbed = kv.Value;
 
+                // A coin collected while earlier absorbs ran is no longer combinable and leaves the
+                // claim.
+                absorbed.RemoveAll(a => a == null || !a.IsCombinable());
                 if (root != null && root.IsCombinable() && absorbed.Count > 0)
                 {
                     yield return StartCoroutine(ExecuteCoreStationaryAbsorb(root, absorbed, vibrateDur, suckDur));
@@ -696,8 +702,8 @@ public class DropCombiner : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the seed first, then every other coin strictly within the squared radius of the
-    /// seed.
+    /// Returns the seed first, then every other combinable coin strictly within the squared radius
+    /// of the seed.
     /// </summary>
     private List<MonsterCore> BuildCoreCluster(MonsterCore root, List<MonsterCore> pool, float radiusSq)
     {
@@ -708,7 +714,7 @@ public class DropCombiner : MonoBehaviour
         for (int i = 0; i < pool.Count; i++)
         {
             MonsterCore c = pool[i];
-            if (c == null || c == root) continue;
+            if (c == null || c == root || !c.IsCombinable()) continue;
             if ((p - c.transform.position).sqrMagnitude < radiusSq)
                 cluster.Add(c);
         }

@@ -24,9 +24,9 @@ public class LightBeamAttack : BaseAttack
     // ——————— Beam state ———————
     private bool isFiring;
     /// <summary>
-    /// Beam stop distance cached between damage ticks; it is only recalculated after a tick sets
-    /// beamStopDirty, so on frames between ticks the beam keeps its last length even if enemies
-    /// move.
+    /// Beam stop distance cached between damage ticks; it is only recalculated after a tick or a
+    /// new beam sets beamStopDirty, so on frames between ticks the beam keeps its last length even
+    /// if enemies move.
     /// </summary>
     private float cachedBeamStopDist;
     private bool beamStopDirty = true;
@@ -169,7 +169,8 @@ public class LightBeamAttack : BaseAttack
         // Falls back to the player's facing if no enemy can be found.
         Vector3 dir = GetLockedDir(origin, ref lockedTarget, ref lastValidDir);
 
-        // Beam stops after the Nth enemy along its path
+        // Beam stops after the Nth enemy along its path; a new beam measures its own stop distance.
+        beamStopDirty = true;
         float beamLength = FindBeamStopDistance(origin, dir, maxRange, hitRadius);
 
         // Create beam visual
@@ -322,7 +323,7 @@ public class LightBeamAttack : BaseAttack
     }
 
     // Find where the beam should stop (Nth enemy in path)
-    // Cached — only recalculates when beamStopDirty (set on every damage tick)
+    // Cached — only recalculates when beamStopDirty (set on every damage tick and each new beam)
     private float FindBeamStopDistance(Vector3 origin, Vector3 dir, float maxRange, float hitRadius) {
         if (!beamStopDirty) return cachedBeamStopDist;
         beamStopDirty = false;

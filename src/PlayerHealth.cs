@@ -317,7 +317,8 @@ public class PlayerHealth : MonoBehaviour
         if (playerRenderer == null) yield break;
         MaterialHelper.SetBaseColor(playerRenderer, new Color(1, 0, 0));
         yield return WaitCache.Tenth;
-        MaterialHelper.SetBaseColor(playerRenderer, Color.white);
+        // A killing blow's flash leaves the grey that Die set.
+        if (CurrentState != HealthState.Dead) MaterialHelper.SetBaseColor(playerRenderer, Color.white);
     }
     
     // Public getters

@@ -400,13 +400,14 @@ public class WaveManager : MonoBehaviour, IWaveContributor
                 if (retirableIndices != null && retirableIndices.Count > 0)
                 {
                     yield return StartCoroutine(RetirePortalsGracefully(retirableIndices));
+                }
 
-                    // On non-boss waves, play the full safe-gap countdown after retirement.
-                    // On boss waves, the boss death flow takes over.
-                    if (!IsBossWave(CurrentWave))
-                    {
-                        yield return StartCoroutine(SafeGapCountdown());
-                    }
+                // On non-boss waves, play the full safe-gap countdown after retirement, also when
+                // every portal was destroyed and none was left to retire.
+                // On boss waves, the boss death flow takes over.
+                if (!IsBossWave(CurrentWave))
+                {
+                    yield return StartCoroutine(SafeGapCountdown());
                 }
             }
 
@@ -1436,6 +1437,11 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         StopWaves();
         ClearAllEnemies();
         wavePlans.Clear();
+        // The stopped run's portals and spirals go with it, so the new run's waves open their own.
+        foreach (GameObject spiral in activeSpirals.Values) if (spiral != null) Destroy(spiral);
+        foreach (WaveSpawnPortal portal in activePortals.Values) if (portal != null) Destroy(portal.gameObject);
+        activeSpirals.Clear();
+        activePortals.Clear();
 
         GameBalanceConfig cfg = GameBalanceConfig.Instance;
         // The configured start wave applies only when the caller did not pick one.

@@ -23,7 +23,7 @@ public static class WeaponSpriteUtil
         {
             sprite = RuntimeAlphaKey(tex);
         }
-        catch (System.ArgumentException)
+        catch (UnityException)
         {
             // Texture without Read/Write enabled — fall back to a plain sprite.
             sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);

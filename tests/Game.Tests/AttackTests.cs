@@ -198,6 +198,29 @@ public class AttackTests : IDisposable
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
+    [Fact]
+    public void ANewLightBeamReachesAFartherEnemyFromItsFirstTick()
+    {
+        GameBalanceConfig cfg = GameBalanceConfig.Instance;
+        cfg.testLoadoutEnabled = true;
+        cfg.testAttackLevel = 2;
+        cfg.testSlot1Attack = AttackType.LightBeam;
+        StartQuietRun();
+        AttackSlotManager.Instance.GetAttackInSlot(0).enabled = false;
+
+        // At level 2 the beam stops just past the third enemy in its path: here, close by.
+        Dummy[] close = { PlaceDummy(2f), PlaceDummy(2.5f), PlaceDummy(3f) };
+        Assert.True(EngineLoop.RunUntil(() => close[0].hits > 0, 3f));
+        EngineLoop.RunSeconds(1.5f);
+        foreach (Dummy d in close) UnityEngine.Object.DestroyImmediate(d.gameObject);
+
+        // The next beam hits its farther target on as many ticks as the first beam hit its nearest.
+        Dummy far = PlaceDummy(6f);
+        Assert.True(EngineLoop.RunUntil(() => far.hits > 0, 3f));
+        EngineLoop.RunSeconds(1.5f);
+        Assert.Equal(close[0].hits, far.hits);
+    }
+
     // ─── Helpers ─────────────────────────────────
 
     private static readonly string[] ManaAttackNames =

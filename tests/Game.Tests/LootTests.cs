@@ -128,6 +128,77 @@ public class LootTests
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ADropCollectedWhileAnotherPileAbsorbsIsLeftOutOfItsOwnPilesAbsorb(bool cores)
+    {
+        Transform player = StartRunFromHub();
+        System.Func<Vector3, int, GroundDrop> drop = Dropper(cores);
+        Vector3 second = new Vector3(20f, 0f, 10f), first = new Vector3(20f, 0f, -10f);
+        // Each pile claims the loose drops near it; the first pile's absorb runs first.
+        GroundDrop secondPile = Pile(drop(second, 10));
+        drop(second - Vector3.right * 2f, 1);
+        GroundDrop collected = drop(second + Vector3.right * 4.8f, 1);
+        GroundDrop firstPile = Pile(drop(first, 10));
+        drop(first + Vector3.right * 2f, 1);
+
+        EngineLoop.RunSeconds(0.5f);
+        Assert.True(EngineLoop.RunUntil(() => !firstPile.IsCombinable(), 2f));
+        player.position = collected.transform.position + Vector3.right * 0.5f;
+        Assert.True(EngineLoop.RunUntil(() => !collected.gameObject.activeSelf, 1f));
+        Assert.True(EngineLoop.RunUntil(() => !secondPile.IsCombinable(), 2f));
+        // The next drop comes from the pool in the collected one's object, while the second pile absorbs.
+        GroundDrop next = drop(new Vector3(-20f, 0f, 10f), 7);
+        Assert.Same(collected, next);
+        Assert.True(EngineLoop.RunUntil(() => secondPile.IsCombinable(), 2f));
+
+        Assert.True(next.isActiveAndEnabled);
+        Assert.Equal(7, Value(next));
+        Assert.Equal(11, Value(secondPile));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ADropCollectedWhileAPileAbsorbsDoesNotJoinTheClusterMergedAfter(bool cores)
+    {
+        GameBalanceConfig cfg = GameBalanceConfig.Instance;
+        float delay = cfg.combineDelaySeconds, radius = cfg.combineRadius;
+        // Loose drops merge at the first scan that sees them, from farther apart than the player's pull reaches.
+        cfg.combineDelaySeconds = 0f;
+        cfg.combineRadius = 6f;
+        try
+        {
+            Transform player = StartRunFromHub();
+            System.Func<Vector3, int, GroundDrop> drop = Dropper(cores);
+            Vector3 at = new Vector3(20f, 0f, 10f), pileAt = new Vector3(20f, 0f, -10f);
+            GroundDrop seed = drop(at, 10);
+            GroundDrop collected = drop(at + Vector3.right * 4.5f, 1);
+            GroundDrop pile = Pile(drop(pileAt, 10));
+            drop(pileAt + Vector3.right * 2f, 1);
+
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(EngineLoop.RunUntil(() => !pile.IsCombinable(), 2f));
+            player.position = collected.transform.position + Vector3.right;
+            Assert.True(EngineLoop.RunUntil(() => !collected.gameObject.activeSelf, 1f));
+            // A cluster merge would hold the seed now; the next drop comes from the pool in the collected one's object.
+            EngineLoop.RunUntil(() => !seed.IsCombinable(), 1f);
+            GroundDrop next = drop(new Vector3(-20f, 0f, 10f), 7);
+            Assert.Same(collected, next);
+            EngineLoop.RunSeconds(1f);
+
+            Assert.True(next.isActiveAndEnabled);
+            Assert.Equal(7, Value(next));
+            Assert.Equal(10, Value(seed));
+        }
+        finally
+        {
+            cfg.combineDelaySeconds = delay;
+            cfg.combineRadius = radius;
+        }
+    }
+
     /// <summary>Starts a fresh run from the hub, then stops the waves so only the test's own drops are on the ground.</summary>
     private static Transform StartRunFromHub()
     {
@@ -149,6 +220,19 @@ public class LootTests
     private static XPOrb DropXP(Vector3 position, int value) => Drop<XPOrb>(PoolManager.Instance.GetXPOrb(), position, value);
 
     private static MonsterCore DropCore(Vector3 position, int value) => Drop<MonsterCore>(PoolManager.Instance.GetMonsterCore(), position, value);
+
+    private static System.Func<Vector3, int, GroundDrop> Dropper(bool cores)
+        => cores ? (p, v) => DropCore(p, v) : (p, v) => DropXP(p, v);
+
+    /// <summary>A drop that has merged twice: it stays put and absorbs the loose drops near it.</summary>
+    private static GroundDrop Pile(GroundDrop drop)
+    {
+        drop.IncrementMergeCount();
+        drop.IncrementMergeCount();
+        return drop;
+    }
+
+    private static int Value(GroundDrop drop) => drop is XPOrb orb ? orb.GetXPValue() : ((MonsterCore)drop).GetCoreValue();
 
     /// <summary>Drops an XP orb or a core from the pool as the droppers do, falling straight down.</summary>
     private static T Drop<T>(GameObject go, Vector3 position, int value) where T : GroundDrop

@@ -30,22 +30,50 @@ public class WaveTests
     }
 
     [Fact]
-    public void KillingEveryEnemyAndPortalEndsTheWaveAndTheNextBegins()
+    public void KillingEveryEnemyAndPortalEndsTheWaveAndTheNextBeginsAfterTheSafeGap()
     {
         Play.StartRun();
         BeginWave();
         EngineLoop.RunSeconds(4);
 
+        // No portal is left to retire, and the safe gap still comes before the next wave.
         Assert.True(EngineLoop.RunUntil(() =>
         {
             KillAll();
-            return WaveManager.Instance.CurrentWave == 2 && WaveManager.Instance.IsWaveActive;
+            return Play.Buttons("NEXT WAVE").Length == 1;
         }, 30));
+        Assert.Equal(1, WaveManager.Instance.CurrentWave);
+        BeginWave();
+        Assert.Equal(2, WaveManager.Instance.CurrentWave);
 
         Assert.True(GameManager.Instance.GetEnemiesKilled() > 0);
         Assert.NotEmpty(Object.FindObjectsByType<XPOrb>(FindObjectsSortMode.None));
         Assert.NotEmpty(Object.FindObjectsByType<MonsterCore>(FindObjectsSortMode.None));
         Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
+    }
+
+    [Fact]
+    public void AfterARunStoppedMidWaveTheNewRunsWaveResolvesOnceItsOwnPortalIsDestroyed()
+    {
+        Play.Boot();
+        Play.Click("PLAY OFFLINE");
+        GameManager.Instance.StartRun(2);
+        EngineLoop.Step(3);
+        BeginWave();
+        int stopped = Object.FindObjectsByType<WaveSpawnPortal>(FindObjectsSortMode.None).Single().spawnPointIndex;
+
+        GameManager.Instance.AbandonRunAsDeath();
+        GameManager.Instance.StartRun(0);
+        BeginWave();
+        WaveSpawnPortal portal = Object.FindObjectsByType<WaveSpawnPortal>(FindObjectsSortMode.None).Single();
+        Assert.NotEqual(stopped, portal.spawnPointIndex);
+
+        // With the wave's only portal gone, the wave resolves while the hunters it let out still live.
+        portal.TakeDamage(1000000f);
+        Assert.True(EngineLoop.RunUntil(() => !WaveManager.Instance.IsWaveActive, 10));
+        Assert.Equal(1, WaveManager.Instance.CurrentWave);
+        Assert.NotEmpty(Hunters());
+        Assert.True(PlayerHealth.Local.IsAlive());
     }
 
     [Fact]

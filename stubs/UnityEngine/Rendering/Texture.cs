@@ -90,7 +90,7 @@ namespace UnityEngine
 
         private void CheckReadable()
         {
-            if (!m_Readable) throw new ArgumentException("Texture '" + name + "' is not readable.");
+            if (!m_Readable) throw new UnityException("Texture '" + name + "' is not readable.");
         }
 
         private static byte ToByte(float f)
