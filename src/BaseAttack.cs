@@ -441,7 +441,7 @@ public abstract class BaseAttack : MonoBehaviour
         {
             elapsed += Time.deltaTime;
             // Push strength fades linearly from full to zero across the duration.
-            float t = 1f - elapsed / dur;
+            float t = 1f - Mathf.Clamp01(elapsed / dur);
             // Stops early if a push is refused, so a blocked enemy is not pushed again.
             if (!enemy.TryPush(dir * speed * t * Time.deltaTime)) yield break;
             yield return null;

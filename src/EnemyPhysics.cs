@@ -284,7 +284,13 @@ public class EnemyPhysics : MonoBehaviour
             yield return null;
         }
 
-        if (trail != null) Destroy(trail);
+        if (trail != null)
+        {
+            // The trail's material was made for this flight, so it is destroyed with the trail.
+            TrailRenderer trailRenderer = trail.GetComponent<TrailRenderer>();
+            if (trailRenderer != null && trailRenderer.sharedMaterial != null) Destroy(trailRenderer.sharedMaterial);
+            Destroy(trail);
+        }
 
         // The collider is enabled only for the flight.
         if (capsuleCollider != null) capsuleCollider.enabled = false;

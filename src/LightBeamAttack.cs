@@ -36,7 +36,7 @@ public class LightBeamAttack : BaseAttack
     private static readonly RaycastHit[] beamHitBuffer = new RaycastHit[64];
     /// <summary>
     /// Static and shared by every LightBeamAttack instance; cleared at the start of each
-    /// DoBeamDamage call, so it is only valid within one call.
+    /// DoBeamDamage and beam stop scan, so it is only valid within one call.
     /// </summary>
     private static readonly HashSet<IDamageable> beamDamagedSet = new HashSet<IDamageable>();
     private static readonly BeamHitComparer beamHitComparer = new BeamHitComparer();
@@ -198,9 +198,8 @@ public class LightBeamAttack : BaseAttack
         float extendTime = 0.15f;
         float extendElapsed = 0f;
         while (extendElapsed < extendTime) {
-            // Aborting here clears isFiring, but any beam or tip that still exists is left in the
-            // scene.
-            if (beam == null || playerTransform == null) { isFiring = false; yield break; }
+            // Aborting here clears isFiring and removes any beam or tip that still exists.
+            if (beam == null || playerTransform == null) { if (beam != null) Destroy(beam); if (tip != null) Destroy(tip); isFiring = false; yield break; }
             extendElapsed += Time.deltaTime;
             float p = Mathf.Clamp01(extendElapsed / extendTime);
 
@@ -336,11 +335,13 @@ public class LightBeamAttack : BaseAttack
 
         int maxTargets = GetMaxTargets();
         int enemyHits = 0;
+        beamDamagedSet.Clear();
 
         for (int i = 0; i < hits; i++) {
             // Check for enemies by walking up parent hierarchy (Collider is often on child)
             BaseEnemyAI hitEnemy = beamHitBuffer[i].collider.GetComponentInParent<BaseEnemyAI>();
-            if (hitEnemy != null && hitEnemy.IsAlive()) {
+            // An enemy with several colliders counts once.
+            if (hitEnemy != null && hitEnemy.IsAlive() && beamDamagedSet.Add(hitEnemy)) {
                 enemyHits++;
                 // Stop beam AFTER the Nth enemy has passed through
                 if (enemyHits >= maxTargets) {

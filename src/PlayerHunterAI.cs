@@ -98,9 +98,13 @@ public class PlayerHunterAI : BaseEnemyAI
     public override void OnPoolSpawn()
     {
         base.OnPoolSpawn();
-        // Subscribed on every pool spawn. OnDestroy removes one subscription.
+        // Subscribed on every pool spawn, after removing the previous spawn's subscription, so
+        // one stays for OnDestroy to remove.
         if (slimeAnimator != null)
+        {
+            OnEnemyDamaged -= OnSlimeHit;
             OnEnemyDamaged += OnSlimeHit;
+        }
     }
 
     public override void ReinitFromPool(Vector3 position, float scale)

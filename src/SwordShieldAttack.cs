@@ -167,9 +167,10 @@ public class SwordShieldAttack : BaseAttack
         tr.endColor = new Color(0.75f, 0.92f, 1f, 0f);
         var uSh = Shader.Find("Universal Render Pipeline/Unlit");
         if (uSh == null) uSh = Shader.Find("Sprites/Default");
+        Material trMat = null;
         if (uSh != null)
         {
-            var trMat = new Material(uSh);
+            trMat = new Material(uSh);
             trMat.SetFloat("_Surface", 1f);
             trMat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
             trMat.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -272,6 +273,8 @@ public class SwordShieldAttack : BaseAttack
                 // the trail fades out instead of vanishing.
                 Destroy(tipTrail, (tr != null ? tr.time : 0.2f) + 0.05f);
             }
+            // The material made for this swing's trail goes with the trail.
+            if (trMat != null) Destroy(trMat, (tr != null ? tr.time : 0.2f) + 0.05f);
         }
     }
 
@@ -331,8 +334,9 @@ public class SwordShieldAttack : BaseAttack
         if (rend == null) yield break;
         MaterialHelper.SetBaseColor(rend, new Color(1f, 1f, 0.5f, 1f));
         yield return WaitCache.Fifteenth;
-        // The renderer is checked again because the shield may be destroyed during the wait.
-        if (rend != null) MaterialHelper.SetBaseColor(rend, shieldBaseColor);
+        // The renderer is checked again because the shield may be destroyed during the wait. The
+        // textured shield returns to the untinted white it was built with.
+        if (rend != null) MaterialHelper.SetBaseColor(rend, cachedShieldMat != null ? Color.white : shieldBaseColor);
     }
     protected override SFXType GetAttackSFX()
     {

@@ -281,9 +281,13 @@ public class TreeAttackerAI : BaseEnemyAI
     public override void OnPoolSpawn()
     {
         base.OnPoolSpawn();
-        // Subscribes on each pool spawn; OnDestroy is the only place shown that unsubscribes.
+        // Subscribes on each pool spawn after removing the previous spawn's subscription, so one
+        // stays for OnDestroy to remove.
         if (slimeAnimator != null)
+        {
+            OnEnemyDamaged -= OnSlimeHit;
             OnEnemyDamaged += OnSlimeHit;
+        }
     }
 
     public override void ReinitFromPool(Vector3 position, float scale)
