@@ -272,14 +272,14 @@ public partial class MainMenuUI : MonoBehaviour {
 
     void AdjustBankAmount(long delta) {
         long next = bankSelectedMcAmount + delta;
-        long maxBatches = MaxBankBatches() * BANK_BATCH_MC;
+        long maxAmount = MaxBankBatches() * BANK_BATCH_MC;
         // Keeps the amount within 0 and the largest whole-batch amount. Both ends are capped at
         // int.MaxValue before the int clamp. For example, with a 3,000 MC balance the top is
         // 2,500: "+" at 2,500 stays at 2,500, and "-" at 0 stays at 0.
         bankSelectedMcAmount = Mathf.Clamp(
             (int)System.Math.Clamp(next, 0L, int.MaxValue),
             0,
-            (int)System.Math.Clamp(maxBatches, 0L, int.MaxValue));
+            (int)System.Math.Clamp(maxAmount, 0L, int.MaxValue));
         RefreshBankPanel();
     }
 
@@ -322,7 +322,7 @@ public partial class MainMenuUI : MonoBehaviour {
 
         // The 20% tax is integer math and rounds down. For 2,500 MC the tax is 500, and the
         // preview shows (2,500 - 500) / 1000 = 2.000 CC.
-        long tax = (bankSelectedMcAmount * 20) / 100;
+        long tax = (bankSelectedMcAmount * BANK_TAX_PCT) / 100;
         float ccOut = (bankSelectedMcAmount - tax) / 1000f;
         if (bankPreviewText != null)
             bankPreviewText.text = bankSelectedMcAmount > 0
@@ -521,17 +521,17 @@ public partial class MainMenuUI : MonoBehaviour {
         // Descending by sortKey (newest first).
         merged.Sort((a, b) => b.sortKey.CompareTo(a.sortKey));
 
-        RectTransform bg = guildPayoutsContainer.GetComponent<RectTransform>();
+        RectTransform contentRT = guildPayoutsContainer.GetComponent<RectTransform>();
         float rowH = 60f;
         // The content height is set to match the rows so the ScrollRect has the right range. For
         // example, 5 rows give 300 px. Each row is drawn 4 px shorter than its slot, which leaves
         // a gap between rows.
         float totalH = merged.Count * rowH;
-        bg.sizeDelta = new Vector2(0, totalH);
+        contentRT.sizeDelta = new Vector2(0, totalH);
         for (int i = 0; i < merged.Count; i++) {
             // The content and the rows are pivoted at the top, so each row is placed further down
             // with a negative y. Row 2 sits at -120.
-            float yPos = -(float)i * rowH;
+            float yPos = -i * rowH;
             if (merged[i].isRun) {
                 BuildGuildRunRowPx(merged[i].run, yPos, rowH - 4f);
             } else {
