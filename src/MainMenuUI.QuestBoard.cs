@@ -564,11 +564,11 @@ public partial class MainMenuUI : MonoBehaviour
 
         contractsContainer = new GameObject("ContractsContainer");
         contractsContainer.transform.SetParent(contractsSection.transform, false);
-        var aActRT = contractsContainer.AddComponent<RectTransform>();
-        aActRT.anchorMin = new Vector2(0f, 0f);
-        aActRT.anchorMax = new Vector2(1f, 0.86f);
-        aActRT.offsetMin = Vector2.zero;
-        aActRT.offsetMax = Vector2.zero;
+        var containerRT = contractsContainer.AddComponent<RectTransform>();
+        containerRT.anchorMin = new Vector2(0f, 0f);
+        containerRT.anchorMax = new Vector2(1f, 0.86f);
+        containerRT.offsetMin = Vector2.zero;
+        containerRT.offsetMax = Vector2.zero;
 
         contractsEmptyText = MakeText("ContractsEmpty", contractsContainer.transform,
             0f, 0f, 1f, 1f, "No active contracts. Take a quest above.",
@@ -595,11 +595,11 @@ public partial class MainMenuUI : MonoBehaviour
 
         recentCompletedContainer = new GameObject("RecentCompletedContainer");
         recentCompletedContainer.transform.SetParent(recentCompletedSection.transform, false);
-        var aRecRT = recentCompletedContainer.AddComponent<RectTransform>();
-        aRecRT.anchorMin = new Vector2(0f, 0f);
-        aRecRT.anchorMax = new Vector2(1f, 0.84f);
-        aRecRT.offsetMin = Vector2.zero;
-        aRecRT.offsetMax = Vector2.zero;
+        var containerRT = recentCompletedContainer.AddComponent<RectTransform>();
+        containerRT.anchorMin = new Vector2(0f, 0f);
+        containerRT.anchorMax = new Vector2(1f, 0.84f);
+        containerRT.offsetMin = Vector2.zero;
+        containerRT.offsetMax = Vector2.zero;
 
         recentCompletedEmptyText = MakeText("RecentCompletedEmpty", recentCompletedContainer.transform,
             0f, 0f, 1f, 1f, "No completed contracts yet.",
@@ -623,7 +623,7 @@ public partial class MainMenuUI : MonoBehaviour
         var rows = qs.RecentCompleted;
         // Shows at most 5 rows, taken from the start of RecentCompleted. Five rows of 0.20 fill
         // the container exactly.
-        int max = Mathf.Min(rows.Count, 5);
+        int max = Mathf.Min(rows.Count, RECENT_COMPLETED_VISIBLE);
         // With no rows nothing is built; the empty-state text is the only thing left showing.
         if (max <= 0) return;
         float rowH = 0.20f;
