@@ -49,7 +49,7 @@ public partial class MainMenuUI : MonoBehaviour
             double taxCC = row.reserved_tax_dust / 1_000_000.0;
             outcomeText = $"+{payoutCC:F2} CC  (Tax {taxCC:F2})";
         }
-        var outcomeLabel = MakeText("Outcome", rowObj.transform, 0.50f, 0f, 0.98f, 1f, outcomeText, 15, TextAnchor.MiddleLeft, refunded ? new Color(1f, 0.85f, 0.35f) : QUEST_GREEN);
+        MakeText("Outcome", rowObj.transform, 0.50f, 0f, 0.98f, 1f, outcomeText, 15, TextAnchor.MiddleLeft, refunded ? new Color(1f, 0.85f, 0.35f) : QUEST_GREEN);
 
         recentCompletedRows.Add(rowObj);
     }
@@ -569,8 +569,8 @@ public partial class MainMenuUI : MonoBehaviour
 
         loudQuestEventText.text = msg;
         loudQuestEventText.color = col;
-        var olEvt = loudQuestEventPanel.GetComponent<Outline>();
-        if (olEvt != null) olEvt.effectColor = col;
+        var eventOutline = loudQuestEventPanel.GetComponent<Outline>();
+        if (eventOutline != null) eventOutline.effectColor = col;
         loudQuestEventPanel.SetActive(true);
         // The loud banner stays up for 7 seconds of unscaled time. TickQuestsToast hides it.
         loudQuestEventClearAt = Time.unscaledTime + 7f;
