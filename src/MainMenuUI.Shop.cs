@@ -55,14 +55,14 @@ public partial class MainMenuUI : MonoBehaviour
         skRect.anchorMax = Vector2.one;
         skRect.offsetMin = Vector2.zero;
         skRect.offsetMax = Vector2.zero;
-        var skincr = skGo.AddComponent<RawImage>();
-        var skincrTex = Resources.Load<Texture2D>("Shop/Shopkeeper");
-        skincr.texture = skincrTex;
+        var skImg = skGo.AddComponent<RawImage>();
+        var skTex = Resources.Load<Texture2D>("Shop/Shopkeeper");
+        skImg.texture = skTex;
         // Without the texture, a translucent grey block stands in for the portrait.
-        skincr.color = skincrTex != null ? Color.white : new Color(0.6f, 0.6f, 0.6f, 0.5f);
-        skincr.raycastTarget = false;
+        skImg.color = skTex != null ? Color.white : new Color(0.6f, 0.6f, 0.6f, 0.5f);
+        skImg.raycastTarget = false;
         // Sample only the middle third of the sheet.
-        skincr.uvRect = new Rect(0.333f, 0f, 0.334f, 1f);
+        skImg.uvRect = new Rect(0.333f, 0f, 0.334f, 1f);
         shopkeeperImage = skGo;
         // Keep the portrait inside its column
         var skAr = skGo.AddComponent<AspectRatioFitter>();
