@@ -387,13 +387,13 @@ public partial class MainMenuUI : MonoBehaviour
             // can see.
             storeSkinPreviewRoot.transform.position = new Vector3(300f, -600f, 0f);
 
-            GameObject mi = UnityEngine.Object.Instantiate(skin.modelPrefab, storeSkinPreviewRoot.transform);
-            mi.transform.localPosition = Vector3.zero;
-            mi.transform.localEulerAngles = new Vector3(0f, 180f, 0f); // face forward (toward camera)
-            mi.transform.localScale = skin.localScale;
+            GameObject model = UnityEngine.Object.Instantiate(skin.modelPrefab, storeSkinPreviewRoot.transform);
+            model.transform.localPosition = Vector3.zero;
+            model.transform.localEulerAngles = new Vector3(0f, 180f, 0f); // face forward (toward camera)
+            model.transform.localScale = skin.localScale;
 
-            Animator anim = mi.GetComponent<Animator>();
-            if (anim == null) anim = mi.AddComponent<Animator>();
+            Animator anim = model.GetComponent<Animator>();
+            if (anim == null) anim = model.AddComponent<Animator>();
             if (skin.controller != null) anim.runtimeAnimatorController = skin.controller;
             if (skin.avatarOverride != null) anim.avatar = skin.avatarOverride;
             anim.applyRootMotion = false;
@@ -423,7 +423,7 @@ public partial class MainMenuUI : MonoBehaviour
             uacd.renderShadows = false;
 
             // Frame the model: bounds-based position so it fills the card.
-            var renderers = mi.GetComponentsInChildren<Renderer>();
+            var renderers = model.GetComponentsInChildren<Renderer>();
             if (renderers.Length > 0)
             {
                 Bounds combined = renderers[0].bounds;
