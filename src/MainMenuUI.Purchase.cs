@@ -340,7 +340,7 @@ public partial class MainMenuUI : MonoBehaviour
     private readonly List<GameObject> contractRowObjects = new List<GameObject>();
     private readonly List<GameObject> recentCompletedRows = new List<GameObject>();
 
-    private Image[] htpTabBgs = new Image[7];
+    private Image[] htpTabBgs = new Image[HTP_TAB_COUNT];
 
     private static string[] StoreSectionLabels = { "ITEMS", "PETS & SKINS", "PASSES", "COIN PACKS" };
     private GameObject[] storeSectionContents = new GameObject[4];
