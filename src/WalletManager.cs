@@ -25,7 +25,7 @@ public class WalletManager : MonoBehaviour
     private string walletAddress;
     private string authToken;
     private long authExpiresAtUnix;
-    // v1.6 — Local mode : le joueur peut jouer sans connecter de wallet.
+    // Local mode : le joueur peut jouer sans connecter de wallet.
     private bool isLocalMode;
     private bool isConnecting;
     private bool isAuthenticated;
@@ -49,7 +49,7 @@ public class WalletManager : MonoBehaviour
     public string AuthToken => authToken;
     public long AuthExpiresAtUnix => authExpiresAtUnix;
 
-    // v1.6: détecte un token expirant dans moins d'1 minute pour proactive refresh
+    // Détecte un token expirant dans moins d'1 minute pour proactive refresh
     public bool IsTokenExpiringSoon {
         get {
             // With no expiry stored this reads false, while IsTokenExpired reads true. Example:
@@ -176,7 +176,7 @@ public class WalletManager : MonoBehaviour
         if (wallet != null) wallet.Logout();
         wallet = null;
         walletAddress = null;
-        // v1.6 — Reset l'authToken (sinon un login suivant avec
+        // Reset l'authToken (sinon un login suivant avec
         // un wallet différent contre un token encore valide → mismatch 401)
         authToken = null;
         authExpiresAtUnix = 0;
@@ -206,7 +206,7 @@ public class WalletManager : MonoBehaviour
     public async Task<bool> AuthenticateAsync()
     {
         if (wallet == null || string.IsNullOrEmpty(walletAddress)) return false;
-        // v1.6 — Wallet Disclosure avant signature.
+        // Wallet Disclosure avant signature.
         // L'utilisateur voit le rôle du wallet avant de signer le challenge.
         // Modal auto-instancié si absent.
         if (!DisclosureModal.GetOrCreate().IsAcceptedForSession())
@@ -217,7 +217,7 @@ public class WalletManager : MonoBehaviour
         }
         try
         {
-            // v1.6 — Challenge metadata pour audit + anti-replay : inclut un nonce et
+            // Challenge metadata pour audit + anti-replay : inclut un nonce et
             // un timestamp.
             string nonce = System.Guid.NewGuid().ToString("N");
             // The challenge sent to AuthVerifyAsync is the exact string that was signed, with a
