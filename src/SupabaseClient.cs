@@ -51,7 +51,7 @@ public static class SupabaseClient
         public int permanent_dex;
         public int permanent_int;
         public int permanent_per;
-        // v5.19: three new permanent stats. Earned the same way as the
+        // Three new permanent stats. Earned the same way as the
         // original seven — wave-gated and rate-limited.
         public int permanent_def;
         public int permanent_eva;
@@ -62,25 +62,25 @@ public static class SupabaseClient
         public int unspent_points;
 
         /// <summary>
-        /// 03-reset-stat-points.md — running MC balance (NOT decayed). Sourced
+        /// Running MC balance (NOT decayed). Sourced
         /// from get-progression; client mirrors it through every MC delta so the
         /// reset-stats modal has a live source for its cost label.
         /// </summary>
         public long total_mc_balance;
 
-        // Magic Cells v1 — persistent count of MC currency and inventory.
+        // Persistent count of MC currency and inventory.
         // Sourced from get-progression and pushed to McLocalStore on login.
         public long total_mc_earned;
         public long total_mc_spent;
         public long total_mc_converted;
 
-        // 09-convert-mc-to-cc.md — display values only, NEVER authoritative. The
+        // Display values only, NEVER authoritative. The
         // gate in ConvertMcToCc reads from server-side tables on every call.
         public long mc_pending_balance;
         public long mc_credited_today;
         public string mc_credited_today_date;
         public string mc_last_release_at;
-        // 11-fix-cc-pill-desync.md — CC equivalent of mc_credited_today for the
+        // CC equivalent of mc_credited_today for the
         // current UTC day, plus the per-player daily cap. Sourced from
         // get-progression on login/refresh. The pill computes
         //   remaining = (cc_daily_cap_dust - cc_credited_today_dust) / 1_000_000
@@ -101,11 +101,11 @@ public static class SupabaseClient
         // it in McLocalStore.GameInventory for offline-first reads.
         public InventoryEntry[] inventory;
 
-        // Stat Gem (stat-gem-reshuffle, slice 2). Free=unlimited, Destroyed=prompts, Purchase=MC.
+        // Stat Gem. Free=unlimited, Destroyed=prompts, Purchase=MC.
         public int stat_gem_free_resets_remaining;
         public long stat_gem_next_cost_mc;
 
-        // Per-stat progression layer (stat-gem-reshuffle, slice 1). Resets to 0 on Stat Gem use.
+        // Per-stat progression layer. Resets to 0 on Stat Gem use.
         public long stat_xp_str;
         public long stat_xp_vit;
         public long stat_xp_spd;
@@ -126,7 +126,7 @@ public static class SupabaseClient
         public int stat_xp_level_eva;
         public int stat_xp_level_favor;
 
-        // v6.0 Pet slot. See get-progression v25 / Supabase migration v23.
+        // Pet slot.
         // NULL or empty == slot is empty. No other resident today; future
         // pets fit hardware-agnostically by adding new string keys only.
         public string pet_slot_item;
@@ -175,7 +175,7 @@ public static class SupabaseClient
         public float client_run_seconds;
     }
 
-    // 08-mc-cc-conversion.md §9.4 — one conversion event as returned by
+    // One conversion event as returned by
     // get-run-history. Surfaced in the post-run summary so a player who
     // converted mid-session sees the converted MC/CC.
     [Serializable]
@@ -232,14 +232,14 @@ public static class SupabaseClient
         public string[] flags;
         public string run_id;
 
-        // Payout fields — populated server-side for valid runs (22-…extract-payout.md §HTTP).
+        // Payout fields — populated server-side for valid runs.
         public string security_mode;   // INTERNAL_ONLY | EXTERNAL_ONLY | HYBRID
         public string payout_status;   // submitted | confirmed | failed | skipped | null
         public string tx_signature;    // Solana tx (nullable if failed or skipped)
         public string explorer_url;    // pre-built Solana Explorer URL (nullable)
         public string payout_error;    // failure reason (nullable)
 
-        // 11-fix-cc-pill-desync.md — visibility fields. Server returns these so
+        // Visibility fields. Server returns these so
         // the End-Run Screen can show what was credited vs. held and so the
         // pill can be re-synced against the server's authoritative booked-for-
         // today total. Distinct from mc_pending_balance (withhold ledger,
@@ -259,7 +259,7 @@ public static class SupabaseClient
         public long credited_today;       // post-update cc_credited_today_dust
     }
 
-    // 05-progression-sync — response of POST /functions/v1/run-start.
+    // Response of POST /functions/v1/run-start.
     // run_id is server-minted; the seed is retained server-side (sha256 commitment
     // is logged but the plaintext value never leaves this response).
     // reason_code values: rate_limited | suspended | validation_enabled_unavailable |
@@ -273,7 +273,7 @@ public static class SupabaseClient
         public string reason_code;        // populated on non-200 / validation_enabled mode
     }
 
-    // 09-convert-mc-to-cc.md — response of POST /functions/v1/convert-mc-to-cc.
+    // Response of POST /functions/v1/convert-mc-to-cc.
     // The server is the gatekeeper: rate-gate check, NFT SFT verify, balance
     // check, MC tax deduct, CC transfer via ccore-payout.ts, ledger inserts —
     // all atomic per the transaction-safety rule. ok=false carries a
@@ -295,7 +295,7 @@ public static class SupabaseClient
         public string explorer_url;        // nullable when not ok
         public string reason_code;         // populated on failure
         public long   new_mc_balance;      // post-convert MC balance after debit
-        public long   cc_credited_today_dust;  // 11-fix-cc-pill-desync.md — running CC credited today (dust)
+        public long   cc_credited_today_dust;  // running CC credited today (dust)
         public long   cc_daily_cap_dust;       // per-player daily cap (dust). Authoritative.
         /// <summary>
         /// Example: a cap of 5,000,000 with 6,000,000 credited clamps to 0, not -1,000,000.
@@ -303,12 +303,12 @@ public static class SupabaseClient
         public long   cc_remaining_today_dust; // = cap - credited_today clamped at 0. Convenience for the pill / modal.
     }
 
-    // 06-player-initiated-stat-reset — response of POST /functions/v1/reset-stats.
+    // Response of POST /functions/v1/reset-stats.
     // Server performs an atomic Bible §2 redistribution: drains Σ all 10 stats
     // + unspent_points into a refund pool and redistributes preserving the
     // formula's remainder-first-wins rule. ok=false carries reason_code =
     // identical_layout when the redistribution lands on the same layout
-    // (simulated below before any DB write — composition invariant S4).
+    // (simulated below before any DB write).
     [Serializable]
     public class ResetStatsResult
     {
@@ -371,7 +371,7 @@ public static class SupabaseClient
         public int unspent;
     }
 
-    // Magic Cells v1 — response of POST /functions/v1/spend-mc.
+    // Response of POST /functions/v1/spend-mc.
     // ok=false carries reason_code (insufficient_mc | unknown_item_type | ...).
     // The client mirrors server count instantly via McLocalStore.AddQty; this
     // doc is just the server's confirmation + new MC balance.
@@ -422,7 +422,7 @@ public static class SupabaseClient
     ///     (or pending if cap reached) + decrement qty in player_inventory.
     ///   - tender="CC": debit master via ccore-payout.ts (3 sig.land attempts),
     ///     transfer CC to wallet, decrement qty + credit cc_credited_today_dust.
-    /// On CC tx failure, we return 502/422 + tx_signature (slice M5: dropped
+    /// On CC tx failure, we return 502/422 + tx_signature (dropped
     /// pending recovery — failed tx means tokens already returned).
     /// ok=false carries reason_code (wiki_pristine | item_not_owned |
     /// item_not_sellable | daily_spend_cap_reached | daily_receive_cap_reached |
@@ -650,7 +650,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// Credit Contracts v3. Response of POST /functions/v1/turn-in-contract.
+    /// Response of POST /functions/v1/turn-in-contract.
     /// Trust-but-verify per concept §6: client submits a chain-verifiable score
     /// claim, server credits to cc_pending_balance + ledger + sample consumption
     /// + player_contracts state transition, falls back to pending on caps-fail,
@@ -839,8 +839,7 @@ public static class SupabaseClient
         {
             // Activity Network Indicator: signal main thread that this request
             // is in-flight BEFORE the await so the indicator goes lime during
-            // the actual network roundtrip (per ACTIVITY_NETWORK_INDICATOR.md v1.1
-            // issue 2). Pulse again on completion to drive success/failure color.
+            // the actual network roundtrip. Pulse again on completion to drive success/failure color.
             NetworkIndicator.PulseUpload();
             UnityWebRequestAsyncOperation op = req.SendWebRequest();
             var tcs = new TaskCompletionSource<bool>();
@@ -944,7 +943,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// 09-remote-game-config.md — fetch the runtime tunable map.
+    /// Fetch the runtime tunable map.
     /// Returns null on any error; the caller should fall back to
     /// GameConfigStore.SeedDefaults() so a network blip can't strand the client
     /// without a vocabulary. Empty body or shape mismatch also returns null.
@@ -1192,7 +1191,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// 09-convert-mc-to-cc.md — POST to the convert-mc-to-cc edge function.
+    /// POST to the convert-mc-to-cc edge function.
     /// The server is the gatekeeper: rate-gate check, NFT SFT verify, MC
     /// balance check, atomic tax deduct, CC transfer via ccore-payout.ts,
     /// and ledger inserts. reference_id is preserved on idempotent retry:
@@ -1238,12 +1237,12 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// 06-player-initiated-stat-reset — POST to the reset-stats edge function.
+    /// POST to the reset-stats edge function.
     /// Server performs atomic Bible §2 redistribution: drains Σ+unspent into
     /// a refund pool and redistributes preserving the formula's remainder-first-wins
     /// rule (matches the game client exactly). Runs identity-match simulation
     /// BEFORE any DB write — if the redistribution would land on the same layout
-    /// the call aborts with reason_code = identical_layout (composition invariant S4).
+    /// the call aborts with reason_code = identical_layout.
     /// referenceId lets callers retry safely; null gets server-side idempotency off.
     ///
     /// Returns null on transport / parse failure. ok=false on identical-layout
@@ -1286,7 +1285,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// 05-progression-sync — POST to the spend-stat-points edge function.
+    /// POST to the spend-stat-points edge function.
     /// Sends the requested permanent stat layout plus unspent points.
     /// Returns null on transport / parse failure — caller must treat null or
     /// ok=false as "do NOT touch the local model". ok=true contains the
@@ -1524,8 +1523,7 @@ public static class SupabaseClient
         req.uploadHandler = new UploadHandlerRaw(bodyBytes);
         req.downloadHandler = new DownloadHandlerBuffer();
         // 15 s wall-clock cap — devnet RPC stalls were pinning Unity on the
-        // global loading screen for ~30+ s with no recovery path
-        // (BetaNetworkStalls).
+        // global loading screen for ~30+ s with no recovery path.
         req.timeout = 15;
         req.SetRequestHeader("Content-Type", "application/json");
         req.SetRequestHeader("apikey", SupabaseConfig.SUPABASE_ANON_KEY);
@@ -1596,7 +1594,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// Slice F1: Forfeit all active player contracts on page-exit (beforeunload).
+    /// Forfeit all active player contracts on page-exit (beforeunload).
     /// Best-effort — relies on browser allowing async fetch on beforeunload.
     /// </summary>
     public static async Task<ForfeitContractsResult> ForfeitActiveContractsAsync()
@@ -1610,7 +1608,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// Credit Contracts v3 — list contract book for the authenticated player.
+    /// List contract book for the authenticated player.
     /// Server reads wallet from JWT (no body params beyond optional show_extras).
     /// Returns contracts + per-player state + global weekly-accept map.
     /// </summary>
@@ -1626,7 +1624,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// Credit Contracts v3 — accept a takeable contract. Server charges the
+    /// Accept a takeable contract. Server charges the
     /// accept-fee (Concept §5.2.7, deduct-at-accept = positive validation
     /// signal), reserves the gross (atomic cc_credited_today_dust cap check
     /// across the two ledger writes), splits the tax portion (kept + routed
@@ -1645,7 +1643,7 @@ public static class SupabaseClient
     }
 
     /// <summary>
-    /// Credit Contracts v3 — turn-in a completed player_contract claim. Server
+    /// Turn-in a completed player_contract claim. Server
     /// posts cc_credited_today_dust + ccore_ledger + contract_samples consumption
     /// + state transition + fires the on-chain transfer. On caps-fail the
     /// booked amount folds into cc_pending_balance under the same source, and
