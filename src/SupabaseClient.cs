@@ -963,34 +963,34 @@ public static class SupabaseClient
             // matching the local on-disk shape so Unity's JsonUtility can round-trip it.
             // Reaching for the inner object via naive string parsing avoids needing
             // a Dictionary<string,string>-shaped Wrapper class to feed JsonUtility.
-            var prefixedValues = new System.Collections.Generic.Dictionary<string, string>();
+            var values = new System.Collections.Generic.Dictionary<string, string>();
             // "values" is located by plain text search, so its first occurrence anywhere in the
             // body wins.
             int valuesIdx = result.body.IndexOf("\"values\"");
             // When there is no "values" key, the result is an empty map, not null. A 200 with an
             // unexpected shape then yields zero overrides rather than the null that triggers the
             // caller's fallback.
-            if (valuesIdx < 0) return prefixedValues;
+            if (valuesIdx < 0) return values;
             int open = result.body.IndexOf('{', valuesIdx);
             int close = FindMatchingBrace(result.body, open);
             // close is -1 when no brace follows or the braces never balance. The check close <=
             // open covers both cases.
-            if (open < 0 || close <= open) return prefixedValues;
+            if (open < 0 || close <= open) return values;
             // Only the text between the braces is kept. For {"values":{"a":"1"}} inner is "a":"1".
             string inner = result.body.Substring(open + 1, close - open - 1);
             // Quoted-key + quoted-string pairs only — values are always strings
             // in our schema, so we can defer JSON parsing of the value itself.
-            var re = new System.Text.RegularExpressions.Regex("\"([^\"\\\\]+)\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
-            foreach (System.Text.RegularExpressions.Match m in re.Matches(inner))
+            var pairPattern = new System.Text.RegularExpressions.Regex("\"([^\"\\\\]+)\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
+            foreach (System.Text.RegularExpressions.Match match in pairPattern.Matches(inner))
             {
-                string k = m.Groups[1].Value;
+                string key = match.Groups[1].Value;
                 // Only \" and \\ are turned back into characters. Any other escape such as \n
                 // stays as two literal characters. Example: a raw value of a\"b becomes a"b.
-                string v = m.Groups[2].Value.Replace("\\\"", "\"").Replace("\\\\", "\\");
+                string value = match.Groups[2].Value.Replace("\\\"", "\"").Replace("\\\\", "\\");
                 // On a duplicate key the last pair seen wins.
-                prefixedValues[k] = v;
+                values[key] = value;
             }
-            return prefixedValues;
+            return values;
         }
         catch (Exception)
         {
@@ -1587,10 +1587,10 @@ public static class SupabaseClient
 
     public static async Task<string> CallEdgeFunctionAsync(string functionName, string jsonBody, bool useAuth = true)
     {
-        var r = await CallEdgeFunctionDetailedAsync(functionName, jsonBody, useAuth);
+        var result = await CallEdgeFunctionDetailedAsync(functionName, jsonBody, useAuth);
         // Only 2xx bodies reach the caller. A structured ok=false body sent with 4xx is lost here
         // and looks the same as a transport failure.
-        return r.statusCode >= 200 && r.statusCode < 300 ? r.body : null;
+        return result.statusCode >= 200 && result.statusCode < 300 ? result.body : null;
     }
 
     /// <summary>
