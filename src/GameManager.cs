@@ -720,10 +720,10 @@ public class GameManager : MonoBehaviour
         }
 
         // Hide the checkpoint hint so it doesn't stay visible behind the run-end popup.
-        RunHUD runHUDCheckpoint = Object.FindFirstObjectByType<RunHUD>();
-        if (runHUDCheckpoint != null)
+        RunHUD runHUD = Object.FindFirstObjectByType<RunHUD>();
+        if (runHUD != null)
         {
-            runHUDCheckpoint.HideCheckpointHint();
+            runHUD.HideCheckpointHint();
         }
 
         // Stop Orby from attacking during the run-end popup.
@@ -744,11 +744,11 @@ public class GameManager : MonoBehaviour
             int runWave = waveManager != null ? waveManager.CurrentWave : 0;
             int coresOnExtract = ResourceManager.Instance != null ? ResourceManager.Instance.CurrentCores : 0;
             int buildStage = PlayerStats.Instance != null ? PlayerStats.Instance.runLevel : 0;
-            PlayerHealth _ph = PlayerHealth.Local;
+            PlayerHealth localHealth = PlayerHealth.Local;
             // When no local PlayerHealth exists, survival falls back to whether this was an
             // extraction.
-            bool survivedFlag = (_ph != null) ? _ph.IsAlive() : wasExtraction;
-            RunLedger.Instance.SnapshotForExtract(runWave, enemiesKilled, coresOnExtract, wasExtraction, buildStage, survivedFlag, carriedLeftoverCores);
+            bool survived = (localHealth != null) ? localHealth.IsAlive() : wasExtraction;
+            RunLedger.Instance.SnapshotForExtract(runWave, enemiesKilled, coresOnExtract, wasExtraction, buildStage, survived, carriedLeftoverCores);
         }
 
         // World teardown: an extract on every 10th wave keeps the world (only
@@ -1166,8 +1166,8 @@ public class GameManager : MonoBehaviour
         yield return WaitCache.One;
 
         // Bag fill for testing, gated by GameBalanceConfig.bagSlotTestMode.
-        var _testCfg = GameBalanceConfig.Instance;
-        if (_testCfg != null && _testCfg.bagSlotTestMode && InventoryManager.Instance != null)
+        var cfg = GameBalanceConfig.Instance;
+        if (cfg != null && cfg.bagSlotTestMode && InventoryManager.Instance != null)
             InventoryManager.Instance.FillBagsForTesting();
 
         // Reset the run ledger BEFORE starting wave spawning.
@@ -1194,11 +1194,11 @@ public class GameManager : MonoBehaviour
             // cases no seed hex is recorded on the ledger.
             if (runStartTask.IsCompletedSuccessfully)
             {
-                var rsResult = runStartTask.Result;
-                if (rsResult != null && rsResult.ok && !string.IsNullOrEmpty(rsResult.run_seed_hex))
+                var runStart = runStartTask.Result;
+                if (runStart != null && runStart.ok && !string.IsNullOrEmpty(runStart.run_seed_hex))
                 {
-                    runSeed = SplitMix64.ParseHex(rsResult.run_seed_hex);
-                    RunLedger.Instance.SetRunSeedHex(rsResult.run_seed_hex);
+                    runSeed = SplitMix64.ParseHex(runStart.run_seed_hex);
+                    RunLedger.Instance.SetRunSeedHex(runStart.run_seed_hex);
                 }
             }
         }
