@@ -958,12 +958,12 @@ public class GameManager : MonoBehaviour
         }
 
         // Destroy destructible objects
-        DestructibleObject[] objects = Object.FindObjectsByType<DestructibleObject>(FindObjectsSortMode.None);
-        foreach (var obj in objects)
+        DestructibleObject[] destructibles = Object.FindObjectsByType<DestructibleObject>(FindObjectsSortMode.None);
+        foreach (var destructible in destructibles)
         {
-            if (obj != null && !persistentObjects.Contains(obj.gameObject))
+            if (destructible != null && !persistentObjects.Contains(destructible.gameObject))
             {
-                Object.Destroy(obj.gameObject);
+                Object.Destroy(destructible.gameObject);
                 destroyed++;
             }
         }
@@ -1268,7 +1268,7 @@ public class GameManager : MonoBehaviour
             center = tree.transform.position;
         }
         // Two rows of destructible blocks in front of the tree (toward -Z).
-        Vector3[] offsets = new Vector3[]
+        Vector3[] positions = new Vector3[]
         {
             new Vector3(center.x - 6f, 0f, center.z - 18f),
             new Vector3(center.x,      0f, center.z - 18f),
@@ -1278,13 +1278,13 @@ public class GameManager : MonoBehaviour
             new Vector3(center.x + 8f, 0f, center.z - 22f),
         };
         
-        foreach (var offset in offsets)
+        foreach (var position in positions)
         {
-            GameObject obj = UIHelper.CreatePrimitive(PrimitiveType.Cube);
-            obj.name = "DestructibleObject";
-            obj.transform.position = offset + Vector3.up * 0.5f;
-            obj.transform.localScale = Vector3.one;
-            obj.AddComponent<DestructibleObject>();
+            GameObject block = UIHelper.CreatePrimitive(PrimitiveType.Cube);
+            block.name = "DestructibleObject";
+            block.transform.position = position + Vector3.up * 0.5f;
+            block.transform.localScale = Vector3.one;
+            block.AddComponent<DestructibleObject>();
         }
 
         // Training chest just outside the grass ring, behind the tree.
