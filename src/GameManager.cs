@@ -1222,18 +1222,17 @@ public class GameManager : MonoBehaviour
         {
             // The snapshot is taken after the test bag fill, so testing items don't count as
             // extracted.
-            var startingInventory = InventoryManager.Instance.GetOwnedSnapshot();
-            RunLedger.Instance.CapturePreRunInventory(startingInventory);
+            RunLedger.Instance.CapturePreRunInventory(InventoryManager.Instance.GetOwnedSnapshot());
         }
     }
     
     /// <summary>Compute inventory delta map = post - pre, dropping ShopItemTypes
     /// that didn't increase. Negative deltas are dropped.</summary>
-    private static System.Collections.Generic.Dictionary<ShopItemType, int> ComputeInventoryDelta(
-        System.Collections.Generic.Dictionary<ShopItemType, int> pre,
-        System.Collections.Generic.Dictionary<ShopItemType, int> post)
+    private static Dictionary<ShopItemType, int> ComputeInventoryDelta(
+        Dictionary<ShopItemType, int> pre,
+        Dictionary<ShopItemType, int> post)
     {
-        var delta = new System.Collections.Generic.Dictionary<ShopItemType, int>();
+        var delta = new Dictionary<ShopItemType, int>();
         if (post == null) return delta;
         foreach (var kv in post)
         {
