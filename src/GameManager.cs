@@ -519,12 +519,12 @@ public class GameManager : MonoBehaviour
     /// listing every boss wave (multiples of 5, capped at 200) up to the
     /// wave reached. Failures are ignored.
     /// </summary>
-    private async void FireClaimBossRewards(string runId, int waveReachedLocal)
+    private async void FireClaimBossRewards(string runId, int reachedWave)
     {
         try
         {
             // Compute boss waves cleared (multiples of 5) capped at 200.
-            int highestBoss = (waveReachedLocal / 5) * 5;
+            int highestBoss = (reachedWave / 5) * 5;
             if (highestBoss < 5) return;       // no boss waves cleared
             // At the cap, 40 entries are sent (5 through 200).
             if (highestBoss > 200) highestBoss = 200;
