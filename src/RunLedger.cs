@@ -133,7 +133,7 @@ public class RunLedger : MonoBehaviour
     }
 
     /// <summary>Captures the run's end while the world still holds it. Samples gathered this run are carried out only by an extract.</summary>
-    public void SnapshotForExtract(int wave, int kills, int cores, bool extracted, int buildStage, bool survived, int carriedCores)
+    public void SnapshotForExtract(int wave, int kills, int cores, bool extracted, int buildLevel, bool survived, int carriedCores)
     {
         snapshot = new SubmitBody
         {
@@ -142,7 +142,7 @@ public class RunLedger : MonoBehaviour
             cores_claimed = Mathf.Max(0, cores),
             total_kills = kills,
             extracted = extracted,
-            build_level = buildStage,
+            build_level = buildLevel,
             client_run_seconds = Time.time - runStartTime,
             utc_end_time = TimeUtil.NowIsoUtc(),
             samples = extracted ? SamplesGathered() : new SampleEntry[0],
@@ -154,16 +154,16 @@ public class RunLedger : MonoBehaviour
 
     private SampleEntry[] SamplesGathered()
     {
-        var list = new List<SampleEntry>();
-        if (InventoryManager.Instance == null) return list.ToArray();
+        var gathered = new List<SampleEntry>();
+        if (InventoryManager.Instance == null) return gathered.ToArray();
         foreach (var kv in InventoryManager.Instance.GetQuestSampleSnapshot())
         {
             preRunSamples.TryGetValue(kv.Key, out int before);
             string key = InventoryKeys.ToServerKey(kv.Key);
             if (key != null && kv.Value > before)
-                list.Add(new SampleEntry { item_id = key, count = kv.Value - before });
+                gathered.Add(new SampleEntry { item_id = key, count = kv.Value - before });
         }
-        return list.ToArray();
+        return gathered.ToArray();
     }
 
     private static void TakeFromPool(SampleEntry[] samples)
