@@ -485,7 +485,7 @@ public class InventoryManager : MonoBehaviour
         return true;
     }
 
-    // --- T2-01 per-tier bag slot persistence ---
+    // --- Per-tier bag slot persistence ---
     // Storage shape: "bag_tN_slotI" / "bagCount_tN_slotI" keyed by tier. The flat
     // "bag_I" / "bagCount_I" keys remain as the active-slot cache; EquipBag
     // stash-on-swap and restore-on-equip keep both layers in sync.
@@ -628,7 +628,7 @@ public class InventoryManager : MonoBehaviour
         }
     }
 
-    /// <summary>T2-01 bag-ratchet reconcile. Called after startup and on creditedLevel
+    /// <summary>Bag-ratchet reconcile. Called after startup and on creditedLevel
     /// change. Side effects, in order:
     /// 1. For each bag tier reachable at the current creditedLevel, if the
     ///    player owns 0 of it AND it isn't currently equipped, add 1 to
