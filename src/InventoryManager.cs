@@ -35,10 +35,10 @@ public class InventoryManager : MonoBehaviour
             // Retire legacy quest sample counts once.
             if (!PlayerPrefs.HasKey("quest_pp_retired_v1"))
             {
-                foreach (QuestSampleType qst in System.Enum.GetValues(typeof(QuestSampleType)))
+                foreach (QuestSampleType sampleType in System.Enum.GetValues(typeof(QuestSampleType)))
                 {
-                    if (qst == QuestSampleType.Empty) continue;
-                    string key = "quest_" + qst.ToString();
+                    if (sampleType == QuestSampleType.Empty) continue;
+                    string key = "quest_" + sampleType.ToString();
                     if (PlayerPrefs.HasKey(key)) PlayerPrefs.DeleteKey(key);
                 }
                 PlayerPrefs.SetInt("quest_pp_retired_v1", 1);
@@ -85,8 +85,8 @@ public class InventoryManager : MonoBehaviour
     public int GetPendingOverflowCount(ShopItemType type)
     {
         if (type == ShopItemType.Empty) return 0;
-        int n;
-        return pendingOverflow.TryGetValue(type, out n) ? n : 0;
+        int count;
+        return pendingOverflow.TryGetValue(type, out count) ? count : 0;
     }
 
     /// <summary>Snapshot of all pending overflow types (for UI).</summary>
@@ -142,16 +142,16 @@ public class InventoryManager : MonoBehaviour
             // Each unit goes in one at a time, so a partial fit is counted exactly. Example: 5
             // pending, 3 below the cap: 3 drained, 2 sold, and at a sell price of 200 that awards
             // 400 Core.
-            int n = pendingOverflow[type];
+            int pending = pendingOverflow[type];
             int drained = 0;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < pending; i++)
             {
                 // The loop stops at the first refusal, because once the per-type cap is reached
                 // every later unit would be refused as well.
                 if (AddToInventory(type, 1)) drained++;
                 else break;
             }
-            int sold = n - drained;
+            int sold = pending - drained;
             drainedCount += drained;
             soldCount += sold;
             if (sold > 0 && ResourceManager.Instance != null)
@@ -243,7 +243,7 @@ public class InventoryManager : MonoBehaviour
             if (type == ShopItemType.Empty) continue;
             string key = "inv_" + type.ToString();
             int count = 0;
-            if (newCounts.TryGetValue(type, out int val)) count = Mathf.Max(0, val);
+            if (newCounts.TryGetValue(type, out int serverCount)) count = Mathf.Max(0, serverCount);
             PlayerPrefs.SetInt(key, count);
         }
         PlayerPrefs.Save();
@@ -364,8 +364,8 @@ public class InventoryManager : MonoBehaviour
         foreach (QuestSampleType type in System.Enum.GetValues(typeof(QuestSampleType)))
         {
             if (type == QuestSampleType.Empty) continue;
-            int c = GetQuestSampleCount(type);
-            if (c > 0) snap[type] = c;
+            int count = GetQuestSampleCount(type);
+            if (count > 0) snap[type] = count;
         }
         return snap;
     }
@@ -579,14 +579,14 @@ public class InventoryManager : MonoBehaviour
         if (!IsBag(bagType)) return 0;
         if (GetBagSlot() == bagType) return 0;
         ShopItemType type = GetBagTierSlotType(bagType, slot);
-        int c = GetBagTierSlotCount(bagType, slot);
-        if (type == ShopItemType.Empty || c <= 0) return 0;
+        int count = GetBagTierSlotCount(bagType, slot);
+        if (type == ShopItemType.Empty || count <= 0) return 0;
         // The add stops at the per-type cap; what it leaves out stays in the slot, and only what
         // moved is returned.
         int before = GetInventoryCount(type);
-        AddToInventory(type, c);
+        AddToInventory(type, count);
         int moved = GetInventoryCount(type) - before;
-        SetBagTierSlot(bagType, slot, type, c - moved);
+        SetBagTierSlot(bagType, slot, type, count - moved);
         return moved;
     }
 
@@ -599,10 +599,10 @@ public class InventoryManager : MonoBehaviour
         {
             string activeTypeKey = $"bag_{i}";
             string activeCountKey = $"bagCount_{i}";
-            string t = PlayerPrefs.GetString(activeTypeKey, ShopItemType.Empty.ToString());
-            int c = PlayerPrefs.GetInt(activeCountKey, 0);
-            PlayerPrefs.SetString(TierKey(bagType, i), t);
-            PlayerPrefs.SetInt(TierCountKey(bagType, i), c);
+            string savedType = PlayerPrefs.GetString(activeTypeKey, ShopItemType.Empty.ToString());
+            int count = PlayerPrefs.GetInt(activeCountKey, 0);
+            PlayerPrefs.SetString(TierKey(bagType, i), savedType);
+            PlayerPrefs.SetInt(TierCountKey(bagType, i), count);
             // Clear the active layer so the no-longer-active bag starts unseeded next time.
             PlayerPrefs.SetString(activeTypeKey, ShopItemType.Empty.ToString());
             PlayerPrefs.SetInt(activeCountKey, 0);
@@ -617,10 +617,10 @@ public class InventoryManager : MonoBehaviour
         int slots = GetBagInternalSlots(bagType);
         for (int i = 0; i < slots; i++)
         {
-            ShopItemType t = GetBagTierSlotType(bagType, i);
-            int c = GetBagTierSlotCount(bagType, i);
-            PlayerPrefs.SetString($"bag_{i}", t == ShopItemType.Empty ? ShopItemType.Empty.ToString() : t.ToString());
-            PlayerPrefs.SetInt($"bagCount_{i}", c);
+            ShopItemType type = GetBagTierSlotType(bagType, i);
+            int count = GetBagTierSlotCount(bagType, i);
+            PlayerPrefs.SetString($"bag_{i}", type == ShopItemType.Empty ? ShopItemType.Empty.ToString() : type.ToString());
+            PlayerPrefs.SetInt($"bagCount_{i}", count);
             // The tier cache is emptied after copying, so each item exists in only one layer: the
             // active slots or the tier cache.
             PlayerPrefs.SetString(TierKey(bagType, i), ShopItemType.Empty.ToString());
