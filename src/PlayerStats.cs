@@ -639,11 +639,11 @@ public class PlayerStats : MonoBehaviour {
     void HandleLevelUp(int newLevel) {
         _runLevel = newLevel;
 
-        int stepFrac = GameBalanceConfig.Instance.runStatBonusInterval;
+        int bonusInterval = GameBalanceConfig.Instance.runStatBonusInterval;
         // Every runStatBonusInterval levels, all nine run stats rise by one together. With an
         // interval of 5, levels 5, 10, 15 and so on each add +1. This divides by zero if the
         // interval is 0.
-        if (_runLevel % stepFrac == 0) {
+        if (_runLevel % bonusInterval == 0) {
             _runSTR++; _runVIT++; _runSPD++; _runDEX++;
             _runINT++; _runPER++; _runDEF++; _runEVA++; _runFAVOR++;
         }
