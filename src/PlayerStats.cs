@@ -320,8 +320,8 @@ public class PlayerStats : MonoBehaviour {
         if (PerkManager.Instance != null) {
             // Only EVA and FAVOR XP are scaled by perks. Both the bar and playstyle activity
             // receive the scaled amount.
-            if (statIndex == 6) amount *= PerkManager.Instance.GetEVAXPMultiplier();
-            else if (statIndex == 7) amount *= PerkManager.Instance.GetFavorMultiplier();
+            if (statIndex == (int)StatType.EVA) amount *= PerkManager.Instance.GetEVAXPMultiplier();
+            else if (statIndex == (int)StatType.FAVOR) amount *= PerkManager.Instance.GetFavorMultiplier();
         }
 
         _statXP[statIndex] += amount;
@@ -353,7 +353,7 @@ public class PlayerStats : MonoBehaviour {
     /// <summary>Add DEX XP: cooldown duration × XP/sec rate.</summary>
     public bool AddDexXP(float cooldownDuration) {
         float xp = GameBalanceConfig.Instance.dexXPPerSecond * cooldownDuration;
-        return AddStatXP(3, xp);
+        return AddStatXP((int)StatType.DEX, xp);
     }
 
     /// <summary>Add FAVOR XP on extraction: base + waves² × scale.</summary>
@@ -361,17 +361,17 @@ public class PlayerStats : MonoBehaviour {
         var cfg = GameBalanceConfig.Instance;
         float xp = cfg.favorXPExtractionBase
                  + wavesCompleted * wavesCompleted * cfg.favorXPExtractionWaveScale;
-        return AddStatXP(7, xp);
+        return AddStatXP((int)StatType.FAVOR, xp);
     }
 
     /// <summary>Grants favorXPFromCore as FAVOR XP.</summary>
     public void AddFavorXPFromCore() {
-        AddStatXP(7, GameBalanceConfig.Instance.favorXPFromCore);
+        AddStatXP((int)StatType.FAVOR, GameBalanceConfig.Instance.favorXPFromCore);
     }
 
     /// <summary>Grants favorXPFromCardSelection as FAVOR XP.</summary>
     public void AddFavorXPFromCardSelection() {
-        AddStatXP(7, GameBalanceConfig.Instance.favorXPFromCardSelection);
+        AddStatXP((int)StatType.FAVOR, GameBalanceConfig.Instance.favorXPFromCardSelection);
     }
 
     // ── Visual Feedback ──
