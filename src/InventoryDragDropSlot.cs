@@ -114,8 +114,8 @@ public class InventoryDragDropSlot : MonoBehaviour, IBeginDragHandler, IDragHand
             // The local point is relative to the canvas pivot, which matches the ghost's
             // anchoredPosition only while its default centred anchors are kept.
             RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                canvas.transform as RectTransform, eventData.position, canvas.worldCamera, out Vector2 lp);
-            ghostRt.anchoredPosition = lp;
+                canvas.transform as RectTransform, eventData.position, canvas.worldCamera, out Vector2 localPoint);
+            ghostRt.anchoredPosition = localPoint;
         }
     }
 }

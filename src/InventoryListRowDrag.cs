@@ -138,8 +138,8 @@ public class InventoryListRowDrag : MonoBehaviour, IBeginDragHandler, IDragHandl
         else
         {
             RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                canvas.transform as RectTransform, eventData.position, canvas.worldCamera, out Vector2 lp);
-            ghostRt.anchoredPosition = lp;
+                canvas.transform as RectTransform, eventData.position, canvas.worldCamera, out Vector2 localPoint);
+            ghostRt.anchoredPosition = localPoint;
         }
     }
 }
