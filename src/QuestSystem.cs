@@ -432,7 +432,7 @@ public class QuestSystem : MonoBehaviour
 
     public int GetServerSampleCount(QuestSampleType type)
     {
-        return serverSamples.TryGetValue(type, out int n) ? n : 0;
+        return serverSamples.TryGetValue(type, out int count) ? count : 0;
     }
 
     public int GetShopStockOrFallback(string key, int fallback)
