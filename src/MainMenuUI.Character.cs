@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 public partial class MainMenuUI : MonoBehaviour
 {
-    // ── #6: SLOT UNLOCK LOGIC (level-gated) ───────────────────────
+    // ── SLOT UNLOCK LOGIC (level-gated) ───────────────────────
     bool GetPerkSlotUnlocked(int index)
     {
         // When PlayerStats is absent, the first two slots (0 and 1) count as unlocked.
@@ -62,7 +62,7 @@ public partial class MainMenuUI : MonoBehaviour
 
     void SetupCharacterPreview()
     {
-        // #5: Create RenderTexture for the preview
+        // Create RenderTexture for the preview
         charPreviewRT = new RenderTexture(512, 512, 24, RenderTextureFormat.ARGB32);
         charPreviewRT.Create();
 
@@ -106,7 +106,7 @@ public partial class MainMenuUI : MonoBehaviour
         camData.renderPostProcessing = false;
         // Shadows stay off for the preview, so the two directional lights only shade the model and
         // cast nothing.
-        camData.renderShadows = false;  // #5: DISABLE shadows completely
+        camData.renderShadows = false;  // DISABLE shadows completely
 
         // Position camera — framed by FramePreviewCamera so it fits the model.
         camGo.transform.localRotation = Quaternion.identity;
@@ -198,7 +198,7 @@ public partial class MainMenuUI : MonoBehaviour
 
         CharacterSkinDef currentSkin = CharacterSkinManager.Instance != null ? CharacterSkinManager.Instance.CurrentSkin : null;
 
-        // #6: Use modelPrefab first
+        // Use modelPrefab first
         if (currentSkin != null && currentSkin.modelPrefab != null)
         {
             GameObject model = Instantiate(currentSkin.modelPrefab, previewModel.transform);
@@ -211,7 +211,7 @@ public partial class MainMenuUI : MonoBehaviour
             foreach (var rb in model.GetComponentsInChildren<Rigidbody>())
                 Destroy(rb);
 
-            // #4: Copy Animator setup from skin
+            // Copy Animator setup from skin
             foreach (var anim in model.GetComponentsInChildren<Animator>())
             {
                 // Copy controller and avatar from CharacterSkinDef
@@ -334,7 +334,7 @@ public partial class MainMenuUI : MonoBehaviour
             // ── STAT NUMBER ──
             if (charStatLevelTexts[i] != null)
             {
-                // #5: Show actual stat value out of 100
+                // Show actual stat value out of 100
                 if (total >= PlayerStats.MAX_STAT_POINTS)
                     charStatLevelTexts[i].text = "MAX";
                 else
@@ -349,7 +349,7 @@ public partial class MainMenuUI : MonoBehaviour
                 // so the row keeps its layout; it can only be clicked while points are available.
                 charStatPlusButtons[i].interactable = totalAvailable > 0;
             }
-            // #5: Minus button only when pending points exist
+            // Minus button only when pending points exist
             if (charStatMinusButtons[i] != null)
             {
                 charStatMinusButtons[i].gameObject.SetActive(pending > 0);
