@@ -570,7 +570,7 @@ public partial class MainMenuUI : MonoBehaviour
         float elapsed = Time.unscaledTime - warningShowTime;
         // The ceiling keeps the label at 1 until the full four seconds are up. Example: 3.2 s
         // elapsed gives ceil(0.8) = 1, so YES stays locked.
-        int remaining = Mathf.CeilToInt(4f - elapsed);
+        int remaining = Mathf.CeilToInt(WARNING_COUNTDOWN - elapsed);
 
         if (remaining > 0)
         {

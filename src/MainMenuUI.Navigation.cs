@@ -125,7 +125,7 @@ public partial class MainMenuUI : MonoBehaviour
         float totalTabsWidth = 7f * tabWidth + 6f * tabGap;
         float tabStartX = 0.5f - totalTabsWidth / 2f;
 
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < HTP_TAB_COUNT; i++)
         {
             int tabIndex = i;
             float xMin = tabStartX + i * (tabWidth + tabGap);
@@ -218,7 +218,7 @@ public partial class MainMenuUI : MonoBehaviour
         if (htpScrollRect != null)
             htpScrollRect.verticalNormalizedPosition = 1f;
 
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < HTP_TAB_COUNT; i++)
         {
             if (htpTabBgs[i] != null)
                 htpTabBgs[i].color = (i == htpActiveTab) ? htpTabActiveColor : htpTabInactiveColor;
@@ -369,8 +369,8 @@ public partial class MainMenuUI : MonoBehaviour
             if (howToPlayPanel != null && howToPlayPanel.activeSelf)
             {
                 int nextTab = isRight
-                    ? (htpActiveTab + 1) % 7
-                    : (htpActiveTab + 7 - 1) % 7;
+                    ? (htpActiveTab + 1) % HTP_TAB_COUNT
+                    : (htpActiveTab + HTP_TAB_COUNT - 1) % HTP_TAB_COUNT;
                 SelectHowToPlayTab(nextTab);
             }
             else if (characterPanel.activeSelf && selectedStatIndex > 7)
