@@ -87,7 +87,7 @@ public partial class MainMenuUI : MonoBehaviour
             // Only plain bag slots show a stack count. Pets and the equipped bag are single items.
             if (!isPet && !isEquipSlot)
             {
-                var countLabel = MakeText(slotPrefix + "_Count", slotObj.transform, new Vector2(0.5f, 0f), new Vector2(1f, 0.35f), "x" + count, 14, TextAnchor.LowerRight, Color.white);
+                MakeText(slotPrefix + "_Count", slotObj.transform, new Vector2(0.5f, 0f), new Vector2(1f, 0.35f), "x" + count, 14, TextAnchor.LowerRight, Color.white);
             }
 
             // The equipped bag gets no remove button. It is changed only by dropping another bag
@@ -311,13 +311,13 @@ public partial class MainMenuUI : MonoBehaviour
         // Items already in the target slot count against the stack cap only when they are the same
         // type. For example, a cap of 5 with 2 already present leaves 3.
         int existing = InventoryManager.Instance.GetBagSlotType(slotIndex) == type ? InventoryManager.Instance.GetBagSlotCount(slotIndex) : 0;
-        int inBagOnly = InventoryManager.Instance.GetMaxStackPerSlot() - existing;
-        int inv = InventoryManager.Instance.GetInventoryCount(type);
+        int roomInSlot = InventoryManager.Instance.GetMaxStackPerSlot() - existing;
+        int owned = InventoryManager.Instance.GetInventoryCount(type);
         minQuantity = 1;
         // The selectable maximum is the smaller of the room left in the stack and the amount
         // owned. It starts selected at that maximum, so with room for 3 and 7 owned the picker
         // opens at 3.
-        maxQuantity = Mathf.Min(inBagOnly, inv);
+        maxQuantity = Mathf.Min(roomInSlot, owned);
         selectedQuantity = maxQuantity;
 
         if (quantityNumberText != null)
@@ -675,10 +675,9 @@ public partial class MainMenuUI : MonoBehaviour
                 slotImg.color = new Color(0.08f, 0.08f, 0.1f, 0.7f);
             }
 
-            var lockLabel = getLabel(idx);
-            var slotLabel = MakeText(prefix + "Label_" + idx, slotObj.transform,
+            MakeText(prefix + "Label_" + idx, slotObj.transform,
                 Vector2.zero, Vector2.one,
-                lockLabel, unlocked ? 13 : 10, TextAnchor.MiddleCenter,
+                getLabel(idx), unlocked ? 13 : 10, TextAnchor.MiddleCenter,
                 unlocked ? Color.white : new Color(0.35f, 0.35f, 0.35f));
         }
     }

@@ -204,7 +204,7 @@ public partial class MainMenuUI : MonoBehaviour
             var img = go.AddComponent<Image>();
             if (hasItem)
             {
-                var (abbrev, color) = RunHUD.GetItemIcon(itemType);
+                var (_, color) = RunHUD.GetItemIcon(itemType);
                 img.color = new Color(color.r, color.g, color.b, 0.9f);
             }
             else img.color = new Color(0.10f, 0.10f, 0.12f, 0.7f);
@@ -563,10 +563,10 @@ public partial class MainMenuUI : MonoBehaviour
         inventoryButtons.Add(sellGo.GetComponent<Button>());
 
         // Sell price indicator
-        var sellPriceText = GameBalanceConfig.Instance != null ? GameBalanceConfig.Instance.potionSellPrice : 200;
+        var sellPrice = GameBalanceConfig.Instance != null ? GameBalanceConfig.Instance.potionSellPrice : 200;
         MakeText($"InvSellPrice_{type}", row.transform,
             new Vector2(0.91f, 0f), new Vector2(1f, 1f),
-            $"{sellPriceText}g", 14, TextAnchor.MiddleLeft, new Color(0.9f, 0.8f, 0.3f));
+            $"{sellPrice}g", 14, TextAnchor.MiddleLeft, new Color(0.9f, 0.8f, 0.3f));
     }
 
     void RefreshBagSlots()
