@@ -292,7 +292,7 @@ public partial class MainMenuUI : MonoBehaviour
         // Points still free to assign are the unspent points minus those already placed as
         // pending.
         int totalAvailable = PlayerStats.Instance.unspentStatPoints - PlayerStats.Instance.pendingPointsUsed;
-        float rarityNumber = 0f;
+        float statAverage = 0f;
 
         for (int i = 0; i < 8; i++)
         {
@@ -300,7 +300,7 @@ public partial class MainMenuUI : MonoBehaviour
             // Stats are scaled against 100, so 45 becomes 0.45. A value over 100 is clamped for
             // the bar but not for the glow average.
             float normalized = total / 100f;
-            rarityNumber += normalized;
+            statAverage += normalized;
 
             // ── GLOW BAR: Stretch orange fill based on total stat value ──
             if (charStatBarFills[i] != null)
@@ -359,7 +359,7 @@ public partial class MainMenuUI : MonoBehaviour
 
         // Dividing by 8 turns the sum into the average normalised stat, which drives the lerp
         // toward the glow colour.
-        rarityNumber /= 8f;
+        statAverage /= 8f;
 
         // ── Pending text: "+X point(s) pending" ──
         int pendingCount = PlayerStats.Instance.pendingPointsUsed;
@@ -377,7 +377,7 @@ public partial class MainMenuUI : MonoBehaviour
         // ── Figure glow: Lerp gray→orange based on average stat value ──
         Color grayBase = new Color(0.3f, 0.3f, 0.4f);
         Color orangeMax = new Color(1f, 0.85f, 0.2f);
-        Color glowColor = Color.Lerp(grayBase, orangeMax, rarityNumber);
+        Color glowColor = Color.Lerp(grayBase, orangeMax, statAverage);
 
         if (charModelDisplay != null)
         {
@@ -388,7 +388,7 @@ public partial class MainMenuUI : MonoBehaviour
         if (charGlow != null)
         {
             // Glow alpha rises from 0.2 at a zero average to 0.5 at an average of 1.
-            charGlow.color = new Color(glowColor.r, glowColor.g, glowColor.b, 0.2f + rarityNumber * 0.3f);
+            charGlow.color = new Color(glowColor.r, glowColor.g, glowColor.b, 0.2f + statAverage * 0.3f);
         }
 
         // ── POINTS LEFT ──

@@ -311,9 +311,9 @@ public partial class MainMenuUI : MonoBehaviour
         characterPanel = MakePanel("CharacterPanel", parent);
 
         // ── Left column: combat stats ─────────────────────────────────────────
-        var titleA = MakeText("CombatTitle", characterPanel.transform,
+        var combatTitle = MakeText("CombatTitle", characterPanel.transform,
             0.01f, 0.88f, 0.28f, 0.94f, "COMBAT STATS", 24, TextAnchor.MiddleCenter, Color.white);
-        titleA.fontStyle = FontStyle.Bold;
+        combatTitle.fontStyle = FontStyle.Bold;
 
         string[] statShortNames = { "STR", "VIT", "SPD", "DEX", "INT", "DEF", "EVA", "FAV" };
         float statsTop = 0.83f, rowH = 0.068f, rowGap = 0.008f;
@@ -340,10 +340,10 @@ public partial class MainMenuUI : MonoBehaviour
         characterButtons.Add(charApplyButton);
 
         // ── Center: guardian model ────────────────────────────────────────────
-        var titleB = MakeText("GuardianTitle", characterPanel.transform,
+        var guardianTitle = MakeText("GuardianTitle", characterPanel.transform,
             0.31f, 0.88f, 0.67f, 0.94f, "YOUR GUARDIAN", 28, TextAnchor.MiddleCenter,
             new Color(0.3f, 0.9f, 1f));
-        titleB.fontStyle = FontStyle.Bold;
+        guardianTitle.fontStyle = FontStyle.Bold;
 
         // Glow behind character
         var glowGO = new GameObject("CharGlow");
