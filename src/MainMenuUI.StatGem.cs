@@ -42,7 +42,7 @@ public partial class MainMenuUI : MonoBehaviour
         statGemBodyText = MakeText("Body", panel.transform, 0.06f, 0.48f, 0.94f, 0.76f, "", 20, TextAnchor.MiddleCenter, new Color(0.9f, 0.88f, 0.95f));
 
         // Cancel button
-        statGemCancelButton = MakeButton("Cancel", panel.transform, 0.08f, 0.1f, 0.42f, 0.3f, "CANCEL", new Color(0.3f, 0.18f, 0.22f), new UnityEngine.Events.UnityAction(OnStatGemCancelClicked), 20);
+        statGemCancelButton = MakeButton("Cancel", panel.transform, 0.08f, 0.1f, 0.42f, 0.3f, "CANCEL", new Color(0.3f, 0.18f, 0.22f), OnStatGemCancelClicked, 20);
 
         // Hold-to-reset button with a horizontal fill that grows while held.
         statGemHoldButton = new GameObject("HoldResetBtn");
