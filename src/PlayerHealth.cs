@@ -130,12 +130,12 @@ public class PlayerHealth : MonoBehaviour
                 currentHealth = Mathf.Min(currentHealth + heal, maxHealth);
                 OnHealthChanged?.Invoke(currentHealth, maxHealth);
                 GameBalanceConfig cfg = GameBalanceConfig.Instance;
-                // Experience builds per second of actual regeneration and is only handed to stat 1
+                // Experience builds per second of actual regeneration and is only handed to VIT
                 // once it reaches a whole point, so tiny per-frame amounts are not lost. When no
                 // config exists, 0.8 per second is used, so the first payout comes after about
                 // 1.25 seconds of regenerating.
                 regenXPAccumulator += (cfg != null ? cfg.vitXPPerRegenTick : 0.8f) * Time.deltaTime;
-                if (regenXPAccumulator >= 1f) { PlayerStats.Instance.AddStatXP(1, regenXPAccumulator); regenXPAccumulator = 0f; }
+                if (regenXPAccumulator >= 1f) { PlayerStats.Instance.AddStatXP((int)StatType.VIT, regenXPAccumulator); regenXPAccumulator = 0f; }
             }
         }
     }
@@ -209,10 +209,10 @@ public class PlayerHealth : MonoBehaviour
         if (PlayerStats.Instance != null)
         {
             GameBalanceConfig bal = GameBalanceConfig.Instance;
-            // Damage taken feeds stat 5 and stat 1 with fixed amounts per hit, whatever the damage
+            // Damage taken feeds DEF and VIT with fixed amounts per hit, whatever the damage
             // size; the fallbacks apply when no config exists.
-            PlayerStats.Instance.AddStatXP(5, bal != null ? bal.defXPPerDamageTaken : 4.2f);
-            PlayerStats.Instance.AddStatXP(1, bal != null ? bal.vitXPPerDamageTaken : 3f);   // VIT grows over the whole fight, not just at the end
+            PlayerStats.Instance.AddStatXP((int)StatType.DEF, bal != null ? bal.defXPPerDamageTaken : 4.2f);
+            PlayerStats.Instance.AddStatXP((int)StatType.VIT, bal != null ? bal.vitXPPerDamageTaken : 3f);   // VIT grows over the whole fight, not just at the end
         }
         
         // Die runs after all hit events, so listeners see the killing blow before the death event.
@@ -255,7 +255,7 @@ public class PlayerHealth : MonoBehaviour
                 if (PlayerStats.Instance != null)
                 {
                     GameBalanceConfig bal = GameBalanceConfig.Instance;
-                    PlayerStats.Instance.AddStatXP(1, bal != null ? bal.vitXPPerHealTick : 4.5f);
+                    PlayerStats.Instance.AddStatXP((int)StatType.VIT, bal != null ? bal.vitXPPerHealTick : 4.5f);
                 }
             }
             
