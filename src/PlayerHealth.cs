@@ -144,19 +144,19 @@ public class PlayerHealth : MonoBehaviour
     {
         if (damageParticles == null)
         {
-            GameObject pObj = new GameObject("DamageParticles");
-            pObj.transform.SetParent(transform);
-            pObj.transform.localPosition = Vector3.up * 1f;
+            GameObject particleObj = new GameObject("DamageParticles");
+            particleObj.transform.SetParent(transform);
+            particleObj.transform.localPosition = Vector3.up * 1f;
             
-            damageParticles = pObj.AddComponent<ParticleSystem>();
+            damageParticles = particleObj.AddComponent<ParticleSystem>();
             var main = damageParticles.main;
             main.startLifetime = 0.5f;
             main.startSpeed = 3f;
             main.startSize = 0.2f;
             main.startColor = new Color(1, 0, 0); // Red
             main.maxParticles = 15;
-            var em = damageParticles.emission;
-            em.enabled = false;
+            var emission = damageParticles.emission;
+            emission.enabled = false;
             var shape = damageParticles.shape;
             shape.enabled = true;
             shape.shapeType = ParticleSystemShapeType.Circle;
