@@ -208,11 +208,10 @@ public class PlayerHealth : MonoBehaviour
         RunLedger.Instance?.NoteDamageTaken(damageAmount);
         if (PlayerStats.Instance != null)
         {
-            GameBalanceConfig bal = GameBalanceConfig.Instance;
             // Damage taken feeds DEF and VIT with fixed amounts per hit, whatever the damage
             // size; the fallbacks apply when no config exists.
-            PlayerStats.Instance.AddStatXP((int)StatType.DEF, bal != null ? bal.defXPPerDamageTaken : 4.2f);
-            PlayerStats.Instance.AddStatXP((int)StatType.VIT, bal != null ? bal.vitXPPerDamageTaken : 3f);   // VIT grows over the whole fight, not just at the end
+            PlayerStats.Instance.AddStatXP((int)StatType.DEF, cfg != null ? cfg.defXPPerDamageTaken : 4.2f);
+            PlayerStats.Instance.AddStatXP((int)StatType.VIT, cfg != null ? cfg.vitXPPerDamageTaken : 3f);   // VIT grows over the whole fight, not just at the end
         }
         
         // Die runs after all hit events, so listeners see the killing blow before the death event.
