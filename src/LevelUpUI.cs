@@ -95,9 +95,9 @@ public class LevelUpUI : MonoBehaviour
     {
         /// Create a solid white sprite for the hold fills
         var tex = new Texture2D(4, 4);
-        var cols = new Color[16];
-        for (int i = 0; i < 16; i++) cols[i] = Color.white;
-        tex.SetPixels(cols);
+        var pixels = new Color[16];
+        for (int i = 0; i < 16; i++) pixels[i] = Color.white;
+        tex.SetPixels(pixels);
         tex.Apply();
         holdSprite = Sprite.Create(tex, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
 
@@ -112,9 +112,9 @@ public class LevelUpUI : MonoBehaviour
         /// Setup event system and raycaster
         if (Object.FindFirstObjectByType<UnityEngine.EventSystems.EventSystem>() == null)
         {
-            var esObj = new GameObject("EventSystem");
-            esObj.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            esObj.AddComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>();
+            var eventSystemObj = new GameObject("EventSystem");
+            eventSystemObj.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            eventSystemObj.AddComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>();
         }
         if (canvas.GetComponent<GraphicRaycaster>() == null)
         {
@@ -203,14 +203,14 @@ public class LevelUpUI : MonoBehaviour
         Image skipBg = skipButton.AddComponent<Image>();
         skipBg.color = new Color(0.2f, 0.2f, 0.25f, 0.9f);
         
-        GameObject srtObj = CreateUIObject("SkipLabel", skipButton.transform);
-        RectTransform srtRT = srtObj.GetComponent<RectTransform>();
-        srtRT.anchorMin = Vector2.zero;
-        srtRT.anchorMax = Vector2.one;
-        srtRT.offsetMin = Vector2.zero;
-        srtRT.offsetMax = Vector2.zero;
+        GameObject skipLabelObj = CreateUIObject("SkipLabel", skipButton.transform);
+        RectTransform skipLabelRT = skipLabelObj.GetComponent<RectTransform>();
+        skipLabelRT.anchorMin = Vector2.zero;
+        skipLabelRT.anchorMax = Vector2.one;
+        skipLabelRT.offsetMin = Vector2.zero;
+        skipLabelRT.offsetMax = Vector2.zero;
         
-        Text skipText = srtObj.AddComponent<Text>();
+        Text skipText = skipLabelObj.AddComponent<Text>();
         skipText.text = "HOLD SKIP (+XP)  [Shift+S]";
         skipText.font = uiFont;
         skipText.fontSize = 18;
@@ -424,8 +424,8 @@ public class LevelUpUI : MonoBehaviour
             /// Mouse hold
             if (gim.MouseHeld && heldIndex == -1)
             {
-                int mc = GetCardUnderMouse();
-                if (mc >= 0) heldIndex = mc;
+                int cardUnderMouse = GetCardUnderMouse();
+                if (cardUnderMouse >= 0) heldIndex = cardUnderMouse;
             }
         }
 
@@ -494,12 +494,12 @@ public class LevelUpUI : MonoBehaviour
             // Keyboard and gamepad skips finish in the card duration (1.5 s); only the mouse skip
             // needs the longer 3 s hold. Shift alone is enough to pick the short duration once
             // skip is held.
-            float hold = shiftHeld || (gim != null && gim.GamepadLBHeld && gim.GamepadRBHeld)
+            float holdDuration = shiftHeld || (gim != null && gim.GamepadLBHeld && gim.GamepadRBHeld)
                 ? cardHoldDuration : skipHoldDuration;
 
             float skipElapsed = Time.unscaledTime - holdStartTime;
             // Example: a mouse hold of 1.5 s on skip gives 1.5 / 3 = 0.5 fill.
-            float skipProgress = skipElapsed / hold;
+            float skipProgress = skipElapsed / holdDuration;
 
             if (skipHoldFill != null)
                 skipHoldFill.fillAmount = Mathf.Clamp01(skipProgress);
@@ -950,8 +950,8 @@ public class LevelUpUI : MonoBehaviour
             rt.anchoredPosition = startPos + drift * p;
             rt.localRotation = Quaternion.Euler(0, 0, rotStart + rotSpeed * p);
 
-            float sizeDelta = Mathf.Lerp(startSize, endSize, p);
-            rt.sizeDelta = new Vector2(sizeDelta, sizeDelta);
+            float size = Mathf.Lerp(startSize, endSize, p);
+            rt.sizeDelta = new Vector2(size, size);
             // Alpha follows a sine, so each sparkle fades in and out and is invisible at both
             // ends.
             img.color = new Color(tint.r, tint.g, tint.b, Mathf.Sin(p * Mathf.PI));
