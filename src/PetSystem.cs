@@ -142,13 +142,13 @@ public class PetSystem : MonoBehaviour
         var enemies = BaseEnemyAI.ActiveEnemies;
         for (int i = 0; i < enemies.Count; i++)
         {
-            BaseEnemyAI e = enemies[i];
-            if (e == null || !e.IsAlive()) continue;
-            float sqr = (e.transform.position - owner.position).sqrMagnitude;
-            if (sqr <= bestSqr)
+            BaseEnemyAI enemy = enemies[i];
+            if (enemy == null || !enemy.IsAlive()) continue;
+            float sqrDistance = (enemy.transform.position - owner.position).sqrMagnitude;
+            if (sqrDistance <= bestSqr)
             {
-                bestSqr = sqr;
-                best = e;
+                bestSqr = sqrDistance;
+                best = enemy;
             }
         }
         return best;
