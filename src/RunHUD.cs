@@ -72,10 +72,10 @@ public class RunHUD : MonoBehaviour
     private static Text MakeLabel(Transform parent, string name, float xMin, float yMin, float xMax, float yMax,
         int size, TextAnchor anchor, Color color)
     {
-        Text t = UITheme.MakeText(parent, name, "", size, anchor, color, true);
-        t.rectTransform.anchorMin = new Vector2(xMin, yMin);
-        t.rectTransform.anchorMax = new Vector2(xMax, yMax);
-        return t;
+        Text label = UITheme.MakeText(parent, name, "", size, anchor, color, true);
+        label.rectTransform.anchorMin = new Vector2(xMin, yMin);
+        label.rectTransform.anchorMax = new Vector2(xMax, yMax);
+        return label;
     }
 
     private void OnEnable()
