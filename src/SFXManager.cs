@@ -52,10 +52,10 @@ public class SFXManager : MonoBehaviour
 
     private AudioSource CreateSource()
     {
-        AudioSource s = gameObject.AddComponent<AudioSource>();
-        s.playOnAwake = false;
-        s.spatialBlend = 0f;
-        return s;
+        AudioSource audioSource = gameObject.AddComponent<AudioSource>();
+        audioSource.playOnAwake = false;
+        audioSource.spatialBlend = 0f;
+        return audioSource;
     }
 
     private AudioClip GetClip(SFXType type)
