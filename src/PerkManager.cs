@@ -34,7 +34,7 @@ public class PerkManager : MonoBehaviour
         return icon;
     }
 
-    public int GetStacks(PerkType perk) => stacks.TryGetValue(perk, out int n) ? n : 0;
+    public int GetStacks(PerkType perk) => stacks.TryGetValue(perk, out int count) ? count : 0;
 
     /// <summary>Perks with at least one stack; each takes one perk slot.</summary>
     public int GetActivePerkCount() => stacks.Count;
