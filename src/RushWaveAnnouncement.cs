@@ -47,9 +47,9 @@ public class RushWaveAnnouncement : MonoBehaviour
         float age = Time.time - shownAt;
         // A quick pop: the banner starts 30% larger and settles over the first fifth of a second.
         transform.localScale = Vector3.one * (1f + 0.3f * Mathf.Clamp01(1f - age / 0.2f));
-        Color c = banner.color;
-        c.a = Mathf.Clamp01((ShowDuration - age) / FadeDuration);
-        banner.color = c;
+        Color color = banner.color;
+        color.a = Mathf.Clamp01((ShowDuration - age) / FadeDuration);
+        banner.color = color;
         if (age >= ShowDuration) banner.gameObject.SetActive(false);
     }
 }
