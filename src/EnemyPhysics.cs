@@ -239,13 +239,13 @@ public class EnemyPhysics : MonoBehaviour
 
             // Distance-based hit detection: check if we hit another enemy
             float hitRange = ColliderWorldRadius * 1.5f;
-            var hitEnemies = BaseEnemyAI.ActiveEnemies;
-            for (int i = hitEnemies.Count - 1; i >= 0; i--)
+            var activeEnemies = BaseEnemyAI.ActiveEnemies;
+            for (int i = activeEnemies.Count - 1; i >= 0; i--)
             {
                 // Guards against the enemy list shrinking during the loop when a victim dies from
                 // the damage.
-                if (i >= hitEnemies.Count) continue;
-                var target = hitEnemies[i];
+                if (i >= activeEnemies.Count) continue;
+                var target = activeEnemies[i];
                 // Each enemy can be hit once per flight, so a slow projectile overlapping a victim
                 // for several frames deals damage once.
                 if (target == null || target == enemyAI || !target.IsAlive() || alreadyHit.Contains(target)) continue;
@@ -272,12 +272,12 @@ public class EnemyPhysics : MonoBehaviour
                     float victimMass = Mathf.Clamp01(target.transform.localScale.x);
                     // Scales in 0–1 clamp, so a victim at scale 0.5 gives 0.04 * 0.5 = 0.02s of
                     // hitstop, above the 0.008 minimum.
-                    float impactHS = impactHitstopBase * victimMass;
-                    if (impactHS >= impactHitstopMin) HitJuice.HitStop(impactHS);
+                    float impactHitstop = impactHitstopBase * victimMass;
+                    if (impactHitstop >= impactHitstopMin) HitJuice.HitStop(impactHitstop);
 
                     // Smaller victims get a higher value, larger ones a lower one.
-                    float smashVol = Mathf.Lerp(1.15f, 0.85f, victimMass);
-                    SFXManager.Instance?.PlayPitched(SFXType.BoxHit, 0.5f, smashVol);
+                    float smashPitch = Mathf.Lerp(1.15f, 0.85f, victimMass);
+                    SFXManager.Instance?.PlayPitched(SFXType.BoxHit, 0.5f, smashPitch);
                 }
             }
 
