@@ -87,7 +87,7 @@ public class PlayerHunterAI : BaseEnemyAI
             slimeAnimator.SetMoving(false);
             // When the animator exists, the pooled object returns only after the death animation
             // completes, replacing the base sequence.
-            slimeAnimator.PlayDeath(() => ReturnToPool());
+            slimeAnimator.PlayDeath(ReturnToPool);
         }
         else
         {

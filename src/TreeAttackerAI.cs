@@ -263,7 +263,7 @@ public class TreeAttackerAI : BaseEnemyAI
             slimeAnimator.SetMoving(false);
             // The animator's death clip returns the slime to the pool when it ends. Without an
             // animator, the base death sequence runs instead.
-            slimeAnimator.PlayDeath(() => ReturnToPool());
+            slimeAnimator.PlayDeath(ReturnToPool);
         }
         else
             base.StartDeathSequence();
