@@ -418,8 +418,8 @@ public abstract class BaseEnemyAI : MonoBehaviour, IDamageable
 
     public float GetXZColliderRadius()
     {
-        Vector3 s = transform.lossyScale;
-        float scale = Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z));
+        Vector3 worldScale = transform.lossyScale;
+        float scale = Mathf.Max(Mathf.Abs(worldScale.x), Mathf.Abs(worldScale.z));
         CapsuleCollider capsule = capsuleCollider != null ? capsuleCollider : GetComponent<CapsuleCollider>();
         if (capsule != null) return capsule.radius * scale;
         SphereCollider sphere = GetComponent<SphereCollider>();
@@ -550,12 +550,12 @@ public abstract class BaseEnemyAI : MonoBehaviour, IDamageable
     protected float DistanceToSurface(Transform target)
     {
         if (target == null) return float.MaxValue;
-        Vector3 d = target.position - transform.position;
-        d.y = 0f;
+        Vector3 toTarget = target.position - transform.position;
+        toTarget.y = 0f;
         float targetRadius = 0f;
         CapsuleCollider targetCapsule = target.GetComponent<CapsuleCollider>();
         if (targetCapsule != null) targetRadius = targetCapsule.radius * Mathf.Abs(target.lossyScale.x);
-        return Mathf.Max(0f, d.magnitude - GetXZColliderRadius() - targetRadius);
+        return Mathf.Max(0f, toTarget.magnitude - GetXZColliderRadius() - targetRadius);
     }
 
     protected bool CanAttack()
