@@ -129,19 +129,19 @@ public class DropCombiner : MonoBehaviour
         var all = XPOrb.ActiveOrbs;
         for (int i = 0; i < all.Count; i++)
         {
-            XPOrb u = all[i];
+            XPOrb orb = all[i];
             // The pooled active list can hold disabled or destroyed entries, and these are
             // skipped.
-            if (u == null || !u.isActiveAndEnabled) continue;
-            if (!u.IsCombinable()) continue;
-            xpAllBuf.Add(u);
+            if (orb == null || !orb.isActiveAndEnabled) continue;
+            if (!orb.IsCombinable()) continue;
+            xpAllBuf.Add(orb);
         }
 
         for (int i = 0; i < xpAllBuf.Count; i++)
         {
-            XPOrb u = xpAllBuf[i];
-            if (u.IsStationary) xpStationaryBuf.Add(u);
-            else xpLooseBuf.Add(u);
+            XPOrb orb = xpAllBuf[i];
+            if (orb.IsStationary) xpStationaryBuf.Add(orb);
+            else xpLooseBuf.Add(orb);
         }
 
         if (xpStationaryBuf.Count > 0 && xpLooseBuf.Count > 0)
@@ -430,10 +430,10 @@ public class DropCombiner : MonoBehaviour
 
         for (int i = 0; i < pool.Count; i++)
         {
-            XPOrb u = pool[i];
-            if (u == null || u == root || !u.IsCombinable()) continue;
-            if ((p - u.transform.position).sqrMagnitude < radiusSq)
-                cluster.Add(u);
+            XPOrb orb = pool[i];
+            if (orb == null || orb == root || !orb.IsCombinable()) continue;
+            if ((p - orb.transform.position).sqrMagnitude < radiusSq)
+                cluster.Add(orb);
         }
 
         return cluster;
