@@ -18,8 +18,7 @@ namespace UnityEngine
             lock (Gate)
             {
                 // Spread the seed over the four words so that nearby seeds differ.
-                uint v = (uint)seed;
-                s0 = v;
+                s0 = (uint)seed;
                 s1 = s0 * 1812433253u + 1u;
                 s2 = s1 * 1812433253u + 1u;
                 s3 = s2 * 1812433253u + 1u;
