@@ -194,7 +194,7 @@ namespace UnityEngine.InputSystem.Controls
         private static Vector2 Process(Vector2 v)
         {
             float m = (float)Math.Sqrt(v.x * v.x + v.y * v.y);
-            if (m < DeadzoneMin) return new Vector2(0f, 0f);
+            if (m < DeadzoneMin) return Vector2.zero;
             float scaled = Math.Min((m - DeadzoneMin) / (DeadzoneMax - DeadzoneMin), 1f);
             return new Vector2(v.x / m * scaled, v.y / m * scaled);
         }

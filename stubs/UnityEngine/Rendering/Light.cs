@@ -4,7 +4,7 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         [SerializeField] private LightType m_Type = LightType.Point;
-        [SerializeField] private Color m_Color = new Color(1f, 1f, 1f, 1f);
+        [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private float m_Intensity = 1f;
 
         public LightType type { get { return m_Type; } set { m_Type = value; } }

@@ -101,7 +101,7 @@ namespace UnityEngine
         {
             if (m_Values.Vectors.TryGetValue(nameID, out Vector4 v)) return ShaderProperties.ToColor(v);
             // Shaders default their main colour to white.
-            if (nameID == Shader.PropertyToID("_Color") || nameID == Shader.PropertyToID("_BaseColor")) return new Color(1f, 1f, 1f, 1f);
+            if (nameID == Shader.PropertyToID("_Color") || nameID == Shader.PropertyToID("_BaseColor")) return Color.white;
             return new Color(0f, 0f, 0f, 0f);
         }
 

@@ -9,7 +9,7 @@ namespace UnityEngine
         [SerializeField] private MinMaxCurve m_StartLifetime = 5f;
         [SerializeField] private MinMaxCurve m_StartSpeed = 5f;
         [SerializeField] private MinMaxCurve m_StartSize = 1f;
-        [SerializeField] private MinMaxGradient m_StartColor = new Color(1f, 1f, 1f, 1f);
+        [SerializeField] private MinMaxGradient m_StartColor = Color.white;
         [SerializeField] private int m_MaxParticles = 1000;
         [SerializeField] private bool m_EmissionEnabled = true;
         [SerializeField] private bool m_ShapeEnabled = true;

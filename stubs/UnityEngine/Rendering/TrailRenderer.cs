@@ -6,8 +6,8 @@ namespace UnityEngine
         [SerializeField] private float m_Time = 5f;
         [SerializeField] private float m_StartWidth = 1f;
         [SerializeField] private float m_EndWidth = 1f;
-        [SerializeField] private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
-        [SerializeField] private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
+        [SerializeField] private Color m_StartColor = Color.white;
+        [SerializeField] private Color m_EndColor = Color.white;
         [SerializeField] private float m_MinVertexDistance = 0.1f;
         [SerializeField] private LineAlignment m_Alignment = LineAlignment.View;
 
