@@ -55,33 +55,33 @@ public class LightBeamAttack : BaseAttack
         attackName = "Light Beam";
         description = "Sustained laser pierces through enemies, dealing rapid tick damage.";
         attackColor = new Color(1f, 0.9f, 0.4f);
-        var a = GameBalanceConfig.Instance;
-        baseDamage = a != null ? a.lightBeamBaseDamage : 7f;
-        cooldown = a != null ? a.lightBeamCooldown : 2.5f;
-        range = a != null ? a.lightBeamRange : 7f;
+        var cfg = GameBalanceConfig.Instance;
+        baseDamage = cfg != null ? cfg.lightBeamBaseDamage : 7f;
+        cooldown = cfg != null ? cfg.lightBeamCooldown : 2.5f;
+        range = cfg != null ? cfg.lightBeamRange : 7f;
     }
 
     // Per-level scaling — these create the Lv2-Lv10 upgrade choices
     private float GetBeamDuration() {
-        var a = GameBalanceConfig.Instance;
-        float baseVal = a != null ? a.lightBeamDurationBase : 1f;
-        float perLvl = a != null ? a.lightBeamDurationPerLevel : 0.15f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseVal = cfg != null ? cfg.lightBeamDurationBase : 1f;
+        float perLvl = cfg != null ? cfg.lightBeamDurationPerLevel : 0.15f;
         return baseVal + (level - 1) * perLvl;
     }
     private float GetTickRate() {
-        var a = GameBalanceConfig.Instance;
-        float baseVal = a != null ? a.lightBeamTicksPerSecondBase : 4f;
-        float perLvl = a != null ? a.lightBeamTicksPerSecondPerLevel : 0.5f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseVal = cfg != null ? cfg.lightBeamTicksPerSecondBase : 4f;
+        float perLvl = cfg != null ? cfg.lightBeamTicksPerSecondPerLevel : 0.5f;
         // Returns seconds per tick, not ticks per second. With defaults at Lv1: 1 / 4 = 0.25 s; at
         // Lv3: 1 / (4 + 2 * 0.5) = 0.2 s.
         return 1f / (baseVal + (level - 1) * perLvl);
     }
     private float GetTickDamage() {
         // Total beam damage scales with level and is split evenly across all ticks.
-        var a = GameBalanceConfig.Instance;
-        float baseTicksPerSec = a != null ? a.lightBeamTicksPerSecondBase : 4f;
-        float perLvlTicksPerSec = a != null ? a.lightBeamTicksPerSecondPerLevel : 0.5f;
-        float damagePerLevel = a != null ? a.lightBeamDamagePerLevel : 0.15f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseTicksPerSec = cfg != null ? cfg.lightBeamTicksPerSecondBase : 4f;
+        float perLvlTicksPerSec = cfg != null ? cfg.lightBeamTicksPerSecondPerLevel : 0.5f;
+        float damagePerLevel = cfg != null ? cfg.lightBeamDamagePerLevel : 0.15f;
         float baseTotalDmg = GetDamage();
         float duration = GetBeamDuration();
         float tickRate = baseTicksPerSec + (level - 1) * perLvlTicksPerSec;
@@ -94,36 +94,35 @@ public class LightBeamAttack : BaseAttack
     }
     private float GetCrushDamage() {
         // Below the crush min level = no crush. From then on the beam ends with a crush hit.
-        var a = GameBalanceConfig.Instance;
-        int crushMinLevel = a != null ? a.lightBeamCrushMinLevel : 3;
+        var cfg = GameBalanceConfig.Instance;
+        int crushMinLevel = cfg != null ? cfg.lightBeamCrushMinLevel : 3;
         if (level < crushMinLevel) return 0f;
-        float multiplier = a != null ? a.lightBeamCrushMultiplierBase : 0.5f;
-        float perLevel = a != null ? a.lightBeamCrushMultiplierPerLevel : 0.20f;
+        float multiplier = cfg != null ? cfg.lightBeamCrushMultiplierBase : 0.5f;
+        float perLevel = cfg != null ? cfg.lightBeamCrushMultiplierPerLevel : 0.20f;
         // At the crush min level the multiplier is the base value. With defaults at Lv5: 7 * (0.5
         // + 2 * 0.2) = 6.3.
-        float crushValue = GetDamage() * (multiplier + (level - crushMinLevel) * perLevel);
-        return crushValue;
+        return GetDamage() * (multiplier + (level - crushMinLevel) * perLevel);
     }
     public override float GetRange() {
-        var a = GameBalanceConfig.Instance;
-        float minRange = a != null ? a.lightBeamRange : 7f;
-        float maxRng = a != null ? a.lightBeamMaxRange : 22f;
+        var cfg = GameBalanceConfig.Instance;
+        float minRange = cfg != null ? cfg.lightBeamRange : 7f;
+        float maxRange = cfg != null ? cfg.lightBeamMaxRange : 22f;
         // Smooth transition: Lv1 = minRange, Lv10 = maxRange, linearly across 10 levels
         float levelFraction = (level - 1) / 9f;  // 0f at Lv1, 1f at Lv10
         // Lerp clamps the fraction, so levels above 10 stay at max range. With defaults at Lv4: 7
         // + (22 - 7) * 3/9 = 12.
-        return Mathf.Lerp(minRange, maxRng, levelFraction);
+        return Mathf.Lerp(minRange, maxRange, levelFraction);
     }
     private float GetBeamWidth() {
-        var a = GameBalanceConfig.Instance;
-        float baseVal = a != null ? a.lightBeamWidthBase : 0.25f;
-        float perLvl = a != null ? a.lightBeamWidthPerLevel : 0.04f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseVal = cfg != null ? cfg.lightBeamWidthBase : 0.25f;
+        float perLvl = cfg != null ? cfg.lightBeamWidthPerLevel : 0.04f;
         return baseVal + (level - 1) * perLvl;
     }
     private float GetHitRadius() {
-        var a = GameBalanceConfig.Instance;
-        float baseVal = a != null ? a.lightBeamHitRadiusBase : 1f;
-        float perLvl = a != null ? a.lightBeamHitRadiusPerLevel : 0.06f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseVal = cfg != null ? cfg.lightBeamHitRadiusBase : 1f;
+        float perLvl = cfg != null ? cfg.lightBeamHitRadiusPerLevel : 0.06f;
         return baseVal + (level - 1) * perLvl;
     }
     private bool HasTickHitstop() {
@@ -265,13 +264,13 @@ public class LightBeamAttack : BaseAttack
             DoBeamDamage(origin, dir, beamLength, hitRadius * 1.5f, crushDmg, true);
             HitJuice.Shake(0.25f, 0.15f);  // Crush is a big moment - extra shake
             // If normal enemies are alive, trigger hitstop for the big punch
-            bool hasNormalEnemyHit = false;
+            bool anyNormalEnemyAlive = false;
             // Checks whether any normal enemy is alive anywhere, not whether the crush hit one.
             var activeEnemies = BaseEnemyAI.ActiveEnemies;
             for (int i = 0; i < activeEnemies.Count; i++)
-                if (activeEnemies[i] != null && activeEnemies[i].IsAlive() && !activeEnemies[i].IsBoss) { hasNormalEnemyHit = true; break; }
+                if (activeEnemies[i] != null && activeEnemies[i].IsAlive() && !activeEnemies[i].IsBoss) { anyNormalEnemyAlive = true; break; }
             // Hitstop when normal enemies are alive or the boss stun perk is active.
-            if (hasNormalEnemyHit || (PerkManager.Instance != null && PerkManager.Instance.GetBossStunEffectiveness() > 0f))
+            if (anyNormalEnemyAlive || (PerkManager.Instance != null && PerkManager.Instance.GetBossStunEffectiveness() > 0f))
                 HitJuice.HitStop(0.06f);
 
             // Beam WIDENS dramatically for the crush (2.5x base width)
@@ -285,13 +284,13 @@ public class LightBeamAttack : BaseAttack
 
         // Beam fades out
         float fadeTime = 0.15f;
-        float fT = 0f;
-        while (fT < fadeTime) {
+        float fadeElapsed = 0f;
+        while (fadeElapsed < fadeTime) {
             if (beam == null) break;
-            fT += Time.deltaTime;
-            float a = Mathf.Lerp(0.8f, 0f, fT / fadeTime);
-            if (rend) MaterialHelper.SetBaseColor(rend, new Color(beamBase.r, beamBase.g, beamBase.b, a));
-            if (tipRend) MaterialHelper.SetBaseColor(tipRend, new Color(tipBase.r, tipBase.g, tipBase.b, a));
+            fadeElapsed += Time.deltaTime;
+            float alpha = Mathf.Lerp(0.8f, 0f, fadeElapsed / fadeTime);
+            if (rend) MaterialHelper.SetBaseColor(rend, new Color(beamBase.r, beamBase.g, beamBase.b, alpha));
+            if (tipRend) MaterialHelper.SetBaseColor(tipRend, new Color(tipBase.r, tipBase.g, tipBase.b, alpha));
             yield return null;
         }
 
@@ -421,8 +420,8 @@ public class LightBeamAttack : BaseAttack
         // - Normal enemies hit: hitstop.
         // - Boss only, no stun perk: no hitstop.
         if (anyEnemyHit) {
-            bool hasChakraStun = PerkManager.Instance != null && PerkManager.Instance.GetBossStunEffectiveness() > 0f;
-            if (hitstop && (normalEnemyHit || hasChakraStun)) {
+            bool hasBossStunPerk = PerkManager.Instance != null && PerkManager.Instance.GetBossStunEffectiveness() > 0f;
+            if (hitstop && (normalEnemyHit || hasBossStunPerk)) {
                 HitJuice.HitStop(0.02f);
             }
             // Light hit SFX (10% volume on VFX ticks, 5% otherwise)
@@ -437,9 +436,9 @@ public class LightBeamAttack : BaseAttack
 
     // Stats: Total damage replaces DPS — directly readable for build decisions
     public override string GetStatsText() {
-        var a = GameBalanceConfig.Instance;
-        float baseTicksPerSec = a != null ? a.lightBeamTicksPerSecondBase : 4f;
-        float perLvlTicksPerSec = a != null ? a.lightBeamTicksPerSecondPerLevel : 0.5f;
+        var cfg = GameBalanceConfig.Instance;
+        float baseTicksPerSec = cfg != null ? cfg.lightBeamTicksPerSecondBase : 4f;
+        float perLvlTicksPerSec = cfg != null ? cfg.lightBeamTicksPerSecondPerLevel : 0.5f;
         float duration = GetBeamDuration();
         float ticksPerSec = baseTicksPerSec + (level - 1) * perLvlTicksPerSec;
         float totalTicks = duration * ticksPerSec;
