@@ -18,10 +18,10 @@ public class HealingPulseAttack : BaseAttack
         attackName = "Healing Pulse";
         description = "Healing mana restores you and the Great Tree, weakening nearby corruption.";
         attackColor = new Color(0.4f, 0.9f, 0.4f);
-        var a = GameBalanceConfig.Instance;
-        baseDamage = a != null ? a.healingPulseBaseDamage : 4f;
-        cooldown = a != null ? a.healingPulseCooldown : 3f;
-        range = a != null ? a.healingPulseRange : 6f;
+        var cfg = GameBalanceConfig.Instance;
+        baseDamage = cfg != null ? cfg.healingPulseBaseDamage : 4f;
+        cooldown = cfg != null ? cfg.healingPulseCooldown : 3f;
+        range = cfg != null ? cfg.healingPulseRange : 6f;
     }
 
     protected override void Execute()
@@ -77,8 +77,8 @@ public class HealingPulseAttack : BaseAttack
     {
         if (HitEffectManager.Instance != null)
         {
-            float range = GetRange() / 4f;  // leaves radiate at modest portion of attack range (not full AoE)
-            HitEffectManager.Instance.SpawnHealLeaves(playerTransform.position + Vector3.up * 0.3f, range);
+            float leafRange = GetRange() / 4f;  // leaves radiate at modest portion of attack range (not full AoE)
+            HitEffectManager.Instance.SpawnHealLeaves(playerTransform.position + Vector3.up * 0.3f, leafRange);
         }
         yield return null;
     }
@@ -88,7 +88,7 @@ public class HealingPulseAttack : BaseAttack
     public override string GetStatsText()
     {
         // Uses the same formula as the player heal in Execute. The two must be kept in sync.
-        float eu = healAmount + (level - 1) * 2f;
-        return $"Lv{level} | +{eu:F0} HP | {GetDamage():F0} DMG | {GetCooldown():F1}s";
+        float playerHeal = healAmount + (level - 1) * 2f;
+        return $"Lv{level} | +{playerHeal:F0} HP | {GetDamage():F0} DMG | {GetCooldown():F1}s";
     }
 }

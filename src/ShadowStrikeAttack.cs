@@ -16,10 +16,10 @@ public class ShadowStrikeAttack : BaseAttack
         attackName = "Shadow Strike";
         description = "Shadow mana reaches through darkness to strike instantly.";
         attackColor = new Color(0.35f, 0.2f, 0.5f);
-        var a = GameBalanceConfig.Instance;
-        baseDamage = a != null ? a.shadowStrikeBaseDamage : 14f;
-        cooldown = a != null ? a.shadowStrikeCooldown : 2f;
-        range = a != null ? a.shadowStrikeRange : 7f;
+        var cfg = GameBalanceConfig.Instance;
+        baseDamage = cfg != null ? cfg.shadowStrikeBaseDamage : 14f;
+        cooldown = cfg != null ? cfg.shadowStrikeCooldown : 2f;
+        range = cfg != null ? cfg.shadowStrikeRange : 7f;
     }
 
     protected override void Execute()
@@ -40,8 +40,8 @@ public class ShadowStrikeAttack : BaseAttack
             // The variable holds the reach distance, not its square; it is squared in the next
             // comparison. Example: range 7 plus radius 0.5 reaches enemies whose centres are up to
             // 7.5 units away on XZ.
-            float reachSq = rng + eRad;  // reach to the enemy's collider edge
-            if (dx * dx + dz * dz <= reachSq * reachSq)
+            float reach = rng + eRad;  // reach to the enemy's collider edge
+            if (dx * dx + dz * dz <= reach * reach)
                 targets.Add(e);
         }
         // No valid enemies means no damage and no VFX.
