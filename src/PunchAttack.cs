@@ -153,8 +153,7 @@ public class PunchAttack : BaseAttack
         punchSprite = punchVisual.AddComponent<SpriteRenderer>();
         // Initial sprite is a placeholder; ApplyDirectionalBillboard swaps it
         // every frame of a punch based on the punch's screen angle.
-        PunchKitRegistry.SpritePick initPick = PunchKitRegistry.PickForAngle(activeKit, 0f);
-        punchSprite.sprite = initPick.sprite;
+        punchSprite.sprite = PunchKitRegistry.PickForAngle(activeKit, 0f).sprite;
         // Force the sprite to sort on top of the player regardless of world
         // Z so the punch always reads on top.
         punchSprite.sortingOrder = 100;
@@ -384,9 +383,9 @@ public class PunchAttack : BaseAttack
         }
 
         // Linear ramp from no compensation to full compensation.
-        float sideDot = Mathf.Clamp01((1f - verticalAimFactor) / 0.43f);
-        float effReach = Mathf.Lerp(1f, verticalReachMult, sideDot);
-        float effWidth = Mathf.Lerp(1f, verticalWidthMult, sideDot);
+        float aimCompensation = Mathf.Clamp01((1f - verticalAimFactor) / 0.43f);
+        float effReach = Mathf.Lerp(1f, verticalReachMult, aimCompensation);
+        float effWidth = Mathf.Lerp(1f, verticalWidthMult, aimCompensation);
 
         // Visual scale: single punch at 1, hooks at finisherHitScale, other
         // combo hits at setupHitScale.
@@ -403,7 +402,7 @@ public class PunchAttack : BaseAttack
         {
             hitScale = setupHitScale;
         }
-        float finisherScale = activeKit.spriteScale * hitScale * effWidth;
+        float visualScale = activeKit.spriteScale * hitScale * effWidth;
 
         // The visual travels along the aim direction over the (possibly
         // extended) range, and the AOE follows it.
@@ -411,11 +410,11 @@ public class PunchAttack : BaseAttack
 
         // The fist travels from 20% to 95% of the adjusted reach, half a unit above the player's
         // feet.
-        Vector3 directionalTarget = playerTransform.position + direction * (aoeRange * 0.2f)  + Vector3.up * 0.5f;
-        Vector3 directionalEnd    = playerTransform.position + direction * (aoeRange * 0.95f) + Vector3.up * 0.5f;
-        Vector3 startPos = directionalTarget + startLat;
-        Vector3 endPos   = directionalEnd + endLat;
-        Vector3 finalScale = Vector3.one * finisherScale;
+        Vector3 pathStart = playerTransform.position + direction * (aoeRange * 0.2f)  + Vector3.up * 0.5f;
+        Vector3 pathEnd   = playerTransform.position + direction * (aoeRange * 0.95f) + Vector3.up * 0.5f;
+        Vector3 startPos = pathStart + startLat;
+        Vector3 endPos   = pathEnd + endLat;
+        Vector3 finalScale = Vector3.one * visualScale;
         // Negative X mirrors the right-shoulder hit, but ApplyDirectionalBillboard below resets
         // the X sign from the pick's flipX.
         finalScale.x *= visuallyFlipped ? -1f : 1f;
@@ -429,14 +428,14 @@ public class PunchAttack : BaseAttack
         // Hitbox in world space — computed once per hit, used by
         // PhysicsHelper.OverlapBox below. When this hit's animation ends,
         // the box is gone.
-        // Sprite world dimensions after scale = authored size × |finisherScale|.
-        Vector3 spriteWorldBasketSize = punchSprite != null && punchSprite.sprite != null
+        // Sprite world dimensions after scale = authored size × |visualScale|.
+        Vector3 spriteSize = punchSprite != null && punchSprite.sprite != null
             ? punchSprite.sprite.bounds.size
             : new Vector3(2f, 1f, 0f);
         // Abs because the sprite scale may be negative when mirrored, and box extents must be
         // positive.
-        float boxWidth = spriteWorldBasketSize.x * Mathf.Abs(finisherScale);
-        float boxHeight = spriteWorldBasketSize.y * Mathf.Abs(finisherScale);
+        float boxWidth = spriteSize.x * Mathf.Abs(visualScale);
+        float boxHeight = spriteSize.y * Mathf.Abs(visualScale);
         // Small floor only — kept short so the AOE doesn't reach too far
         // sideways.
         boxHeight = Mathf.Max(boxHeight, 0.6f);
@@ -465,9 +464,8 @@ public class PunchAttack : BaseAttack
             float t = Mathf.Clamp01(elapsed / duration);
             // Ease-out: t 0.5 gives 0.75, so the fist covers most of its path early and slows at
             // the end.
-            float dt = 1f - (1f - t) * (1f - t); // ease-out
-            Vector3 basePos = Vector3.Lerp(startPos, endPos, dt);
-            Vector3 swing = basePos;
+            float eased = 1f - (1f - t) * (1f - t); // ease-out
+            Vector3 swing = Vector3.Lerp(startPos, endPos, eased);
 
             // Lateral arc — sin(π·t), zero at both ends, max in the middle.
             if (arcAmount != 0f)
@@ -518,7 +516,7 @@ public class PunchAttack : BaseAttack
                     hitCount++;
                     ai.Stun(cfg != null ? cfg.knockbackStunDuration : 0.4f);
                     StartCoroutine(KnockbackCoroutine(ai, awayDir, kbSpeed));
-                    if (PlayerStats.Instance != null) PlayerStats.Instance.AddStatXP(0, cfg != null ? cfg.strXPPerHit : 5.6f);
+                    if (PlayerStats.Instance != null) PlayerStats.Instance.AddStatXP((int)StatType.STR, cfg != null ? cfg.strXPPerHit : 5.6f);
                 }
                 else
                 {
