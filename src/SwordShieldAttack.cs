@@ -165,12 +165,12 @@ public class SwordShieldAttack : BaseAttack
         tr.alignment = LineAlignment.View;
         tr.startColor = new Color(0.75f, 0.92f, 1f, 1f);
         tr.endColor = new Color(0.75f, 0.92f, 1f, 0f);
-        var uSh = Shader.Find("Universal Render Pipeline/Unlit");
-        if (uSh == null) uSh = Shader.Find("Sprites/Default");
+        var trailShader = Shader.Find("Universal Render Pipeline/Unlit");
+        if (trailShader == null) trailShader = Shader.Find("Sprites/Default");
         Material trMat = null;
-        if (uSh != null)
+        if (trailShader != null)
         {
-            trMat = new Material(uSh);
+            trMat = new Material(trailShader);
             trMat.SetFloat("_Surface", 1f);
             trMat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
             trMat.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -210,11 +210,11 @@ public class SwordShieldAttack : BaseAttack
                 float eased = p * p * (3f - 2f * p);
                 // The hilt orbits from -65 to 65 degrees while the blade sweeps from -90 to 90. At
                 // p = 0.5 both are 0, so the sprite sits 3.5 units straight ahead and 1 unit up.
-                float angle = Mathf.Lerp(-65f, 65f, eased);
-                float tip = Mathf.Lerp(-90f, 90f, eased);
-                Vector3 bladeDir = Quaternion.AngleAxis(angle, Vector3.up) * forward;
-                Vector3 swingDir = Quaternion.AngleAxis(tip, Vector3.up) * forward;
-                Vector3 heroHilt = playerTransform.position + bladeDir * 1.5f + Vector3.up;
+                float hiltAngle = Mathf.Lerp(-65f, 65f, eased);
+                float bladeAngle = Mathf.Lerp(-90f, 90f, eased);
+                Vector3 hiltDir = Quaternion.AngleAxis(hiltAngle, Vector3.up) * forward;
+                Vector3 swingDir = Quaternion.AngleAxis(bladeAngle, Vector3.up) * forward;
+                Vector3 heroHilt = playerTransform.position + hiltDir * 1.5f + Vector3.up;
                 Vector3 pos = heroHilt + swingDir * 2f;
                 slash.transform.position = pos;
 
@@ -250,7 +250,7 @@ public class SwordShieldAttack : BaseAttack
                         enemy.Stun(cfg != null ? cfg.knockbackStunDuration : 0.4f);
                         StartCoroutine(KnockbackCoroutine(enemy, kbDir, kbSpeed));
                         if (PlayerStats.Instance != null)
-                            PlayerStats.Instance.AddStatXP(0, cfg != null ? cfg.strXPPerHit : 5.6f);
+                            PlayerStats.Instance.AddStatXP((int)StatType.STR, cfg != null ? cfg.strXPPerHit : 5.6f);
                     }
                     else
                         damageable.TakeDamage(dmg);
@@ -319,8 +319,8 @@ public class SwordShieldAttack : BaseAttack
         StartCoroutine(ShieldFlash());
         if (PlayerStats.Instance != null)
         {
-            var cfg2 = GameBalanceConfig.Instance;
-            PlayerStats.Instance.AddStatXP(5, cfg2 != null ? cfg2.defXPPerShieldBlock : 8.5f);
+            var cfg = GameBalanceConfig.Instance;
+            PlayerStats.Instance.AddStatXP((int)StatType.DEF, cfg != null ? cfg.defXPPerShieldBlock : 8.5f);
         }
         DamageNumbers.SpawnDodge(playerTransform.position); // reuse dodge popup for blocked attacks
         return reduction;
