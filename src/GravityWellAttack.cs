@@ -115,12 +115,12 @@ public class GravityWellAttack : BaseAttack
                 var (e, target) = wellGrabbed[i];
                 if (e == null || !e.IsAlive()) { wellGrabbed.RemoveAt(i); continue; }
                 // Uses the enemy's own height so only horizontal distance to the slot counts.
-                Vector3 target2 = new Vector3(target.x, e.transform.position.y, target.z);
+                Vector3 flatTarget = new Vector3(target.x, e.transform.position.y, target.z);
                 // Enemies within 0.2 units of their slot stop being pushed, which avoids jitter
                 // around the target.
-                if (Vector3.Distance(target2, e.transform.position) > 0.2f)
+                if (Vector3.Distance(flatTarget, e.transform.position) > 0.2f)
                 {
-                    Vector3 toward = target2 - e.transform.position;
+                    Vector3 toward = flatTarget - e.transform.position;
                     toward.y = 0f;
                     // The short stun is reapplied only while a push succeeds, so an enemy being
                     // dragged can't act against the pull.
@@ -214,7 +214,7 @@ public class GravityWellAttack : BaseAttack
 
     public override string GetStatsText()
     {
-        float d = wellDuration + (level - 1) * 0.2f;
-        return $"Lv{level} | {GetDamage():F0}/tick + {GetDamage()*2:F0} crush | {d:F1}s";
+        float duration = wellDuration + (level - 1) * 0.2f;
+        return $"Lv{level} | {GetDamage():F0}/tick + {GetDamage()*2:F0} crush | {duration:F1}s";
     }
 }
