@@ -110,7 +110,7 @@ public class BowArrowAttack : BaseAttack
 
         float best = maxDist;
         Transform result = null;
-        Vector3 o = origin.position;
+        Vector3 originPos = origin.position;
 
         var enemies = BaseEnemyAI.ActiveEnemies;
         for (int i = 0; i < enemies.Count; i++)
@@ -119,9 +119,9 @@ public class BowArrowAttack : BaseAttack
             if (e == null || !e.IsAlive()) continue;
             if (!IsOnScreen(e, cam)) continue;
 
-            Vector3 c = e.transform.position;
-            float dx = o.x - c.x;
-            float dz = o.z - c.z;
+            Vector3 enemyPos = e.transform.position;
+            float dx = originPos.x - enemyPos.x;
+            float dz = originPos.z - enemyPos.z;
             // Distance is measured to the enemy's XZ edge rather than its center, so larger
             // enemies count as closer. Enemies off-screen or behind the camera are skipped.
             float dist = Mathf.Sqrt(dx * dx + dz * dz) - e.GetXZColliderRadius();
@@ -144,13 +144,13 @@ public class BowArrowAttack : BaseAttack
             if (e == null || !e.IsAlive()) continue;
             if (!IsOnScreen(e, cam)) continue;
 
-            Vector3 c = e.transform.position;
-            float dx = p.x - c.x;
-            float dz = p.z - c.z;
+            Vector3 enemyPos = e.transform.position;
+            float dx = p.x - enemyPos.x;
+            float dz = p.z - enemyPos.z;
             // Compares squared values to skip a square root. The range is extended by the collider
             // radius so that this check agrees with the edge distance used when choosing a target.
-            float rr = range + e.GetXZColliderRadius();
-            if (dx * dx + dz * dz <= rr * rr) return true;
+            float reach = range + e.GetXZColliderRadius();
+            if (dx * dx + dz * dz <= reach * reach) return true;
         }
         return false;
     }
