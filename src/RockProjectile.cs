@@ -132,9 +132,9 @@ public class RockProjectile : MonoBehaviour, IPoolable
         if (other.CompareTag("Player")) return;
 
         // Check if this is a static world object by name.
-        string n = ((UnityEngine.Object)other).name;
-        if (n.Contains("Ground") || n.Contains("Plane"))  return;
-        if (n.Contains("Tree") || n.Contains("Spawn"))    return;
-        if (n.Contains("Projectile") || n.Contains("Rock")) return; // no self-collision
+        string otherName = other.name;
+        if (otherName.Contains("Ground") || otherName.Contains("Plane"))  return;
+        if (otherName.Contains("Tree") || otherName.Contains("Spawn"))    return;
+        if (otherName.Contains("Projectile") || otherName.Contains("Rock")) return; // no self-collision
     }
 }
