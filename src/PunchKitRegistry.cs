@@ -62,16 +62,16 @@ public static class PunchKitRegistry
     /// </summary>
     public static SpritePick PickForAngle(PunchKitDef kit, float screenDeg)
     {
-        float a = Mathf.DeltaAngle(0f, screenDeg);
+        float angle = Mathf.DeltaAngle(0f, screenDeg);
         if (kit.mode == PunchKitMode.Directional)
         {
-            if (a > 45f && a < 135f) return new SpritePick { sprite = kit.upSprite, postFlipDefaultAngle = 90f };
-            if (a < -45f && a > -135f) return new SpritePick { sprite = kit.downSprite, postFlipDefaultAngle = -90f };
-            bool right = Mathf.Abs(a) <= 45f;
+            if (angle > 45f && angle < 135f) return new SpritePick { sprite = kit.upSprite, postFlipDefaultAngle = 90f };
+            if (angle < -45f && angle > -135f) return new SpritePick { sprite = kit.downSprite, postFlipDefaultAngle = -90f };
+            bool right = Mathf.Abs(angle) <= 45f;
             return new SpritePick { sprite = kit.leftSprite, postFlipDefaultAngle = right ? 0f : 180f, flipX = right };
         }
 
-        bool left = Mathf.Abs(a) > 90f;
+        bool left = Mathf.Abs(angle) > 90f;
         return new SpritePick { sprite = kit.singleSprite, postFlipDefaultAngle = left ? 180f : 0f, flipX = left };
     }
 
