@@ -22,7 +22,7 @@ public class FireBurstAttack : BaseAttack
     /// Colliders on one enemy can each overlap, so this set makes sure each target is damaged only
     /// once per burst.
     /// </summary>
-    private readonly System.Collections.Generic.HashSet<IDamageable> damaged = new System.Collections.Generic.HashSet<IDamageable>();
+    private readonly HashSet<IDamageable> damaged = new HashSet<IDamageable>();
 
     protected override void Execute()
     {

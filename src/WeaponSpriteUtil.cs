@@ -49,8 +49,7 @@ public static class WeaponSpriteUtil
             if (x < 0 || x >= w || y < 0 || y >= h) return;
             int idx = y * w + x;
             if (visited[idx]) return;
-            var p = pixels[idx];
-            if (!LooksLikeEdgeBackground(p)) return;
+            if (!LooksLikeEdgeBackground(pixels[idx])) return;
             visited[idx] = true;
             queue.Enqueue(idx);
         }
