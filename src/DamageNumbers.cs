@@ -109,7 +109,7 @@ public class DamageNumbers : MonoBehaviour
         txt.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
         // This size is only a default; every spawn path sets fontSize again before showing the
         // object.
-        txt.fontSize = 37; // 1.1x scale (combat feedback review)
+        txt.fontSize = 37; // 1.1x scale
         txt.alignment = TextAnchor.MiddleCenter;
         txt.horizontalOverflow = HorizontalWrapMode.Overflow;
         txt.verticalOverflow = VerticalWrapMode.Overflow;
@@ -212,11 +212,11 @@ public class DamageNumbers : MonoBehaviour
     public static void SpawnPlayerDamage(Vector3 worldPos, float damage)
     {
         if (Instance == null) return;
-        int d = Mathf.RoundToInt(damage);
+        int displayDamage = Mathf.RoundToInt(damage);
         // The 20 damage fallback applies only when no GameBalanceConfig exists; hits at or above
         // the threshold use font size 46 instead of 39.
         float critThreshold = GameBalanceConfig.Instance != null ? GameBalanceConfig.Instance.damageNumberCriticalThreshold : 20f;
-        Instance.SpawnLabel(worldPos + Vector3.up * 2.5f, 0.3f, d.ToString(), new Color(1f, 0.4f, 0.4f), damage >= critThreshold ? 46 : 39, 0.8f, false);
+        Instance.SpawnLabel(worldPos + Vector3.up * 2.5f, 0.3f, displayDamage.ToString(), new Color(1f, 0.4f, 0.4f), damage >= critThreshold ? 46 : 39, 0.8f, false);
     }
 
     // Stat multiplier on level up
@@ -579,8 +579,8 @@ public class DamageNumbers : MonoBehaviour
         Color orange = new Color(1f, 0.65f, 0.15f);        // 300-700
         Color orangeRed = new Color(1f, 0.35f, 0.1f);      // 700-1500
         Color red = new Color(1f, 0.1f, 0.1f);             // 1500-3000
-        Color signatureRed = new Color(1f, 0.2f, 0.75f);   // 3000-7000
-        Color pink = new Color(0.7f, 0.25f, 1f);           // 7000-15000
+        Color magenta = new Color(1f, 0.2f, 0.75f);        // 3000-7000
+        Color purple = new Color(0.7f, 0.25f, 1f);         // 7000-15000
         Color cyan = new Color(0.25f, 0.95f, 1f);          // 15000+
 
         // Each band blends linearly across its range; for example 200 damage is halfway between
@@ -589,9 +589,9 @@ public class DamageNumbers : MonoBehaviour
         if (d <= 300) return Color.Lerp(yellow, orange, (d - 100f) / 200f);
         if (d <= 700) return Color.Lerp(orange, orangeRed, (d - 300f) / 400f);
         if (d <= 1500) return Color.Lerp(orangeRed, red, (d - 700f) / 800f);
-        if (d <= 3000) return Color.Lerp(red, signatureRed, (d - 1500f) / 1500f);
-        if (d <= 7000) return Color.Lerp(signatureRed, pink, (d - 3000f) / 4000f);
-        if (d <= 15000) return Color.Lerp(pink, cyan, (d - 7000f) / 8000f);
+        if (d <= 3000) return Color.Lerp(red, magenta, (d - 1500f) / 1500f);
+        if (d <= 7000) return Color.Lerp(magenta, purple, (d - 3000f) / 4000f);
+        if (d <= 15000) return Color.Lerp(purple, cyan, (d - 7000f) / 8000f);
         return cyan;
     }
 
