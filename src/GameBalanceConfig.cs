@@ -4,7 +4,7 @@ using UnityEngine.Serialization;
 using System.Collections.Generic;
 
 /// <summary>
-/// Config-first (D25) central balance data. Singleton backed by Resources.
+/// Config-first central balance data. Singleton backed by Resources.
 /// ALL balance numbers live here — inspector data only, zero scattered magic numbers.
 ///
 /// Createable at Resources/GameBalanceConfig. Load-point:
@@ -71,7 +71,7 @@ public class GameBalanceConfig : ScriptableObject
 
     [Header("═══ DEBUG · WAVES / BOSS ═══")]
     [Tooltip("Dev-only wave + boss spawn-test controls. The whole block is reset to its off state in " +
-             "non-development player builds (R-26-004). Editable live in the Inspector for Editor testing.")]
+             "non-development player builds. Editable live in the Inspector for Editor testing.")]
     public WaveTestConfig waveTest;
 
     /// <summary>
@@ -432,7 +432,7 @@ public class GameBalanceConfig : ScriptableObject
     /// <summary>
     /// This field is still serialized, so removing it would only drop the stored value.
     /// </summary>
-    [Tooltip("DEPRECATED (v0.11c): old eject pushed enemies mid-distance from portal toward tree " +
+    [Tooltip("DEPRECATED: old eject pushed enemies mid-distance from portal toward tree " +
              "after a single burst. Kept for backward compat but unused by WaveSpawnPortal.DestabilizingDeath, " +
              "which spawns each ejected enemy directly at halfway-between-portal-and-grass-edge.")]
     public float portalEjectDistanceFraction = 0.5f;
@@ -468,8 +468,8 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Interval between background retries of a pending run submit when wallet is authenticated but prior submit failed")]
     public float offlineSubmitRetryIntervalSeconds = 30f;
 
-    // ───────── Wave count formula (Formula 1, v0.11b) ─────────
-    // Per pivot 2026-05-02: each enemy type has its own DebutWave + Ramp.
+    // ───────── Wave count formula ─────────
+    // Each enemy type has its own DebutWave + Ramp.
     // Wave composition = sum of all active enemies for currentWave.
     // Global waveCountMin/Max remain as safety floor/cap on total count;
     // essence + small ramp formula REMOVED. New types added by appending to enemyDebuts list.
@@ -493,9 +493,9 @@ public class GameBalanceConfig : ScriptableObject
              "and rush-aligned, the rush wins.")]
     public int bossWaveInterval = 5;
 
-    // ───────── Rush wave gating (v0.11b) ─────────
+    // ───────── Rush wave gating ─────────
     // Rushes are 8-portal "horde pulses" that start MID-GAME (41 default) and ramp cadence with level.
-    // Per pivot 2026-05-02 (designer matrix balance — see refs/Wave_Portal_Position_Design_2026-05-02.md).
+    // Designer matrix balance — see refs/Wave_Portal_Position_Design_2026-05-02.md.
 
     [Header("Rush Waves")]
     [Tooltip("First wave a Rush can occur on. No rush waves before this number, regardless of cadence. " +
@@ -514,7 +514,7 @@ public class GameBalanceConfig : ScriptableObject
              "roster (8x total, very brutal).")]
     public int rushPortalMultiplier = 1;
 
-    // ───────── Portal positioning (v0.11b) ─────────
+    // ───────── Portal positioning ─────────
     // See family REF (refs/Wave_Portal_Position_Design_2026-05-02.md) before changing values.
 
     [Header("Portal Positioning (see REFs/Wave_Portal_Position_Design_2026-05-02.md)")]
@@ -538,7 +538,7 @@ public class GameBalanceConfig : ScriptableObject
              "Default 28: wave 1=1 portal, wave 100=4 portals, wave 197+=8 portals.")]
     public int portalCountStepWaves = 28;
 
-    // ───────── Enemy Debuts (v0.11b replaces essence + tier counts) ─────────
+    // ───────── Enemy Debuts (replaces essence + tier counts) ─────────
 
     [Header("Wave Composition (debut roster)")]
     [Tooltip("Per-enemy debut + ramp config. Wave composition = sum of all entries with debutWave <= currentWave. " +
@@ -574,7 +574,7 @@ public class GameBalanceConfig : ScriptableObject
         },
         // Sporekin: tanky tree-puncher. Debut wave 26: 10 base -> cap 40 (2/wave ramp).
         // BossKind = SporeKing -> last Sporekin slot of a boss wave becomes the SporeKing boss
-        // (per family REF 'Sp SP - Sporekin + SporeKing Boss' v3.1, locked 2026-05-07).
+        // (per family REF 'Sp SP - Sporekin + SporeKing Boss').
         new WaveEnemyDebut
         {
             kind = EnemySlotKind.Sporekin,
@@ -644,7 +644,7 @@ public class GameBalanceConfig : ScriptableObject
     public float biteVFXCooldown = 0.8f;
 
     // ═══════════════════════════════════════════
-    // Hit-Feel System 2026-04-28 - hitstop / shake / damage numbers
+    // Hit-Feel System - hitstop / shake / damage numbers
     [Header("HitJuice - Hitstop / Shake")]
     [Tooltip("Time scale applied during a hitstop freeze (close to 0 = harder freeze).")]
     public float hitstopTimeScale = 0.05f;
@@ -663,7 +663,7 @@ public class GameBalanceConfig : ScriptableObject
     public float damageNumberCriticalThreshold = 20f;
 
     // ═══════════════════════════════════════════
-    // Season / meta progression (cosmetic catalog v0.3 - 2026-05-01)
+    // Season / meta progression
 
     [Header("Meta Progression")]
     [Tooltip("Percentage of new levels awarded as stat points on extraction (1.0 = 100%)")]
@@ -735,7 +735,7 @@ public class GameBalanceConfig : ScriptableObject
 
     [Tooltip("Stat points awarded per perk stack. " +
              "Index 0 = points at stack 1, index 9 = points at stack 10. " +
-             "Sum MUST equal maxStatPoints - perStatBaseCap (R-003 invariant: 150-125=25). " +
+             "Sum MUST equal maxStatPoints - perStatBaseCap (150-125=25). " +
              "Default {1,1,1,1,1,2,3,4,5,6} = 25 total.")]
     public int[] perkStackPointCurve = new int[] { 1, 1, 1, 1, 1, 2, 3, 4, 5, 6 };
 
@@ -751,7 +751,7 @@ public class GameBalanceConfig : ScriptableObject
     [Header("Run Level XP Curve")]
 
     [Tooltip("Run XP formula: baseXPRequired * scalingPower^(level-1). Default 100 * 1.2^(level-1). " +
-             "DIFFERENT curve from action-XP per stat (see Stat XP Curve header above). See R-008.")]
+             "DIFFERENT curve from action-XP per stat (see Stat XP Curve header above).")]
     public int runXPBaseRequired = 100;
 
     /// <summary>
@@ -840,20 +840,20 @@ public class GameBalanceConfig : ScriptableObject
     [Header("Shop Stock")]
 
     [Tooltip("Intended per-run stock count for Health Potion / Hi-Potion / Super Potion. " +
-             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock per item (slice 21 " +
-             "carry-forward will move the catalog server-side and these will become server values).")]
+             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock per item (the " +
+             "catalog will move server-side and these will become server values).")]
     public int shopPotionStock = 5;
 
     [Tooltip("Intended per-run stock count for Mana Magnet. " +
-             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock (see slice 21 carry-forward).")]
+             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock.")]
     public int shopMagnetStock = 3;
 
     [Tooltip("Intended per-run stock count for Pure Water. " +
-             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock (see slice 21 carry-forward).")]
+             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock.")]
     public int shopWaterStock = 2;
 
     [Tooltip("Intended per-run stock count for Pickaxe. " +
-             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock (see slice 21 carry-forward).")]
+             "Currently not read — MainMenuUI.shopInventory hardcodes maxStock.")]
     public int shopPickaxeStock = 3;
 
     // ═══════════════════════════════════════════
@@ -997,7 +997,7 @@ public class GameBalanceConfig : ScriptableObject
     public int questBonusStashCap = 100;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - shared by XPOrb + MonsterCore via static calls
+    // Drops - shared by XPOrb + MonsterCore via static calls
     [Header("Drops - Combine VFX (shared XP + Cores)")]
     [Tooltip("Random jitter amplitude (world units) during the vibration telegraph before a merge. Same value used by XPOrb and MonsterCore.")]
     public float dropVibrationJitterAmplitude = 0.11f;
@@ -1009,8 +1009,8 @@ public class GameBalanceConfig : ScriptableObject
     public float dropGrowPulseScaleAmount = 0.30f;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Concentration + Combining unified model
-    [Header("Drops Overhaul - Concentration & Combining")]
+    // Drops - Concentration + Combining unified model
+    [Header("Drops - Concentration & Combining")]
     [Tooltip("Seconds an orb/coin must sit on the ground per concentration level. Higher = slower compounding.")]
     public float concentrationGrowSeconds = 4f;
 
@@ -1023,7 +1023,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Maximum concentration level. With grow=4 and bonus=0.5, max level 5 means waiting 20s = 3.5x value.")]
     public int concentrationMaxLevel = 5;
 
-    [Tooltip("Visual scale multiplier added across all concentration levels. Asset-disabled at 0 in v0.10b (concentration bonus zeroed); a future perk may re-enable.")]
+    [Tooltip("Visual scale multiplier added across all concentration levels. Asset-disabled at 0 (concentration bonus zeroed); a future perk may re-enable.")]
     public float concentrationVisualScaleMax = 0;
 
     [Tooltip("Seconds an orb/coin must sit on ground before the time-based combine trigger fires.")]
@@ -1053,7 +1053,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Seconds the suck-in animation plays (absorbed drops lerp toward the merge target).")]
     public float combineSuctionDuration = 0.3f;
 
-    [Tooltip("How many merges before a drop becomes STATIONARY. Once stationary it stops moving and only absorbs new loose drops that come near it. Dana's v0.10 spec: 2 merges then lock.")]
+    [Tooltip("How many merges before a drop becomes STATIONARY. Once stationary it stops moving and only absorbs new loose drops that come near it. Dana's spec: 2 merges then lock.")]
     public int combineMergesBeforeStationary = 2;
 
     [Tooltip("Radius at which stationary drops attract loose drops. Each loose drop goes to its NEAREST stationary in range (stationary drops fight for loose drops).")]
@@ -1067,8 +1067,8 @@ public class GameBalanceConfig : ScriptableObject
     public int combineMaxGrowths = 5;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Perk-driven value multipliers
-    [Header("Drops Overhaul - Perk Value Multipliers")]
+    // Drops - Perk-driven value multipliers
+    [Header("Drops - Perk Value Multipliers")]
     [Tooltip("GoldenManaPouch: linear core drop value boost per stack. Default 0.10 = +10%/stack, 2x at stack 10. Linear keeps it deterministic for anti-cheat.")]
     public float pouchValueBoostPerStack = 0.10f;
 
@@ -1076,7 +1076,7 @@ public class GameBalanceConfig : ScriptableObject
     public float vacuumValueBoostPerStack = 0.10f;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - XP Orb visual tier ladder
+    // Drops - XP Orb visual tier ladder
     [Header("Drops - Visual Tiers - XP Spheres")]
     [Tooltip("Base mesh scale for XP Tier 1 (smooth sphere, dark blue). Small starter orb.")]
     public float xpOrbTier1Scale = 0.11f;
@@ -1116,7 +1116,7 @@ public class GameBalanceConfig : ScriptableObject
     public int xpOrbT3S2Max = 4000;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Monster Core visual tier ladder
+    // Drops - Monster Core visual tier ladder
     [Header("Drops - Visual Tiers - Cores")]
     [Tooltip("Base mesh scale for Core Tier 1 (octahedron, green). 'Small cute dopamine pickup' - tuned small on purpose.")]
     public float coreTier1Scale = 0.055f;
@@ -1152,7 +1152,7 @@ public class GameBalanceConfig : ScriptableObject
     public int coreT3S2Max = 2500;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Shared stage brightness + motion tuning
+    // Drops - Shared stage brightness + motion tuning
     [Header("Drops - Stage Brightness & Motion (shared XP + Core)")]
     [Tooltip("Base color emission multiplier at Stage 1 (dim). 0.5 = half brightness.")]
     public float dropStageDimEmission = 0.55f;
@@ -1176,7 +1176,7 @@ public class GameBalanceConfig : ScriptableObject
     public float dropStageDimJitter = 0.08f;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Stage 3 flash pulse
+    // Drops - Stage 3 flash pulse
     [Header("Drops - Stage 3 Flash Pulse")]
     [Tooltip("Seconds between flash pulses at Stage 3. Lower = more flashy.")]
     public float dropStageFlashInterval = 2.5f;
@@ -1188,7 +1188,7 @@ public class GameBalanceConfig : ScriptableObject
     public float dropStageFlashPeakEmission = 3.5f;
 
     // ═══════════════════════════════════════════
-    // Drops Overhaul v0.10 (2026-04-24) - Max-Multiplier Permanent Flash
+    // Drops - Max-Multiplier Permanent Flash
     // Independent of Stage 3 - fires whenever value has hit combineMaxGrowths
     // and further merges no longer increase the number.
     [Header("Drops - Max-Multiplier Permanent Flash")]
@@ -1202,7 +1202,7 @@ public class GameBalanceConfig : ScriptableObject
     public float dropMaxMultFlashMax = 3.5f;
 
     // ═══════════════════════════════════════════
-    // v0.11b (2026-05-02) - Wave Portal V2: spawn dissolve + invulnerability + visible burst.
+    // Wave Portal: spawn dissolve + invulnerability + visible burst.
     // Drives BaseEnemyAI dissolve shader, invul timer, and WaveSpawnPortal burst VFX.
     [Header("Portal Spawn - Dissolve")]
     [Tooltip("Seconds for the dissolve to animate from 0 (invisible) to 1 (fully visible).")]
@@ -1245,8 +1245,8 @@ public class GameBalanceConfig : ScriptableObject
     public int enemySpawnBurstSparkleCount = 24;
 
     // ═══════════════════════════════════════════
-    // Pet System v0.01 - Orby combat + leveling (2026-04-28)
-    [Header("Pet System v0.01 - Levels & XP")]
+    // Pet System - Orby combat + leveling
+    [Header("Pet System - Levels & XP")]
     [Tooltip("Maximum permanent level Orby can reach. NFT pets needed for late-game content at high levels.")]
     public int petOrbyMaxLevel = 200;
 
@@ -1259,7 +1259,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Exponent on the XP curve. 1.4 makes early levels fast and late levels grindy.")]
     public float petOrbyXPPower = 1.4f;
 
-    [Header("Pet System v0.01 - Damage")]
+    [Header("Pet System - Damage")]
     [Tooltip("Flat base damage per Orby projectile (before STR scaling). At 55 Orby 1-shots wave 1 mobs (44 HP). He's a late-game unlock (1.5M cores) so he's intentionally strong out of the gate.")]
     public float petOrbyBaseDamage = 55f;
 
@@ -1275,7 +1275,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Stun duration applied by Orby projectile hits.")]
     public float petOrbyKnockbackStun = 0.25f;
 
-    [Header("Pet System v0.01 - Combat Cadence")]
+    [Header("Pet System - Combat Cadence")]
     [Tooltip("Base seconds between Orby projectile shots at level 1.")]
     public float petOrbyBaseFireCooldown = 3.0f;
 
@@ -1297,7 +1297,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("How often (seconds) Orby rescans for a new target while engaging.")]
     public float petOrbyTargetScanInterval = 0.25f;
 
-    [Header("Pet System v0.01 - Projectile Physics")]
+    [Header("Pet System - Projectile Physics")]
     [Tooltip("Time (seconds) the projectile takes to descend from Orby's hover height to the target's ground level. After this the Y is locked flat.")]
     public float petOrbyProjectileDescendDuration = 0.18f;
 
@@ -1310,7 +1310,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Vertical offset added to the target's position.y to compute the projectile's locked ground Y. 0.6 hits the enemy body instead of their feet.")]
     public float petOrbyProjectileGroundYOffset = 0.6f;
 
-    [Header("Pet System v0.01 - Movement & Hover")]
+    [Header("Pet System - Movement & Hover")]
     [Tooltip("Damping for Orby's lazy follow. Lower = laggier follow, higher = tighter follow.")]
     public float petOrbyHoverFollowDamp = 3f;
 
@@ -1438,7 +1438,7 @@ public class GameBalanceConfig : ScriptableObject
     [Tooltip("Cap on attack level. Once an attack hits this level the upgrade card no longer offers another level. Raise = attacks can go higher (rebalance needed); lower = the cap shrinks. Read by BaseAttack line 259 (MAX_LEVEL static).")]
     public int maxAttackLevel = 10;
 
-    [Tooltip("Physical weapons start STR-only; gain the mana damage multiplier at this level (default 5). R-28-001.")]
+    [Tooltip("Physical weapons start STR-only; gain the mana damage multiplier at this level (default 5).")]
     public int physicalWeaponManaMultUnlockLevel = 5;
 
     // ═══════════════════════════════════════════
@@ -1558,7 +1558,7 @@ public class GameBalanceConfig : ScriptableObject
     public float bowKnockbackStun = 0.3f;
 
     // ═══════════════════════════════════════════
-    // Splitter - King Chaser (Option A locked 2026-05-01)
+    // Splitter - King Chaser
     // King splits at 50% HP = 1 Medium Chaser + 1 Small Thrall. Mediums split at 50% HP = 2 Small Chasers.
     // Smalls do NOT split. Roster total per King: 1 King + 1 Medium + 3 Smalls (40% of King HP).
     // ═══════════════════════════════════════════
@@ -1601,7 +1601,6 @@ public class GameBalanceConfig : ScriptableObject
     public float splitterChildSpawnOffset = 1.5f;
 
     // ═══════════════════════════════════════════
-    // Handoff item #4 2026-04-26
     [Header("World Space Health Bars")]
 
     [Tooltip("Lerp speed for the main fill toward the target HP%. Higher = snappier bar response to damage.")]
@@ -1937,7 +1936,7 @@ public class GameBalanceConfig : ScriptableObject
     public float bossVulnerableDamageMult = 1.5f;
 
     // ═══════════════════════════════════════════
-    // Boss AoE RETIRED 2026-04-26, FD reshoot via BossBehavior.cs
+    // Boss AoE RETIRED, FD reshoot via BossBehavior.cs
     [Header("Boss - Slam (BossBehavior)")]
     [Tooltip("World units the boss leaps up before slamming. Raise = bigger telegraph arc in the air; lower = " +
              "quicker slam. Read by BossBehavior.LoadConfig.")]
