@@ -234,29 +234,29 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         if (wave <= bottomUntil)
         {
             // Bottom phase: at most the 5 bottom-ring slots, ringOrder[2..6]. The random offset is
-            // 0..5−n2, so start + n2 − 1 never passes index 6. For example, n2 = 2 gives a start
-            // between 2 and 5.
-            int n2 = Mathf.Min(n, BOTTOM_RING_LENGTH);
-            int maxOffset = BOTTOM_RING_LENGTH - n2;
+            // 0..5−bottomCount, so start + bottomCount − 1 never passes index 6. For example,
+            // bottomCount = 2 gives a start between 2 and 5.
+            int bottomCount = Mathf.Min(n, BOTTOM_RING_LENGTH);
+            int maxOffset = BOTTOM_RING_LENGTH - bottomCount;
             int offset = (int)(rng.NextDouble() * (maxOffset + 1));
             // Keeps the offset in range if NextDouble ever returns exactly 1.
             if (offset > maxOffset) offset = maxOffset;
             int start = BOTTOM_RING_START + offset;
-            var spawns = new int[n2];
-            for (int i = 0; i < n2; i++)
+            var spawns = new int[bottomCount];
+            for (int i = 0; i < bottomCount; i++)
                 spawns[i] = ringOrder[start + i];
             return spawns;
         }
 
         if (wave <= adjacencyUntil)
         {
-            int start2 = (int)(rng.NextDouble() * 8);
+            int sweepStart = (int)(rng.NextDouble() * 8);
             // Same clamp for a draw of exactly 1. The % 8 below wraps the sweep around the ring,
             // so a start of 7 with n = 3 takes ringOrder 7, 0 and 1.
-            if (start2 > 7) start2 = 7;
+            if (sweepStart > 7) sweepStart = 7;
             var spawns = new int[n];
             for (int i = 0; i < n; i++)
-                spawns[i] = ringOrder[(start2 + i) % 8];
+                spawns[i] = ringOrder[(sweepStart + i) % 8];
             return spawns;
         }
 
@@ -984,20 +984,20 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         private Transform bossTransform;
         private float yOffset;
 
-        public void Init(BaseEnemyAI src, WorldSpaceHealthBar b, Transform bossT, float y)
+        public void Init(BaseEnemyAI src, WorldSpaceHealthBar healthBar, Transform boss, float offset)
         {
             source = src;
-            bar = b;
-            bossTransform = bossT;
-            yOffset = y;
+            bar = healthBar;
+            bossTransform = boss;
+            yOffset = offset;
             if (source != null)
                 source.OnEnemyDamaged += OnDamaged;
         }
 
         // Overload for callers that pass no boss reference.
-        public void Init(BaseEnemyAI src, WorldSpaceHealthBar b) => Init(src, b, null, 5f);
+        public void Init(BaseEnemyAI src, WorldSpaceHealthBar healthBar) => Init(src, healthBar, null, 5f);
 
-        private void OnDamaged(BaseEnemyAI a, float dmg)
+        private void OnDamaged(BaseEnemyAI enemy, float dmg)
         {
             if (bar != null) bar.Flash();
         }
@@ -1276,9 +1276,9 @@ public class WaveManager : MonoBehaviour, IWaveContributor
                 rb.isKinematic = true;
                 rb.useGravity = false;
                 
-                CapsuleCollider col2 = hunterPrefab.AddComponent<CapsuleCollider>();
-                col2.radius = 0.5f;
-                col2.height = 2f;
+                CapsuleCollider bodyCollider = hunterPrefab.AddComponent<CapsuleCollider>();
+                bodyCollider.radius = 0.5f;
+                bodyCollider.height = 2f;
                 
                 hunterPrefab.AddComponent<PlayerHunterAI>();
                 hunterPrefab.SetActive(false);
@@ -1327,9 +1327,9 @@ public class WaveManager : MonoBehaviour, IWaveContributor
                 rb.isKinematic = true;
                 rb.useGravity = false;
                 
-                CapsuleCollider col2 = attackerPrefab.AddComponent<CapsuleCollider>();
-                col2.radius = 0.5f;
-                col2.height = 2f;
+                CapsuleCollider bodyCollider = attackerPrefab.AddComponent<CapsuleCollider>();
+                bodyCollider.radius = 0.5f;
+                bodyCollider.height = 2f;
                 
                 attackerPrefab.AddComponent<TreeAttackerAI>();
                 attackerPrefab.SetActive(false);
@@ -1826,7 +1826,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
     // UI-facing: pending count per portal — what the player still has to kill from this portal.
     public int GetPendingEnemyCount(int spawnIndex)
     {
-        return pendingByPortal.TryGetValue(spawnIndex, out int v) ? v : 0;
+        return pendingByPortal.TryGetValue(spawnIndex, out int pending) ? pending : 0;
     }
 
     /// <summary>
@@ -1916,7 +1916,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
     // IWaveContributor
     // -----------------------------------------------------------------------
 
-    public void ContributeBudget(int wave, ref WaveBudget b)
+    public void ContributeBudget(int wave, ref WaveBudget budget)
     {
         GameBalanceConfig cfg = GameBalanceConfig.Instance;
         if (cfg == null) return;
@@ -1928,17 +1928,17 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         int xpEach = ComputeEnemyXPForWave(wave);
         int coreEach = Mathf.Max(0, (cfg.coreDropMin + cfg.coreDropMax) / 2);
 
-        b.totalEnemies += count;
-        b.totalHP      += count * hpEach;
-        b.totalXP      += count * xpEach;
-        b.totalCores   += count * coreEach;
+        budget.totalEnemies += count;
+        budget.totalHP      += count * hpEach;
+        budget.totalXP      += count * xpEach;
+        budget.totalCores   += count * coreEach;
 
         if (IsBossWave(wave))
         {
             // The boss adds bossHPMultiplier times one regular enemy's HP on top of the regular
             // total.
-            b.totalHP += Mathf.RoundToInt(hpEach * cfg.bossHPMultiplier);
-            b.totalXP += xpEach * cfg.bossXPMultiplier;
+            budget.totalHP += Mathf.RoundToInt(hpEach * cfg.bossHPMultiplier);
+            budget.totalXP += xpEach * cfg.bossXPMultiplier;
         }
     }
 
