@@ -1956,7 +1956,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
 
         // Each portal gets an equal share of the wave budget. Example: budget HP 1000, modifier
         // 1.0 and 4 portals give 250 HP each, with at least 1.
-        int healPerPortal = Mathf.Max(1, Mathf.RoundToInt(budget.totalHP   * hpMod   / spawns.Length));
+        int hpPerPortal   = Mathf.Max(1, Mathf.RoundToInt(budget.totalHP   * hpMod   / spawns.Length));
         int xpPerPortal   = Mathf.Max(0, Mathf.RoundToInt(budget.totalXP   * xpMod   / spawns.Length));
         int corePerPortal = Mathf.Max(0, Mathf.RoundToInt(budget.totalCores * coreMod / spawns.Length));
 
@@ -1965,7 +1965,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         int remainder = totalEnemies % spawns.Length;
         for (int i = 0; i < spawns.Length; i++)
         {
-            EnsureSpiralAtPoint(spawns[i], healPerPortal, xpPerPortal, corePerPortal, wave);
+            EnsureSpiralAtPoint(spawns[i], hpPerPortal, xpPerPortal, corePerPortal, wave);
             // First remainder portals each get +1, so distribution is balanced (not all to portal[0])
             pendingByPortal[spawns[i]] = share + (i < remainder ? 1 : 0);
         }
