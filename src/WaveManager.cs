@@ -945,11 +945,10 @@ public class WaveManager : MonoBehaviour, IWaveContributor
 
         if (ai != null)
         {
-            GameBalanceConfig cfg2 = GameBalanceConfig.Instance;
-            float dissolveDur = cfg2 != null ? cfg2.enemySpawnDissolveDuration : 0.55f;
-            float invulDur    = cfg2 != null ? cfg2.enemySpawnInvulDuration    : 1.0f;
+            float dissolveDur = cfg != null ? cfg.enemySpawnDissolveDuration : 0.55f;
+            float invulDur    = cfg != null ? cfg.enemySpawnInvulDuration    : 1.0f;
             ai.BeginPortalSpawn(dissolveDur, invulDur);
-            Color edgeColor = cfg2 != null ? cfg2.enemySpawnEdgeColor : new Color(0.4f, 0.9f, 1.5f, 1f);
+            Color edgeColor = cfg != null ? cfg.enemySpawnEdgeColor : new Color(0.4f, 0.9f, 1.5f, 1f);
             SpawnBurstVFX.Spawn(spawnPos, edgeColor);
         }
         HitEffectManager.Instance?.SpawnPoof(spawnPos, 2f);
