@@ -1467,7 +1467,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         EnsureSpiralAtPoint(spawnIndex, 0, 0, 0, -1);
     }
 
-    private void EnsureSpiralAtPoint(int spawnIndex, int portalHP, int xpPool, int goldPool, int wave)
+    private void EnsureSpiralAtPoint(int spawnIndex, int portalHP, int xpPool, int corePool, int wave)
     {
         // If spiral already exists and is alive, check if it needs new HP added
         if (activeSpirals.ContainsKey(spawnIndex) && activeSpirals[spawnIndex] != null)
@@ -1475,7 +1475,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
             // Reopening an existing spiral only adds HP and rewards to its live portal; nothing
             // new is built.
             if (portalHP > 0 && activePortals.ContainsKey(spawnIndex) && activePortals[spawnIndex] != null)
-                activePortals[spawnIndex].AddHealth(portalHP, xpPool, goldPool);
+                activePortals[spawnIndex].AddHealth(portalHP, xpPool, corePool);
             return; // Already exists
         }
 
@@ -1519,7 +1519,7 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         if (portalHP > 0)
         {
             WaveSpawnPortal portal = newSpiralGo.AddComponent<WaveSpawnPortal>();
-            portal.Initialize(spawnIndex, portalHP, xpPool, goldPool, wave);
+            portal.Initialize(spawnIndex, portalHP, xpPool, corePool, wave);
             portal.OnPortalDestroyed += OnPortalDestroyed;
             activePortals[spawnIndex] = portal;
         }

@@ -10,7 +10,7 @@ public class WaveSpawnPortal : BaseEnemyAI
 {
     private WorldSpaceHealthBar healthBar;
     private int xpPool;
-    private int goldPool;
+    private int corePool;
     public Action<WaveSpawnPortal> OnPortalDestroyed;
     private bool firstDamageLogged;
     private Vector3 frozenPosition;
@@ -50,14 +50,14 @@ public class WaveSpawnPortal : BaseEnemyAI
     protected override void UpdateVisualState() { }
     protected override void Attack(GameObject target) { }
 
-    public void Initialize(int spawnIdx, int initialHP, int initialXPPool, int initialGoldPool, int wave)
+    public void Initialize(int spawnIdx, int initialHP, int initialXPPool, int initialCorePool, int wave)
     {
         spawnPointIndex = spawnIdx;
         waveNumber = wave;
         maxHealth = Mathf.Max(1, initialHP);
         currentHealth = maxHealth;
         xpPool = initialXPPool;
-        goldPool = initialGoldPool;
+        corePool = initialCorePool;
 
         // Capture the spawn position before the Rigidbody is added, so Update can keep the gate in
         // place afterwards.
@@ -87,14 +87,14 @@ public class WaveSpawnPortal : BaseEnemyAI
         }
     }
 
-    public void AddHealth(int bonusHP, int bonusXP, int bonusGold)
+    public void AddHealth(int bonusHP, int bonusXP, int bonusCores)
     {
         if (CurrentState == EnemyState.Dead) return;
         // Raises max and current by the same amount, so the missing health stays the same.
         maxHealth += bonusHP;
         currentHealth += bonusHP;
         xpPool += bonusXP;
-        goldPool += bonusGold;
+        corePool += bonusCores;
         if (healthBar != null) healthBar.SetHealth(currentHealth, maxHealth);
     }
 
@@ -206,12 +206,12 @@ public class WaveSpawnPortal : BaseEnemyAI
         int maxDropCount = cfg != null ? cfg.portalKillMaxDropCount : 12;
 
         int totalXP = Mathf.Max(0, xpPool);
-        int totalGold = Mathf.Max(0, goldPool);
+        int totalCores = Mathf.Max(0, corePool);
 
         // Splits drop slots in half; example: 12 gives 6 XP orbs and 6 cores, and 1 gives 1 of
         // each, so the total can exceed the maximum.
         int xpCount = Mathf.Clamp(maxDropCount / 2, 1, maxDropCount);
-        int goldCount = Mathf.Clamp(maxDropCount - xpCount, 1, maxDropCount);
+        int coreCount = Mathf.Clamp(maxDropCount - xpCount, 1, maxDropCount);
 
         Vector3 origin = transform.position;
 
@@ -226,14 +226,14 @@ public class WaveSpawnPortal : BaseEnemyAI
             }
         }
 
-        if (totalGold > 0)
+        if (totalCores > 0)
         {
-            int perDrop = Mathf.Max(1, totalGold / goldCount);
-            for (int i = 0; i < goldCount; i++)
+            int perDrop = Mathf.Max(1, totalCores / coreCount);
+            for (int i = 0; i < coreCount; i++)
             {
                 // Core indices follow the XP indices, so orbs and cores share one ring of evenly
                 // spaced angles.
-                ScatterMonsterCore(origin, perDrop, xpCount + i, xpCount + goldCount);
+                ScatterMonsterCore(origin, perDrop, xpCount + i, xpCount + coreCount);
             }
         }
     }
@@ -269,9 +269,9 @@ public class WaveSpawnPortal : BaseEnemyAI
         }
     }
 
-    private void ScatterMonsterCore(Vector3 origin, int coinValue, int index, int total)
+    private void ScatterMonsterCore(Vector3 origin, int coreValue, int index, int total)
     {
-        SpawnMonsterCore(origin, coinValue);
+        SpawnMonsterCore(origin, coreValue);
         List<MonsterCore> active = MonsterCore.ActiveCoins;
         for (int i = active.Count - 1; i >= 0; i--)
         {
