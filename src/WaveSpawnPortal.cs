@@ -25,7 +25,6 @@ public class WaveSpawnPortal : BaseEnemyAI
     /// </summary>
     protected override void Awake()
     {
-        var cfg = GameBalanceConfig.Instance;
         mpb = new MaterialPropertyBlock();
         CurrentState = EnemyState.Idle;
     }
