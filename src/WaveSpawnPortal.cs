@@ -12,7 +12,7 @@ public class WaveSpawnPortal : BaseEnemyAI
     private int xpPool;
     private int corePool;
     public Action<WaveSpawnPortal> OnPortalDestroyed;
-    private bool firstDamageLogged;
+    private bool firstDamageTaken;
     private Vector3 frozenPosition;
 
     public override bool IsImmovable => true;
@@ -146,7 +146,7 @@ public class WaveSpawnPortal : BaseEnemyAI
         DamageNumbers.Spawn(transform.position + Vector3.up * 2f, intDamage, false, GetInstanceID());
         SFXManager.Instance?.Play(SFXType.StoneHit, 0.5f);
 
-        if (!firstDamageLogged) firstDamageLogged = true;
+        if (!firstDamageTaken) firstDamageTaken = true;
 
         if (currentHealth <= 0f)
         {
