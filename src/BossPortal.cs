@@ -114,7 +114,6 @@ public class BossPortal : MonoBehaviour
         continueMarker = CreateMarker("ContinuePortal", continuePos, 
             new Color(1f, 0.7f, 0.2f), "CONTINUE", new Color(1f, 0.8f, 0.3f), false);
 
-        bool atCheckpoint = MetaProgression.Instance != null && MetaProgression.Instance.IsCheckpointWave(wave);
         RunHUD hud = GetHud();
         if (hud != null)
         {
