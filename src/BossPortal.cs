@@ -151,13 +151,13 @@ public class BossPortal : MonoBehaviour
         baseDisc.transform.localScale = new Vector3(TRIGGER_RADIUS * 2f, 0.025f, TRIGGER_RADIUS * 2f);
         // Each visual primitive loses its collider so that only the box trigger on the root can
         // detect the player.
-        Collider bc = baseDisc.GetComponent<Collider>(); if (bc != null) Destroy(bc);
+        Collider baseCol = baseDisc.GetComponent<Collider>(); if (baseCol != null) Destroy(baseCol);
         
         Renderer baseRend = baseDisc.GetComponent<Renderer>();
         if (baseRend != null)
         {
-            Material em = EnsureEmissiveCylinderMaterial();
-            if (em != null) baseRend.sharedMaterial = em;
+            Material baseMat = EnsureEmissiveCylinderMaterial();
+            if (baseMat != null) baseRend.sharedMaterial = baseMat;
             MaterialHelper.SetBaseAndEmission(baseRend,
                 new Color(glowColor.r, glowColor.g, glowColor.b, 0.5f),
                 glowColor * 0.6f);
@@ -169,13 +169,13 @@ public class BossPortal : MonoBehaviour
         innerRing.transform.SetParent(marker.transform);
         innerRing.transform.localPosition = new Vector3(0f, GROUND_Y, 0f);
         innerRing.transform.localScale = new Vector3(TRIGGER_RADIUS * 1.2f, 0.02f, TRIGGER_RADIUS * 1.2f);
-        Collider ic = innerRing.GetComponent<Collider>(); if (ic != null) Destroy(ic);
+        Collider innerCol = innerRing.GetComponent<Collider>(); if (innerCol != null) Destroy(innerCol);
         
         Renderer innerRend = innerRing.GetComponent<Renderer>();
         if (innerRend != null)
         {
-            Material em2 = EnsureEmissiveCylinderMaterial();
-            if (em2 != null) innerRend.sharedMaterial = em2;
+            Material innerMat = EnsureEmissiveCylinderMaterial();
+            if (innerMat != null) innerRend.sharedMaterial = innerMat;
             MaterialHelper.SetBaseAndEmission(innerRend,
                 new Color(glowColor.r, glowColor.g, glowColor.b, 0.8f),
                 glowColor * 1.2f);
@@ -187,13 +187,13 @@ public class BossPortal : MonoBehaviour
         beam.transform.SetParent(marker.transform);
         beam.transform.localPosition = new Vector3(0f, 2.5f, 0f);
         beam.transform.localScale = new Vector3(0.2f, 2.5f, 0.2f);
-        Collider beamC = beam.GetComponent<Collider>(); if (beamC != null) Destroy(beamC);
+        Collider beamCol = beam.GetComponent<Collider>(); if (beamCol != null) Destroy(beamCol);
         
         Renderer beamRend = beam.GetComponent<Renderer>();
         if (beamRend != null)
         {
-            Material em3 = EnsureEmissiveCylinderMaterial();
-            if (em3 != null) beamRend.sharedMaterial = em3;
+            Material beamMat = EnsureEmissiveCylinderMaterial();
+            if (beamMat != null) beamRend.sharedMaterial = beamMat;
             MaterialHelper.SetBaseAndEmission(beamRend,
                 new Color(glowColor.r, glowColor.g, glowColor.b, 0.2f),
                 glowColor * 0.8f);
@@ -207,15 +207,15 @@ public class BossPortal : MonoBehaviour
         
         // A kinematic Rigidbody on the marker makes the trigger raise events even when the
         // player's collider has no Rigidbody of its own.
-        Rigidbody marker_rb = marker.AddComponent<Rigidbody>();
-        marker_rb.isKinematic = true;
-        marker_rb.useGravity = false;
+        Rigidbody markerBody = marker.AddComponent<Rigidbody>();
+        markerBody.isKinematic = true;
+        markerBody.useGravity = false;
 
         // Portal Trigger component
-        PortalTrigger pt = marker.AddComponent<PortalTrigger>();
-        pt.isExtract = isExtract;
-        pt.portal = this;
-        pt.activateTime = ACTIVATE_TIME;
+        PortalTrigger portalTrigger = marker.AddComponent<PortalTrigger>();
+        portalTrigger.isExtract = isExtract;
+        portalTrigger.portal = this;
+        portalTrigger.activateTime = ACTIVATE_TIME;
 
         // World space label canvas
         GameObject canvasObj = new GameObject("LabelCanvas");
@@ -300,7 +300,7 @@ public class BossPortal : MonoBehaviour
         barFill.color = textColor;
 
         // PortalTrigger drives this fill rect; the portal keeps no reference to it.
-        pt.progressFillRect = barFillRect;
+        portalTrigger.progressFillRect = barFillRect;
 
         return marker;
     }
