@@ -304,12 +304,12 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         int fromConfig = 0;
         for (int i = 0; i < cfg.enemyDebuts.Count; i++)
         {
-            WaveEnemyDebut e = cfg.enemyDebuts[i];
-            if (e == null || wave < e.debutWave) continue;
+            WaveEnemyDebut debut = cfg.enemyDebuts[i];
+            if (debut == null || wave < debut.debutWave) continue;
             // Splitters come from GetSplitterCount and are spawned separately, so they are left
             // out here to avoid counting them twice.
-            if (e.kind == EnemySlotKind.Splitter) continue; // counted separately, not hand-spawned
-            fromConfig += WavePlanner.SlotCountForEnemyAtWave(e, wave);
+            if (debut.kind == EnemySlotKind.Splitter) continue; // counted separately, not hand-spawned
+            fromConfig += WavePlanner.SlotCountForEnemyAtWave(debut, wave);
         }
 
         // Rush wave: multiply total enemy count by 8 portals * rushPortalMultiplier.
@@ -803,14 +803,14 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         int bestDebut = -1;
         for (int i = 0; i < cfg.enemyDebuts.Count; i++)
         {
-            WaveEnemyDebut e = cfg.enemyDebuts[i];
-            if (e == null || wave < e.debutWave) continue;
+            WaveEnemyDebut debut = cfg.enemyDebuts[i];
+            if (debut == null || wave < debut.debutWave) continue;
             // The latest debut not after this wave wins. With equal debut waves, the first list
             // entry is kept.
-            if (e.debutWave > bestDebut)
+            if (debut.debutWave > bestDebut)
             {
-                bestDebut = e.debutWave;
-                kind = e.bossKind;
+                bestDebut = debut.debutWave;
+                kind = debut.bossKind;
             }
         }
         return kind;
@@ -1127,9 +1127,9 @@ public class WaveManager : MonoBehaviour, IWaveContributor
         {
             for (int i = 0; i < cfg.enemyDebuts.Count; i++)
             {
-                WaveEnemyDebut e = cfg.enemyDebuts[i];
-                if (e != null && e.kind == EnemySlotKind.Splitter)
-                    return WavePlanner.SlotCountForEnemyAtWave(e, wave);
+                WaveEnemyDebut debut = cfg.enemyDebuts[i];
+                if (debut != null && debut.kind == EnemySlotKind.Splitter)
+                    return WavePlanner.SlotCountForEnemyAtWave(debut, wave);
             }
         }
         return 0;
@@ -1770,11 +1770,11 @@ public class WaveManager : MonoBehaviour, IWaveContributor
     {
         if (activePortals.Count == 0) return null;
         List<int> list = null;
-        foreach (int k in activePortals.Keys)
+        foreach (int spawnIndex in activePortals.Keys)
         {
-            if (killedSpawnPoints.Contains(k)) continue;
+            if (killedSpawnPoints.Contains(spawnIndex)) continue;
             list ??= new List<int>(activePortals.Count);
-            list.Add(k);
+            list.Add(spawnIndex);
         }
         return list;
     }
