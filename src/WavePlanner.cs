@@ -250,13 +250,13 @@ public static class WavePlanner
         return new WavePlan(wave, perPortal, cursors);
     }
 
-    public static int SlotCountForEnemyAtWave(WaveEnemyDebut d, int wave)
+    public static int SlotCountForEnemyAtWave(WaveEnemyDebut debut, int wave)
     {
-        if (d == null || wave < d.debutWave) return 0;
+        if (debut == null || wave < debut.debutWave) return 0;
         // Example: debutCount 2 with rampPerWave 3 gives 2 + 4*3 = 14 at four waves after the
         // debut, then countCap limits it if set.
-        int raw = d.debutCount + (wave - d.debutWave) * d.rampPerWave;
-        if (d.countCap > 0 && raw > d.countCap) raw = d.countCap;
+        int raw = debut.debutCount + (wave - debut.debutWave) * debut.rampPerWave;
+        if (debut.countCap > 0 && raw > debut.countCap) raw = debut.countCap;
         return Mathf.Max(0, raw);
     }
 
