@@ -6,16 +6,16 @@ public static class WaveContributorRegistry
 {
     private static readonly List<IWaveContributor> contributors = new List<IWaveContributor>();
 
-    public static void Register(IWaveContributor c)
+    public static void Register(IWaveContributor contributor)
     {
         // Nulls and repeats are ignored, so each contributor adds to a wave's budget once.
-        if (c == null || contributors.Contains(c)) return;
-        contributors.Add(c);
+        if (contributor == null || contributors.Contains(contributor)) return;
+        contributors.Add(contributor);
     }
 
-    public static void Unregister(IWaveContributor c)
+    public static void Unregister(IWaveContributor contributor)
     {
-        contributors.Remove(c);
+        contributors.Remove(contributor);
     }
 
     /// <summary>Calcule le budget agrégé de tous les contributeurs pour la wave donnée.</summary>
