@@ -292,16 +292,14 @@ public class WaveSpawnPortal : BaseEnemyAI
             GameObject pooled = PoolManager.Instance.GetXPOrb();
             if (pooled != null)
             {
-                XPOrb orb = pooled.GetComponent<XPOrb>();
-                orb.ReinitFromPool(position, xpValue);
+                pooled.GetComponent<XPOrb>().ReinitFromPool(position, xpValue);
                 pooled.SetActive(true);
                 return;
             }
         }
         GameObject go = new GameObject("XPOrb");
         go.transform.position = position + Vector3.up * 0.5f;
-        XPOrb newOrb = go.AddComponent<XPOrb>();
-        newOrb.SetXPValue(xpValue);
+        go.AddComponent<XPOrb>().SetXPValue(xpValue);
     }
 
     private void SpawnMonsterCore(Vector3 position, int coreValue)
@@ -311,15 +309,13 @@ public class WaveSpawnPortal : BaseEnemyAI
             GameObject pooled = PoolManager.Instance.GetMonsterCore();
             if (pooled != null)
             {
-                MonsterCore core = pooled.GetComponent<MonsterCore>();
-                core.ReinitFromPool(position, coreValue);
+                pooled.GetComponent<MonsterCore>().ReinitFromPool(position, coreValue);
                 pooled.SetActive(true);
                 return;
             }
         }
         GameObject go = new GameObject("MonsterCore");
         go.transform.position = position + Vector3.up * 0.5f;
-        MonsterCore newCore = go.AddComponent<MonsterCore>();
-        newCore.SetCoreValue(coreValue);
+        go.AddComponent<MonsterCore>().SetCoreValue(coreValue);
     }
 }
